@@ -7,6 +7,7 @@ using System.Collections.Generic;
  * Class for handling the card slider as well as the selected cards
  */
 public class CardHandler : MonoBehaviour{
+	public enum Rarity { Common, Rare, Epic }
 
 	public class CardStatInformation {
 		

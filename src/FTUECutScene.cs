@@ -248,7 +248,7 @@ public class FTUECutScene : MonoBehaviour
         }
 
         cardFlipper.gameObject.SetActive(true);
-        cardFlipper.DealCards(2);
+        cardFlipper.DealCards(2, 0, 0);
 
         // Set after DealCards; it must be in place before dealing finishes or the follow-up popup
         // is never shown.

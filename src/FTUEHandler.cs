@@ -235,6 +235,7 @@ public class FTUEHandler : MonoBehaviour {
 	public const int StateIntroduceDaily = 21;
 	public const int StateIntroducedDaily = 22;
 	public const int StateFTUEFinished = 999;
+	public enum FTUEState { FTUE_STATE_INTRODUCTION = 1, FTUE_STATE_GARAGE_REWARDED_CAR = StateBoughtCar }
 
 	public const float DisplaySpeed = 0.25f;
 	public void Start() {

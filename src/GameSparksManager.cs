@@ -452,7 +452,7 @@ public class GameSparksManager : MonoBehaviour {
 			    
 
 			    for (uint i = 0; i < 3; i++) {
-                    string cardName = FTUEHandler.Load("playerCardSlot" + i, null);
+                    string cardName = FTUEHandler.Load<string>("playerCardSlot" + i, null);
 				    data.SetString(12 + (i * 2), cardName == null ? "null" : cardName);
 				    data.SetInt(13 + (i * 2), FTUEHandler.Load("card" + cardName + "Level", 0));
 			    }
@@ -749,7 +749,7 @@ public class GameSparksManager : MonoBehaviour {
             Debug.Log("Logging Into Facebook...");
             // check if fb token is valid
             if (FTUEHandler.Load("fbAccessTokenExpiration", 0L) > System.DateTime.UtcNow.Ticks) {
-                GSConnectSend(true, FTUEHandler.Load("fbAccessToken", null));
+                GSConnectSend(true, FTUEHandler.Load<string>("fbAccessToken", null));
             } else {
                 FBLogin();
             }

@@ -48,9 +48,9 @@ public class UIAnimation : MonoBehaviour {
         if (fitters == null)
             fitters = new LinkedList<Behaviour>();
 
-        if (transform.GetComponent<AspectRatioFitter>()) {
+        if (tr.GetComponent<AspectRatioFitter>()) {
             UIBehaviour fitter = null;
-            fitter = transform.GetComponent<AspectRatioFitter>();
+            fitter = tr.GetComponent<AspectRatioFitter>();
             // Only components that are currently enabled are recorded, so ones that were already
             // off stay off when OnDisable runs.
             if (fitter != null && fitter.enabled) {
@@ -58,25 +58,25 @@ public class UIAnimation : MonoBehaviour {
                 fitters.AddLast(fitter);
             }
         }
-        if (transform.GetComponent<ContentSizeFitter>()) {
+        if (tr.GetComponent<ContentSizeFitter>()) {
             UIBehaviour fitter = null;
-            fitter = transform.GetComponent<ContentSizeFitter>();
+            fitter = tr.GetComponent<ContentSizeFitter>();
             if (fitter != null && fitter.enabled) {
                 fitter.enabled = false;
                 fitters.AddLast(fitter);
             }
         }
-        if (transform.GetComponent<HorizontalOrVerticalLayoutGroup>()) {
+        if (tr.GetComponent<HorizontalOrVerticalLayoutGroup>()) {
             UIBehaviour fitter = null;
-            fitter = transform.GetComponent<HorizontalOrVerticalLayoutGroup>();
+            fitter = tr.GetComponent<HorizontalOrVerticalLayoutGroup>();
             if (fitter != null && fitter.enabled) {
                 fitter.enabled = false;
                 fitters.AddLast(fitter);
             }
         }
-        if (transform.GetComponent<ScrollRect>()) {
+        if (tr.GetComponent<ScrollRect>()) {
             UIBehaviour fitter = null;
-            fitter = transform.GetComponent<ScrollRect>();
+            fitter = tr.GetComponent<ScrollRect>();
             if (fitter != null && fitter.enabled) {
                 fitter.enabled = false;
                 fitters.AddLast(fitter);
@@ -237,7 +237,7 @@ public class UIAnimation : MonoBehaviour {
     public static UIAnimation AddAnchor(RectTransform rectTransform, float startTime, float duration, Vector2 min, Vector2 max, EaseType easeType) {
         return UIAnimation.Add(rectTransform, startTime, duration, AnimationType.Anchor, min, max, null, easeType);
     }
-    public static UIAnimation AddAnchor(RectTransform rectTransform, float duration, Vector2 min, Vector2 max, EaseType easeType) {
+    public static UIAnimation AddAnchor(RectTransform rectTransform, float duration, Vector2 min, Vector2 max, EaseType easeType = EaseType.LinearEasing) {
         return UIAnimation.Add(rectTransform, Time.time, duration, AnimationType.Anchor, min, max, null, easeType);
     }
 
@@ -263,7 +263,7 @@ public class UIAnimation : MonoBehaviour {
     public static UIAnimation AddPosition(RectTransform rectTransform, float startTime, float duration, Vector2 pos, EaseType easeType) {
         return UIAnimation.Add(rectTransform, startTime, duration, AnimationType.Position, pos, Vector2.zero, null, easeType);
     }
-    public static UIAnimation AddPosition(RectTransform rectTransform, float duration, Vector2 pos, EaseType easeType) {
+    public static UIAnimation AddPosition(RectTransform rectTransform, float duration, Vector2 pos, EaseType easeType = EaseType.LinearEasing) {
         return UIAnimation.Add(rectTransform, Time.time, duration, AnimationType.Position, pos, Vector2.zero, null, easeType);
     }
 
@@ -458,7 +458,7 @@ public class UIAnimation : MonoBehaviour {
 
         return uiAnimation;
     }
-    public static UIAnimation AddColorAnimation(Text text, float startTime, float duration, Color color, EaseType easeType) {
+    public static UIAnimation AddColorAnimation(Text text, float startTime, float duration, Color color, EaseType easeType = EaseType.LinearEasing) {
         if (!text.gameObject.activeInHierarchy)
             return null;
 
@@ -479,7 +479,7 @@ public class UIAnimation : MonoBehaviour {
 
         return uiAnimation;
     }
-    public static UIAnimation AddAlphaAnimation(CanvasGroup canvasGroup, float startTime, float duration, float endAlpha, EaseType easeType) {
+    public static UIAnimation AddAlphaAnimation(CanvasGroup canvasGroup, float startTime, float duration, float endAlpha, EaseType easeType = EaseType.LinearEasing) {
         if (!canvasGroup.gameObject.activeInHierarchy)
             return null;
 

@@ -1,0 +1,6 @@
+public enum AnimationDirection {
+    Bottom,
+    Top,
+    Left,
+    Right
+}

@@ -1,0 +1,12 @@
+public enum AnimationType {
+    Anchor,
+    Offset,
+    Position,
+    Pivot,
+    Scale,
+    RawImageColor,
+    ImageColor,
+    TextColor,
+    CanvasGroupAlpha,
+    Rotation
+}

@@ -1,0 +1,10 @@
+public enum EaseType {
+    LinearEasing,
+    QuintInEasing,
+    QuintOutEasing,
+    QuintInOutEasing,
+    AppleEasing,
+    ElasticOutEasing,
+    CubicOutEasing,
+    QuadInOutEasing
+}

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test starts the host on a fresh save folder, as `dotnet run --project host --save DIR` does.
+public abstract class HostTest : IDisposable
+{
+    protected readonly string saveFolder = Path.Combine(Path.GetTempPath(), "hosttest-" + Guid.NewGuid().ToString("N"));
+
+    protected HostTest(params string[] settings)
+    {
+        string[] args = new string[settings.Length + 2];
+        args[0] = "--save";
+        args[1] = saveFolder;
+        settings.CopyTo(args, 2);
+        HostApp.Start(args);
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        try { Directory.Delete(saveFolder, true); } catch (IOException) { }
+    }
+
+    protected static void Frames(int n) { HostApp.Run(n); }
+
+    protected static void Seconds(float s) { HostApp.Run(Mathf.CeilToInt(s / EngineLoop.frameTime)); }
+
+    protected static string Command(string line)
+    {
+        StringWriter o = new StringWriter();
+        HostApp.Execute(line, o);
+        return o.ToString().Trim();
+    }
+
+    protected static RectTransform Ui(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform));
+        if (parent != null)
+            go.transform.SetParent(parent, false);
+        return (RectTransform)go.transform;
+    }
+}
