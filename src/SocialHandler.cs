@@ -45,6 +45,7 @@ public class SocialHandler : MonoBehaviour
 		singleton = this;
 
 		GameCenterManager.OnAuthFinished += OnGCAuthFinished;
+		iCloudManager.OnCloudDataReceivedAction += OnCloudDataReceivedAction;
 
 		if (GameCenterManager.IsInitialized) {
 			playerName = GameCenterManager.Player.Alias;

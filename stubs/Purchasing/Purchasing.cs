@@ -133,7 +133,7 @@ namespace UnityEngine.Purchasing
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             UnityPurchasing c = new UnityPurchasing(listener, builder);
-            MiscRunner.Later(() =>
+            LaterFrames.Add(() =>
             {
                 if (Offline)
                     listener.OnInitializeFailed(InitializationFailureReason.PurchasingUnavailable);
@@ -141,7 +141,7 @@ namespace UnityEngine.Purchasing
                     listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
                 else
                 {
-                    MiscRunner.State<Store>().controller = c;
+                    LaterFrames.State<Store>().controller = c;
                     Debug.Log("[Store] initialized with " + c.products.all.Length + " products");
                     listener.OnInitialized(c, c);
                 }
@@ -156,7 +156,7 @@ namespace UnityEngine.Purchasing
             Debug.Log("[Store] purchase of " + product.definition.storeSpecificId + " for " + product.metadata.localizedPriceString + " requested");
             bool busy = pending.Contains(product);
             if (!busy) pending.Add(product);
-            MiscRunner.Later(() =>
+            LaterFrames.Add(() =>
             {
                 if (!busy && !pending.Remove(product)) return;
                 listener.OnPurchaseFailed(product, busy ? PurchaseFailureReason.ExistingPurchasePending :
@@ -167,7 +167,7 @@ namespace UnityEngine.Purchasing
 
         public static void TestCompletePurchase(string productId)
         {
-            Store s = MiscRunner.State<Store>();
+            Store s = LaterFrames.State<Store>();
             Product p = s.controller == null ? null : s.controller.products.WithID(productId);
             if (p == null) throw new InvalidOperationException("store not initialized or no product " + productId);
             s.controller.pending.Remove(p);

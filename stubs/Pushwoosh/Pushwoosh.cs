@@ -10,7 +10,7 @@ public class Pushwoosh
 {
     class Note { public int id; public string text; public DateTime due; }
     class State { public List<Note> notes = new List<Note>(); public int lastId; }
-    static State S { get { return MiscRunner.State<State>(); } }
+    static State S { get { return LaterFrames.State<State>(); } }
 
     public static Pushwoosh Instance { get { return new Pushwoosh(); } }
 

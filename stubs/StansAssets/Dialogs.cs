@@ -32,7 +32,7 @@ public class AndroidRateUsPopUp
         AndroidRateUsPopUp popup = new AndroidRateUsPopUp();
         string[][] buttons = { new[] { yes, "yes", "rate" }, new[] { later, "later", "remind" }, new[] { no, "no", "decline" } };
         AndroidDialogResult r = (AndroidDialogResult)StandInDialog.Show(title, message, buttons);
-        Stubs.MiscRunner.Later(() =>
+        Stubs.LaterFrames.Add(() =>
         {
             UnityEngine.Debug.Log("[Dialog] " + title + " -> " + buttons[(int)r][0] + (r == AndroidDialogResult.RateButtonPressed ? ", opening " + url : ""));
             if (popup.ActionComplete != null) popup.ActionComplete(r);

@@ -37,7 +37,7 @@ public class GK_Player
     public void LoadPhoto(GK_PhotoSize size)
     {
         int side = size == GK_PhotoSize.GKPhotoSizeSmall ? 48 : 96;
-        MiscRunner.Later(() =>
+        LaterFrames.Add(() =>
         {
             Texture2D photo = new Texture2D(side, side);
             photo.SetPixels(Enumerable.Repeat(new Color((hash & 255) / 255f, (hash >> 8 & 255) / 255f, (hash >> 16 & 255) / 255f), side * side).ToArray());
@@ -51,7 +51,7 @@ public class GK_Player
 public static class GameCenterManager
 {
     class State { public Action<Result> authFinished; public GK_Player player; public Dictionary<string, double> scores = new Dictionary<string, double>(); public Dictionary<string, float> achievements = new Dictionary<string, float>(); }
-    static State S { get { return MiscRunner.State<State>(); } }
+    static State S { get { return LaterFrames.State<State>(); } }
 
     public static event Action<Result> OnAuthFinished { add { S.authFinished += value; } remove { S.authFinished -= value; } }
     public static bool IsInitialized { get { return S.player != null; } }
@@ -59,7 +59,7 @@ public static class GameCenterManager
 
     public static void Init()
     {
-        MiscRunner.Later(() =>
+        LaterFrames.Add(() =>
         {
             bool ok = HostSettings.Get("offline", "false") == "false";
             if (ok) S.player = new GK_Player(HostSettings.Get("gamecenter-player", "Player"));

@@ -26,6 +26,6 @@ public class iCloudManager : Singleton<iCloudManager>
         string val;
         store.TryGetValue(key, out val);
         iCloudData data = new iCloudData(key, val);
-        Stubs.MiscRunner.Later(() => { if (received != null) received(data); });
+        Stubs.LaterFrames.Add(() => { if (received != null) received(data); });
     }
 }

@@ -204,7 +204,7 @@ namespace UnityEngine
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
         public Shader shader;
 
-        public Material(Shader shader) { this.shader = shader; name = shader == null ? "" : shader.name; }
+        public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source.shader; name = source.name; props = new Dictionary<string, object>(source.props); }
 
         public Color color { get { object c; return props.TryGetValue("_Color", out c) ? (Color)c : Color.white; } set { props["_Color"] = value; } }
