@@ -43,4 +43,34 @@ public abstract class HostTest : IDisposable
             go.transform.SetParent(parent, false);
         return (RectTransform)go.transform;
     }
+
+    protected static RectTransform Canvas()
+    {
+        RectTransform canvas = Ui("Canvas", null);
+        canvas.gameObject.AddComponent<UnityEngine.Canvas>();
+        return canvas;
+    }
+
+    protected static PlayMakerFSM Fsm(string name)
+    {
+        return new GameObject(name).AddComponent<PlayMakerFSM>();
+    }
+
+    // The sounds the code plays by name, as the boot scene's AudioSystem holds them.
+    protected static void Sounds(params string[] ids)
+    {
+        GameObject audio = new GameObject("AudioSystem");
+        audio.SetActive(false);
+        AudioSystem system = audio.AddComponent<AudioSystem>();
+        system.soundEffects = new GameObject("SoundEffects");
+        system.musicTracks = new GameObject("MusicTracks");
+        foreach (string id in ids)
+        {
+            AudioFile file = new GameObject(id).AddComponent<AudioFile>();
+            file.identifier = id;
+            file.clips = new[] { AudioClip.Create(id, 4410, 1, 44100, false) };
+            file.transform.SetParent(system.soundEffects.transform);
+        }
+        audio.SetActive(true);
+    }
 }
