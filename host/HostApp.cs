@@ -35,7 +35,9 @@ public static class HostApp
         Screen.SetResolution(int.Parse(Stubs.HostSettings.Get("width", "1280")), int.Parse(Stubs.HostSettings.Get("height", "720")), true);
         UnityEngine.Random.InitState(int.Parse(Stubs.HostSettings.Get("seed", "1")));
         EngineLoop.sceneBuilder = Scenes.Build;
+        GameSparks.Core.GS.HostReset();
         EngineLoop.LoadSceneNow(FirstScene);
+        GameSparks.Core.GS.HostStart();
         EngineLoop.Step();
     }
 

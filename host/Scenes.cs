@@ -1,17 +1,15 @@
 using System;
-using System.Collections.Generic;
+using System.Reflection;
 
-// The scenes are not in the first commit: each builder makes one scene's objects from the first commit's
-// components, wired as their code dereferences them, with blank placeholders for art.
-public static class Scenes
+// The scenes are not in the first commit: each builder, a `Build<SceneName>` method of this class, makes one scene's
+// objects from the first commit's components, wired as their code dereferences them, with blank placeholders for art.
+public static partial class Scenes
 {
-    public static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
-
     public static void Build(string name)
     {
-        Action build;
-        if (builders.TryGetValue(name, out build))
-            build();
+        MethodInfo build = typeof(Scenes).GetMethod("Build" + name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public, null, Type.EmptyTypes, null);
+        if (build != null)
+            build.Invoke(null, null);
         else
             Console.WriteLine("no scene builder yet for " + name);
     }
