@@ -92,7 +92,7 @@ public static partial class Scenes
             data.AddComponent(t);
         string[] avatars = opponents.rowNames.Select(r => opponents.GetRow(r)._Avatar).Distinct().ToArray();
         SpriteTable(data, "popupCharacterSprites", new[] { "manager", "cardealer", "mechanic" }.Concat(avatars));
-        SpriteTable(data, "tournamentAvatars", avatars);
+        SpriteTable(data, "tournamentAvatars", avatars.Concat(avatars.Select(a => a + "Large")));
         SpriteTable(data, "carTierImages", Enumerable.Range(1, 5).Select(i => "tier" + i));
         SpriteTable(data, "carGarageSprites", vehicles.rowNames);
         SpriteTable(data, "cardImages", cards.rowNames);
@@ -148,6 +148,7 @@ public static partial class Scenes
                 t = typeof(PopupMultiplayerSearch);
             f.SetValue(handler, Popup(f.Name, t, root));
         }
+        Wire(handler.specialOfferPopup.gameObject.AddComponent<IAPStoreBase>());
         return handler;
     }
 
@@ -177,6 +178,25 @@ public static partial class Scenes
         FieldInfo f = c.GetType().GetField(field);
         if (f != null && f.FieldType.IsInstanceOfType(value))
             f.SetValue(c, value);
+    }
+
+    // The scene's tutorial guide: its highlights wait hidden until a step shows them.
+    public static FTUEHandler Ftue(Transform canvas)
+    {
+        FTUEHandler ftue = Wire(Ui<FTUEHandler>("FTUEHandler", canvas));
+        foreach (FieldInfo f in typeof(FTUEHandler).GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            CanvasGroup g = f.GetValue(ftue) as CanvasGroup;
+            if (g != null && g != ftue.ftueBlocker && g != ftue.carDealerPurchaseButtons && g != ftue.introSplashCanvasGroup)
+            {
+                g.alpha = 0f;
+                g.gameObject.SetActive(false);
+            }
+        }
+        ftue.ftueBlocker.blocksRaycasts = ftue.ftueBlocker.interactable = false;
+        ftue.carDealerFreeButton.SetActive(false);
+        ftue.carDealerFreeArrow.SetActive(false);
+        return ftue;
     }
 
     // A card view as the card prefabs hold it: three rarity markers, a type sprite per card type, the progress bar.
