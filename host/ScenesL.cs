@@ -52,9 +52,9 @@ public static partial class Scenes
         offer.bundleImages = offer.bundleNames.Select(n => Hidden(n + "Image", offer.transform)).ToArray();
         offer.bundleSavingImages = offer.bundleNames.Select(n => Hidden(n + "Saving", offer.transform)).ToArray();
         offer.ownCanvasGroup = offer.gameObject.AddComponent<CanvasGroup>();
-        offer.fadeCanvasGroup = canvas.Find("Overlay")?.GetComponent<CanvasGroup>() ?? Overlay(canvas);
+        offer.fadeCanvasGroup = Overlay(canvas);
         Wire(offer);
-        SpecialOffer(canvas.GetComponentInChildren<PopupHandler>(true), offer.fadeCanvasGroup);
+        SpecialOffer(canvas.GetComponentInChildren<PopupHandler>(true));
     }
 
     static GameObject Hidden(string name, Transform parent)
@@ -64,14 +64,15 @@ public static partial class Scenes
         return go;
     }
 
-    // The special offer is PopupHandler.specialOfferPopup carrying IAPStoreBase (FTUEHandler reads it there).
-    public static IAPStoreBase SpecialOffer(PopupHandler popups, CanvasGroup overlay)
+    // Popups() puts IAPStoreBase on the special offer; it also needs the key counters' slots, a hidden overlay and
+    // no short-of-funds texts.
+    static void SpecialOffer(PopupHandler popups)
     {
-        GameObject popup = popups.specialOfferPopup.gameObject;
-        IAPStoreBase offer = popup.GetComponent<IAPStoreBase>() ?? popup.AddComponent<IAPStoreBase>();
+        PopupShortOfFunds popup = popups.specialOfferPopup;
+        popup.titleKey = popup.contentKey = popup.buttonKey = null;
+        IAPStoreBase offer = popup.GetComponent<IAPStoreBase>();
         offer.keyTopBarNumberTexts = new Text[3];
-        offer.fadeCanvasGroup = overlay;
-        return Wire(offer);
+        offer.fadeCanvasGroup.alpha = 0;
     }
 
     static void BuildTournamentHandler()

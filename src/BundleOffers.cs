@@ -84,9 +84,7 @@ public class BundleOffers : MonoBehaviour {
 			int lastBundleDisplayed = FTUEHandler.Load<int> ("IAPLastShownBundleNum", -1);
 
 			if (lastBundleDisplayed == -1) { // First time, we give megabundle - forced to have it by default the 3rd index
-				// On first display this assumes at least four bundles are available and picks the
-				// fourth one; with fewer, the index is out of range.
-				activeBundle = availableBundles [3];
+				activeBundle = availableBundles [availableBundles.Count - 1];
 			} else { // After first time playing, we loop through all bundles
 				// Picks the next available index after the last one shown, wrapping to the first.
 				for (int i = 0; i < availableBundles.Count; i++) {

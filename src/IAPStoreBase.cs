@@ -112,7 +112,7 @@ public class IAPStoreBase : MonoBehaviour {
             InAppPurchases inAppPurchasesDB = GameObject.Find("Data").GetComponent<InAppPurchases>();
 
             if (showCashBundle) { //Cash offer
-                FTUEHandler.Save("IAPPurchasedBundle" + 3, true);
+                FTUEHandler.Save("IAPPurchasedBundle" + 2, true);
 
                 InAppPurchasesRow moneysTalking = inAppPurchasesDB.GetRow("moneyTalks");
 
