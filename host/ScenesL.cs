@@ -17,12 +17,6 @@ public static partial class Scenes
             Enumerable.Range(1, 3).Select(i => bar.Find("Key Center/Keys/Keys (" + i + ")/Text")).ToArray());
     }
 
-    // PopupShortOfFunds opens the store by this name.
-    static void BuildIAPShop()
-    {
-        BuildIAPStoreHandler();
-    }
-
     static CanvasGroup Overlay(Transform canvas)
     {
         CanvasGroup overlay = Ui<CanvasGroup>("Overlay", canvas);
