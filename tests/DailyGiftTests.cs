@@ -36,6 +36,103 @@ public class DailyGiftTests : HostTest
         Command("call DailyGiftCard(Clone) DailyGiftCard ClickBack");
     }
 
+    static DailyGiftObject Garage(params string[] puts)
+    {
+        Command("put ftue_state 999");
+        Command("put finishedBaseFTUE true");
+        foreach (string p in puts)
+            Command("put " + p);
+        Command("scene Garage");
+        Frames(2);
+        return GameObject.Find("GarageCanvas").GetComponentInChildren<DailyGiftObject>(true);
+    }
+
+    [Fact]
+    public void GarageButtonFollowsTheFreeDeadlineEverySecond()
+    {
+        DailyGiftObject gift = Garage("nextFreeGift " + (Now() + 2700));
+        Assert.True(gift.goldPurchaseButton.activeSelf && !gift.freeClaimButton.activeSelf);
+        Assert.Equal("45 MIN", gift.remainingTimeText.text);
+
+        Command("put nextFreeGift " + (Now() - 10));
+        Seconds(1f);
+        Assert.True(gift.freeClaimButton.activeSelf && !gift.goldPurchaseButton.activeSelf);
+        Assert.False(gift.remainingTimeText.transform.parent.gameObject.activeSelf);
+    }
+
+    // The deck delay outranks the free deadline; the countdown shows the later of the two.
+    [Theory]
+    [InlineData(3, 0, 0, null, null)]
+    [InlineData(999, 5400, 1800, "disabledButton", "2 H")]
+    [InlineData(999, 0, 1800, "goldPurchaseButton", "30 MIN")]
+    [InlineData(999, 0, -1, "freeClaimButton", null)]
+    public void ButtonStateByTutorialStepDeckDelayAndFreeDeadline(int ftue, int delay, int free, string shown, string countdown)
+    {
+        DailyGiftObject gift = Garage("dailyGiftDelay " + (Now() + delay), "nextFreeGift " + (Now() + free), "ftue_state " + ftue);
+
+        Assert.Equal(shown != null, gift != null && gift.gameObject.activeSelf);
+        if (shown == null)
+            return;
+        foreach (GameObject button in new[] { gift.disabledButton, gift.goldPurchaseButton, gift.freeClaimButton })
+            Assert.Equal(button.name == shown, button.activeSelf);
+        Assert.Equal(countdown != null, gift.remainingTimeText.transform.parent.gameObject.activeSelf);
+        if (countdown != null)
+            Assert.Equal(countdown, gift.remainingTimeText.text);
+    }
+
+    [Fact]
+    public void TheFreeGiftPopupShowsOncePerDeadline()
+    {
+        Garage("nextFreeGift " + (Now() - 60));
+        Assert.True(PopupHandler.singleton.dailyCardAvailablePopup.gameObject.activeSelf);
+
+        Garage();
+        Assert.False(PopupHandler.singleton.dailyCardAvailablePopup.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ClaimingForFreeSetsTheNextFreeTimeAndOpensTheDeck()
+    {
+        Garage();
+        int now = Now();
+        Command("call DailyGiftObject DailyGiftObject GetForFree");
+
+        Assert.InRange(FTUEHandler.Load("nextFreeGift", 0) - now, 86400, 86430);
+        Seconds(1f);
+        Assert.Equal("DailyGiftDealer", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void BuyingWithGoldAsksTakesTheGoldAndOpensTheDeckOrSendsToTheStore()
+    {
+        Garage("nextFreeGift " + (Now() + 3600), "playerGoldMoney 5");
+        Seconds(1.5f);
+        Command("call DailyGiftObject DailyGiftObject Purchase 20");
+        Assert.True(PopupHandler.singleton.shortOfFundsPopup.gameObject.activeSelf);
+        Assert.True(PopupHandler.singleton.shortOfFundsPopup.automaticallyGoToStoreScene);
+
+        Command("put playerGoldMoney 30");
+        Command("call DailyGiftObject DailyGiftObject Purchase 20");
+        Assert.Equal("20", PopupHandler.singleton.dailyPurchasePopup.cashPriceText.text);
+        Command("call dailyPurchasePopup PopupDailyPurchase Button1Press");
+        Seconds(0.6f);
+        Assert.Equal(10, FTUEHandler.Load("playerGoldMoney", 0));
+        Assert.Equal("10", GameObject.Find("GarageCanvas/TopBar/Money/GoldText").GetComponent<Text>().text);
+        Seconds(1f);
+        Assert.Equal("DailyGiftDealer", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void StagedRewardsCountIntoTheSaveAndTheTopBar()
+    {
+        Garage("playerCashMoney 1000", "dailyGiftAwardCash 7500", "dailyGiftAwardGold 15", "dailyGiftAwardSilverKeys 5", "dailyGiftAwardGoldKeys 2");
+        Seconds(1.5f);
+
+        Assert.Equal(new[] { 8500, 15, 5, 2, 0, 0 }, new[] { "playerCashMoney", "playerGoldMoney", "silverKeys", "goldKeys", "dailyGiftAwardCash", "dailyGiftAwardGold" }.Select(t => FTUEHandler.Load(t, -1)));
+        Assert.Equal(new[] { "8,500", "15", "0", "5", "2" }, new[] { "Money/CashText", "Money/GoldText", "Key Center/Keys/Keys (1)/Text", "Key Center/Keys/Keys (2)/Text", "Key Center/Keys/Keys (3)/Text" }.Select(p => GameObject.Find("GarageCanvas/TopBar/" + p).GetComponent<Text>().text));
+        Assert.Contains("SHOWCASHFLARE", GameObject.Find("GarageFSM").GetComponent<PlayMakerFSM>().receivedEvents);
+    }
+
     [Fact]
     public void FirstVisitDealsTenCardsByRarityAndKeepsThemAcrossVisits()
     {
@@ -77,6 +174,9 @@ public class DailyGiftTests : HostTest
         Assert.All(GameObject.Find("DailyGiftDealer").GetComponentsInChildren<DailyGiftCard>(), c => Assert.Null(c.backClick));
         Seconds(4f);
         Assert.Equal("Garage", SceneManager.GetActiveScene().name);
+        Seconds(1f);
+        Assert.Equal(30, FTUEHandler.Load("bronzeKeys", 0));
+        Assert.Equal(0, FTUEHandler.Load("dailyGiftAwardBronzeKeys", -1));
     }
 
     [Theory]
