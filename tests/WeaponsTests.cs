@@ -31,6 +31,12 @@ public class WeaponsTests : HostTest
         Assert.Equal("weaponSlingshot", store.scrollRect.selectedObject);
         Assert.Contains("WEAPONSELECTED", store.GetComponent<PlayMakerFSM>().receivedEvents);
 
+        Command("drag WeaponList -700 0");
+        Seconds(4f);
+        int at = Mathf.RoundToInt(-content.anchoredPosition.x / 570f);
+        Assert.Equal(-570f * at, content.anchoredPosition.x, 1);
+        Assert.Equal(GameObject.Find("Data").GetComponent<Weapons>().rowNames[at], store.scrollRect.selectedObject);
+
         Command("call WeaponStoreHandler WeaponStoreHandler ScrollTo weaponHarpoon");
         Seconds(1f);
         Assert.Equal("weaponHarpoon", store.scrollRect.selectedObject);
