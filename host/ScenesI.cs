@@ -1,3 +1,4 @@
+using System.Linq;
 using Google2u;
 using UnityEngine;
 using UnityEngine.UI;
@@ -9,6 +10,10 @@ public static partial class Scenes
     {
         Common();
         RectTransform canvas = Canvas("DailyGiftCanvas");
+        CardsDailyGift gifts = Data.GetComponent<CardsDailyGift>();
+        PlayMakerHashTableProxy images = Data.GetComponents<PlayMakerHashTableProxy>().First(p => p.referenceName == "cardImages");
+        images.preFillKeyList.AddRange(gifts.rowNames.Select(id => "daily" + gifts.GetRow(id)._Class).Distinct());
+        images.preFillSpriteList.AddRange(images.preFillKeyList.Skip(images.preFillSpriteList.Count).Select(Blank));
         DailyGiftCard card = Ui<DailyGiftCard>("DailyGiftCard", canvas);
         card.gameObject.SetActive(false);
         card.canvasGroup = card.gameObject.AddComponent<CanvasGroup>();
@@ -33,6 +38,7 @@ public static partial class Scenes
         gift.overlayCG = Ui<CanvasGroup>("DailyGiftOverlay", canvas);
         gift.overlayCG.gameObject.AddComponent<Image>();
         gift.overlayCG.alpha = 0f;
+        Stretch((RectTransform)gift.overlayCG.transform);
         Wire(gift);
         gift.glowAnimator = gift.freeClaimButton.AddComponent<Animator>();
         Ui<Text>("Price", gift.goldPurchaseButton.transform).text = "20";
