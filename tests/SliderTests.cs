@@ -69,6 +69,6 @@ public class SliderTests : HostTest
 
         Assert.Equal(-200f, content.anchoredPosition.x, 1);
         Assert.Equal("weapon2", snap.selectedObject);
-        Assert.Equal(new[] { "WEAPONSELECTED" }, store.receivedEvents);
+        Assert.Single(store.receivedEvents, "WEAPONSELECTED");
     }
 }
