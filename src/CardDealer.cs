@@ -224,10 +224,7 @@ public class CardDealer : MonoBehaviour
         }else{
             //Achievement Logic
             Google2u.Cards cards = GameObject.Find("Data").GetComponent<Google2u.Cards>();
-            // count starts at 1 because the Owned flag for this card was already saved above and
-            // is found in the loop too, so it ends one higher than the owned total. The comparison
-            // with total relies on that.
-            int count = 1;
+            int count = 0;
             int total = 0;
             foreach (string s in cards.rowNames)
             {

@@ -23,7 +23,7 @@ public class CardHandler : MonoBehaviour{
 
 		public CardStatInformation(string id, int level) {
 
-			type =  cardsDB.GetRow(id)._CardType;
+			type =  GameObject.Find ("Data").GetComponent<Google2u.Cards> ().GetRow(id)._CardType;
 
 			this.id = id;
 

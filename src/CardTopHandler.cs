@@ -57,8 +57,7 @@ public class CardTopHandler : MonoBehaviour {
                 int level = ES2.Exists("defaultFile.txt?tag=card" + activeCard + "Level") ? ES2.Load<int>("defaultFile.txt?tag=card" + activeCard + "Level") : 1;
                 int progress = ES2.Exists("defaultFile.txt?tag=card" + activeCard + "CardCount") ? ES2.Load<int>("defaultFile.txt?tag=card" + activeCard + "CardCount") : 0;
 
-                // Cards needed to upgrade double each level: level 3 needs 2^3 = 8.
-                cards[i].SetValues(activeCard, row._Name, (Sprite)cardImages.hashTable[activeCard], level, progress, (int)(Mathf.Pow(2, level)), row._Rarity, row._Active, row);
+                cards[i].SetValues(activeCard, row._Name, (Sprite)cardImages.hashTable[activeCard], level, progress, CardHandler.CardRequirement(level), row._Rarity, row._Active, row);
                 cards[i].ShowFront();
             }
             else
