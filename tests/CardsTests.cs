@@ -250,6 +250,24 @@ public class CardsTests : HostTest
     }
 
     [Fact]
+    public void GarageStripShowsTheEquippedCardsAndTheKeysBadge()
+    {
+        Own("pistolJ22", 3, 6);
+        Command("put playerCardSlot0 pistolJ22");
+        Command("put bronzeKeys 30");
+        Load("Garage");
+        CardObject[] strip = GameObject.Find("CardStrip").GetComponent<CardTopHandler>().cards;
+        Assert.Equal("6/6", strip[0].progressText.text);
+        Assert.NotNull(GameObject.Find("KeysBadge"));
+
+        Command("put playerCardSlot1 nitrousSmall");
+        Command("call CardStrip CardTopHandler UpdateCards");
+
+        Assert.Equal(new[] { true, true, false }, strip.Select(c => c.transform.GetChild(1).gameObject.activeSelf));
+        Assert.Equal("Small Nitrous", strip[1].nameText.text);
+    }
+
+    [Fact]
     public void CardsTutorialWalksTheFirstCardIntoThePassiveSlot()
     {
         Own("burnout", 1, 0);
