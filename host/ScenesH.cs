@@ -19,27 +19,21 @@ public static partial class Scenes
         h.scrollRectContainer = slider.content = Ui("Container", slider.transform);
         h.horizontalLayoutGroup = h.scrollRectContainer.gameObject.AddComponent<HorizontalLayoutGroup>();
 
-        // A slider card's child 1 is its selection overlay: "needs copies" (0) and "upgrade" (1).
+        // A slider card's child 1 is its selection overlay.
         CardObject card = Card("Card", templates);
-        RectTransform overlay = Ui<CanvasGroup>("Selection", card.transform).GetComponent<RectTransform>();
-        overlay.SetSiblingIndex(1);
-        overlay.GetComponent<CanvasGroup>().alpha = 0f;
-        Ui("Info", overlay);
-        Ui("Upgrade", overlay);
+        Selection("Selection", card.transform).transform.SetSiblingIndex(1);
         h.cardPrefab = card.gameObject;
         h.bigCardPrefab = Card("BigCard", templates).gameObject;
 
-        // Slots/SlotN (layout child, moved under the tutorial overlay)/FieldN (the slot)/SelectionN (info 0, upgrade 1).
-        RectTransform slots = Ui<HorizontalLayoutGroup>("Slots", canvas).GetComponent<RectTransform>();
+        // Slots/SlotN (layout child, moved under the tutorial overlay)/FieldN (the slot)/SelectionN.
+        RectTransform slots = Ui("Slots", canvas);
+        slots.gameObject.AddComponent<HorizontalLayoutGroup>();
         h.slotTransforms = new RectTransform[3];
         h.selectionCanvasGroups = new CanvasGroup[3];
         for (int i = 0; i < 3; i++)
         {
             h.slotTransforms[i] = Ui("Field" + i, Ui("Slot" + i, slots));
-            h.selectionCanvasGroups[i] = Ui<CanvasGroup>("Selection" + i, h.slotTransforms[i]);
-            h.selectionCanvasGroups[i].alpha = 0f;
-            Ui("Info", h.selectionCanvasGroups[i].transform);
-            Ui("Upgrade", h.selectionCanvasGroups[i].transform);
+            h.selectionCanvasGroups[i] = Selection("Selection" + i, h.slotTransforms[i]);
         }
         h.centerParticlePrefab = Go("CenterParticles", templates);
         h.levelParticlePrefab = Go("LevelParticles", templates);
@@ -70,9 +64,18 @@ public static partial class Scenes
         d.cardOverlayGroup = Ui<CanvasGroup>("MaxLevelOverlay", d.transform);
         d.cardOverlayGroup.alpha = 0f;
         d.rewardText = Ui<Text>("RewardText", d.cardOverlayGroup.transform);
-        Wire(d);
         Tutorial(canvas);
         CardPopups(Popups());
+    }
+
+    // A card's or slot's hidden choice: child 0 when it needs copies, child 1 (the upgrade button) when ready.
+    static CanvasGroup Selection(string name, Transform parent)
+    {
+        CanvasGroup selection = Ui<CanvasGroup>(name, parent);
+        selection.alpha = 0f;
+        Ui("Info", selection.transform);
+        Ui("Upgrade", selection.transform);
+        return selection;
     }
 
     // The tutorial overlay; its parts stay hidden until a step shows them.
