@@ -149,6 +149,11 @@ public static partial class Scenes
             f.SetValue(handler, Popup(f.Name, t, root));
         }
         Wire(handler.specialOfferPopup.gameObject.AddComponent<IAPStoreBase>());
+        handler.cardInformationPopup.cardObject = Card("cardObject", handler.cardInformationPopup.popupContainerTransform);
+        handler.cardUpgradePopup.cardObject = Card("cardObject", handler.cardUpgradePopup.popupContainerTransform);
+        handler.cardInformationPopup.cardObject.ShowFront();
+        handler.cardUpgradePopup.cardObject.ShowFront();
+        handler.cardPurchasePopup.keySprites = new[] { "bronze", "silver", "gold" }.Select(Blank).ToArray();
         return handler;
     }
 

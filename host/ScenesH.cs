@@ -40,8 +40,8 @@ public static partial class Scenes
         Wire(h);
         h.cardArrow.gameObject.SetActive(false);
         h.fieldArrow.gameObject.SetActive(false);
-        Tutorial(canvas);
-        CardPopups(Popups());
+        Ftue(canvas);
+        Popups(canvas);
     }
 
     static void BuildGetCards()
@@ -64,8 +64,8 @@ public static partial class Scenes
         d.cardOverlayGroup = Ui<CanvasGroup>("MaxLevelOverlay", d.transform);
         d.cardOverlayGroup.alpha = 0f;
         d.rewardText = Ui<Text>("RewardText", d.cardOverlayGroup.transform);
-        Tutorial(canvas);
-        CardPopups(Popups());
+        Ftue(canvas);
+        Popups(canvas);
     }
 
     // A card's or slot's hidden choice: child 0 when it needs copies, child 1 (the upgrade button) when ready.
@@ -76,22 +76,5 @@ public static partial class Scenes
         Ui("Info", selection.transform);
         Ui("Upgrade", selection.transform);
         return selection;
-    }
-
-    // The tutorial overlay; its parts stay hidden until a step shows them.
-    static void Tutorial(Transform canvas)
-    {
-        FTUEHandler ftue = Wire(Ui<FTUEHandler>("FTUEHandler", canvas));
-        foreach (Transform part in ftue.transform)
-            part.gameObject.SetActive(false);
-    }
-
-    static void CardPopups(PopupHandler popups)
-    {
-        popups.cardInformationPopup.cardObject = Card("cardObject", popups.cardInformationPopup.popupContainerTransform);
-        popups.cardUpgradePopup.cardObject = Card("cardObject", popups.cardUpgradePopup.popupContainerTransform);
-        popups.cardInformationPopup.cardObject.ShowFront();
-        popups.cardUpgradePopup.cardObject.ShowFront();
-        popups.cardPurchasePopup.keySprites = new[] { "bronze", "silver", "gold" }.Select(Blank).ToArray();
     }
 }
