@@ -395,6 +395,7 @@ public class FinishStatsHandler : MonoBehaviour {
 		// Style bonus: one point each for the height modifier, at least two rims, at least two
 		// paint colours and at least two caliper colours. The most it can reach is 4. Each loop
 		// stops at the second match.
+		vehicleName								= PlayMakerGlobals.Instance.Variables.GetFsmString("PlayerVehicleName").Value;
 		if(ES2.Exists("defaultFile.txt?tag="+vehicleName+"OwnsHeightModifier")){
 			styleBonusInt						+= 1;
 		}
@@ -549,7 +550,7 @@ public class FinishStatsHandler : MonoBehaviour {
 		if(playerCash >= 1000000)				{ SocialHandler.UnlockAchievement("IGotCashIII");}
 
 		// The money count-up starts when the total row appears.
-		StartCoroutine(DelayedMoneyGet(0.85f+(prizeNumber-1)*0.425f, playerCashMoney, totalPrize/2, playerTime <= enemyTime));
+		StartCoroutine(DelayedMoneyGet(0.85f+(prizeNumber-1)*0.425f, playerCashMoney, totalPrize/2, playerTime <= enemyTime, keyReward));
 
 		int moneyChange							= totalPrize/2;
 		int newMoney							= playerCashMoney + moneyChange;
@@ -645,7 +646,7 @@ public class FinishStatsHandler : MonoBehaviour {
 	/// saves RP here, after the delays rather than in OnEnable, so it only happens if the object
 	/// stays active that long.
 	/// </summary>
-	IEnumerator DelayedMoneyGet(float delay, int startvalue, int change, bool won){
+	IEnumerator DelayedMoneyGet(float delay, int startvalue, int change, bool won, int keyReward){
 		yield return new WaitForSeconds(0.85f);
 
 		// The two waits add up to the full delay passed in. The sound plays at 0.85s, when the
@@ -663,7 +664,7 @@ public class FinishStatsHandler : MonoBehaviour {
 		setting.encrypt					= true;
 		setting.encryptionPassword		= "ENCRYPTION_PASSWORD";
 
-		int keyGet						= won ? (FTUEHandler.Load("ftue_state", 999) <= 4 ? 30 : 10) : 0;
+		int keyGet						= won ? keyReward : 0;
 		// Keys were already saved in OnEnable, so the reward is subtracted to get the count to
 		// animate from. A missing key tag starts from 0.
 		int startkeys					= ES2.Exists("defaultFile.txt?tag="+"bronzeKeys") ? ES2.Load<int>("defaultFile.txt?tag="+"bronzeKeys", setting) - keyGet : 0;

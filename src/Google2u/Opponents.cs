@@ -39,9 +39,9 @@ namespace Google2u
 
 		public Opponents()
 		{
-			Rows.Add(new OpponentsRow("EVA", "0", "Eva", "eva", "90", "0", "5", "5", "5", "5", "5", "vehicleNissanGTR", "grey", "red", "wheelNissanGTR", "3", "0", "none", "0", "none", "0", "none", "0"));
+			Rows.Add(new OpponentsRow("EVA", "0", "Eva", "eva", "90", "0", "5", "5", "5", "5", "5", "vehicleNissanGTR", "grey", "red", "wheelNissanGTR", "3", "0", "pistolJ22", "1", "nitrousSmall", "1", "fuelSaver", "1"));
 			Rows.Add(new OpponentsRow("MIKHAIL", "0", "Mikhail", "mikhail", "80", "0", "5", "5", "5", "5", "5", "vehicleFordShelbyGT500", "darkRed", "green", "wheelLamborghiniHuracan", "3", "0", "none", "0", "none", "0", "none", "0"));
-			Rows.Add(new OpponentsRow("TOBIAS", "0", "Tobias", "tobias", "20", "0", "0", "0", "0", "0", "0", "vehicleAudiS3", "black", "black", "wheelAudiS3", "2", "1500", "none", "0", "none", "0", "none", "0"));
+			Rows.Add(new OpponentsRow("TOBIAS", "0", "Tobias", "tobias", "20", "0", "0", "0", "0", "0", "0", "vehicleAudiS3", "black", "black", "wheelAudiS3", "2", "1500", "pistolJ22", "1", "nitrousSmall", "1", "fuelSaver", "1"));
 			for (int i = 3; i < rowNames.Count; i++)
 			{
 				int t = (i - 3) / 24 + 1, p = (i - 3) % 24 + 1, u = Math.Min(5, (p - 1) / 4);
