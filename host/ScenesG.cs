@@ -25,11 +25,11 @@ public static partial class Scenes
         GameObject sparks = Go("ImpactSparks");
         sparks.AddComponent<ParticleSystem>();
         sparks.SetActive(false);
-        GameObject prefab = CardView("OpponentCard", null).gameObject;
+        GameObject prefab = Card("OpponentCard", null).gameObject;
         prefab.SetActive(false);
 
         InGameInput input = Ui<InGameInput>("InGameInput", canvas);
-        input.cardSlots = Enumerable.Range(0, 3).Select(i => CardView("CardSlot" + i, input.transform)).ToArray();
+        input.cardSlots = Enumerable.Range(0, 3).Select(i => Card("CardSlot" + i, input.transform)).ToArray();
         CarHandler(input, sparks, prefab);
         input.finishStats = Results(canvas, input);
         Wire(input).countdownText.gameObject.SetActive(false);
@@ -78,20 +78,6 @@ public static partial class Scenes
         h.skidMarkObject.SetActive(false);
     }
 
-    // A card as CardObject lays it out: three rarity marks, a type icon per card type.
-    static CardObject CardView(string name, Transform parent)
-    {
-        CardObject c = Ui<CardObject>(name, parent);
-        c.canvasGroup = c.gameObject.AddComponent<CanvasGroup>();
-        RectTransform rarity = Ui("rarityContainerObject", c.transform);
-        for (int i = 0; i < 3; i++)
-            Ui("Rarity" + i, rarity);
-        c.rarityContainerObject = rarity.gameObject;
-        c.progressArrowObject = Ui<Image>("progressArrowObject", c.transform).gameObject;
-        c.typeSprites = new[] { Blank("weapon"), Blank("nitrous"), Blank("wildcard") };
-        return Wire(c);
-    }
-
     static FinishStatsHandler Results(Transform canvas, InGameInput input)
     {
         RectTransform panel = Ui("FinishStats", canvas);
@@ -111,8 +97,8 @@ public static partial class Scenes
         }
         f.playerCardContainer = Ui("playerCardContainer", panel);
         f.opponentCardContainer = Ui("opponentCardContainer", panel);
-        f.playerCards = Enumerable.Range(0, 3).Select(i => CardView("Card" + i, f.playerCardContainer)).ToArray();
-        f.opponentCards = Enumerable.Range(0, 3).Select(i => CardView("Card" + i, f.opponentCardContainer)).ToArray();
+        f.playerCards = Enumerable.Range(0, 3).Select(i => Card("Card" + i, f.playerCardContainer)).ToArray();
+        f.opponentCards = Enumerable.Range(0, 3).Select(i => Card("Card" + i, f.opponentCardContainer)).ToArray();
         return Wire(f);
     }
 }
