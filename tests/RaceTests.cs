@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Google2u;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -56,18 +57,18 @@ public class RaceTests : HostTest
             Frames(1);
     }
 
-    // Revs into the perfect launch window, then shifts each gear in its perfect window until the results show.
+    // Revs into the perfect launch window, then shifts each gear as it enters its perfect window, until the results show.
     static void Drive()
     {
         InGameInput input = Input;
         Drivetrain engine = Car("PlayerSpawn").Drivetrain;
         UnityCarController car = Car("PlayerSpawn");
         bool held = false;
-        for (int i = 0; i < 3600 && !input.finishStats.gameObject.activeSelf; i++)
+        for (int i = 0; i < 3600 && SceneManager.GetActiveScene().name == "levelTier1" && !input.finishStats.gameObject.activeSelf; i++)
         {
             if (Time.time < input.realRaceStartTime && held != engine.rpm < 5300f)
                 Command("call InGameInput InGameInput AccelButton " + (held = !held));
-            else if (Time.time > input.realRaceStartTime + 0.5f && !engine.changingGear && engine.rpm >= Gear(input.perfectShiftStartGear0, input.perfectShiftStartGear6, car.Gear) + 100f)
+            else if (Time.time > input.realRaceStartTime + 0.5f && !engine.changingGear && engine.rpm >= Gear(input.perfectShiftStartGear0, input.perfectShiftStartGear6, car.Gear))
                 Command("call InGameInput InGameInput UpshiftButton");
             else
                 Frames(1);
@@ -99,6 +100,31 @@ public class RaceTests : HostTest
         Assert.True(Car("PlayerSpawn").transform.localPosition.z + Input.carFrontOffset > 398.97f);
         Assert.True(Car("OpponentSpawn").transform.localPosition.z > 390f);
         Assert.True(Input.finishStats.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TutorialRaceStopsTimeForTheFirstShiftAndEndsInTheCutscene()
+    {
+        Command("global RaceOpponentName EVA");
+        Command("global RaceOpponentCar vehicleNissanGTR");
+        Command("global RaceOpponentSkill 90");
+        Command("global RaceOpponentDisplayName Eva");
+        Command("global RaceType RankingRace");
+        Command("global PlayerVehicleName vehicleFordShelbyGT500");
+        Command("scene levelTier1");
+        Frames(2);
+        Assert.NotNull(GameObject.Find("FTUEHandler/revMessage"));
+        Seconds(5f);
+        Assert.Null(GameObject.Find("InGameInput/countdownText"));
+        Command("call InGameInput InGameInput AccelButton true");
+        Assert.NotNull(GameObject.Find("FTUEHandler/engineSpeedMessage"));
+        for (int i = 0; i < 600 && Time.timeScale > 0f; i++)
+            Frames(1);
+        Assert.NotNull(GameObject.Find("FTUEHandler/shiftUpMessage"));
+        Command("call InGameInput InGameInput UpshiftButton");
+        Assert.Equal(1f, Time.timeScale);
+        Drive();
+        Assert.Equal("cutscene_FTUE_001", SceneManager.GetActiveScene().name);
     }
 
     [Theory]
