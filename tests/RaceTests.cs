@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using Google2u;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -61,8 +60,8 @@ public class RaceTests : HostTest
     static void Drive()
     {
         InGameInput input = Input;
-        Drivetrain engine = Car("PlayerSpawn").Drivetrain;
         UnityCarController car = Car("PlayerSpawn");
+        Drivetrain engine = car.Drivetrain;
         bool held = false;
         for (int i = 0; i < 3600 && SceneManager.GetActiveScene().name == "levelTier1" && !input.finishStats.gameObject.activeSelf; i++)
         {
@@ -105,6 +104,7 @@ public class RaceTests : HostTest
     [Fact]
     public void TutorialRaceStopsTimeForTheFirstShiftAndEndsInTheCutscene()
     {
+        Command("put ftue_state 1");
         Command("global RaceOpponentName EVA");
         Command("global RaceOpponentCar vehicleNissanGTR");
         Command("global RaceOpponentSkill 90");
