@@ -186,8 +186,26 @@ public static class HostApp
         return "ran " + type + (action.Finished ? " (finished)" : "");
     }
 
+    // "$NAME" binds a string or int field to the global variable NAME, so a test reads what the action stored;
+    // arrays are comma-separated, a Vector3 is "x,y,z", an owner default names its object.
     static object FsmValue(Type t, string s)
     {
+        if (t.IsArray)
+        {
+            string[] items = s.Split(',');
+            Array a = Array.CreateInstance(t.GetElementType(), items.Length);
+            for (int i = 0; i < items.Length; i++)
+                a.SetValue(FsmValue(t.GetElementType(), items[i]), i);
+            return a;
+        }
+        if (s.StartsWith("$") && t == typeof(FsmString)) return PlayMakerGlobals.Instance.Variables.GetFsmString(s.Substring(1));
+        if (s.StartsWith("$") && t == typeof(FsmInt)) return PlayMakerGlobals.Instance.Variables.GetFsmInt(s.Substring(1));
+        if (t == typeof(FsmVector3))
+        {
+            float[] v = s.Split(',').Select(x => float.Parse(x, inv)).ToArray();
+            return new FsmVector3 { Value = new Vector3(v[0], v[1], v[2]) };
+        }
+        if (t == typeof(FsmOwnerDefault)) return new FsmOwnerDefault { OwnerOption = OwnerDefaultOption.SpecifyGameObject, GameObject = new FsmGameObject { Value = Find(s) } };
         if (t == typeof(FsmString)) return new FsmString { Value = s };
         if (t == typeof(FsmInt)) return new FsmInt { Value = int.Parse(s, inv) };
         if (t == typeof(FsmFloat)) return new FsmFloat { Value = float.Parse(s, inv) };

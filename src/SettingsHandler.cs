@@ -131,14 +131,11 @@ public class SettingsHandler : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Index 0 is never toggled by the range check, so case 0 saves music without changing it.
-	/// </summary>
 	public void Toggle (int num)
 	{
 		AudioSystem.Play ("buttonTapPositive");
 
-		if (num > 0 && num < settings.Length) {
+		if (num >= 0 && num < settings.Length) {
 			settings [num] = !settings [num];
 		}
 

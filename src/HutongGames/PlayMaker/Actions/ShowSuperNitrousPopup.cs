@@ -19,7 +19,7 @@ namespace HutongGames.PlayMaker.Actions
 
         public override void OnEnter()
         {
-            string card1 = FTUEHandler.Load<string>("playerCardSlot1", null);
+            string card1 = FTUEHandler.Load<string>("playerCardSlot0", null);
             string card2 = FTUEHandler.Load<string>("playerCardSlot1", null);
             // The time factor is reset to 1 every time, before the card check, whichever branch
             // runs.
