@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -37,12 +38,15 @@ public static partial class Scenes
         proxy.fsmEventSetup.customEventName = "BACK";
         back.AddComponent<AndroidBackButtonHandler>();
 
-        Popups(canvas);
+        PopupHandler popups = Popups(canvas);
+        popups.cardPurchasePopup.keySprites = new[] { Blank("bronzeKeys"), Blank("silverKeys"), Blank("goldKeys") };
+        popups.seasonInfoHandler.playerCountTexts = Enumerable.Range(0, 5).Select(i => Ui<Text>("playerCount" + i, popups.seasonInfoHandler.popupContainerTransform)).ToArray();
         h.popupFBLogin = (PopupFBLogin)Popup("popupFBLogin", typeof(PopupFBLogin), canvas);
         h.popupFBLogout = (PopupFBLogout)Popup("popupFBLogout", typeof(PopupFBLogout), canvas);
         h.popupFBLogout.buttons = new[] { Ui<Button>("Exit", h.popupFBLogout.transform), Ui<Button>("Logout", h.popupFBLogout.transform) };
 
-        Camera main = Go("Main Camera").AddComponent<Camera>();
+        Camera main = Go("MainCamera").AddComponent<Camera>();
+        main.gameObject.AddComponent<KGFOrbitCam>();
         CameraFocus focus = main.gameObject.AddComponent<CameraFocus>();
         foreach (object[] f in new[] { new object[] { "m_camera", main }, new object[] { "m_depthOfField", main.gameObject.AddComponent<DepthOfField>() }, new object[] { "m_focusDelay", 2f } })
             typeof(CameraFocus).GetField((string)f[0], BindingFlags.NonPublic | BindingFlags.Instance).SetValue(focus, f[1]);

@@ -119,7 +119,7 @@ public class SettingsTests : HostTest
         Assert.Equal(10, GameObject.Find("EventSystem").GetComponent<UnityEngine.EventSystems.EventSystem>().pixelDragThreshold);
         Assert.Equal("Cloud save", GameObject.Find("CloudSaveLabel").GetComponent<Text>().text);
         Assert.Equal(2f, GameObject.Find("Logo").GetComponent<AspectRatioFitter>().aspectRatio);
-        Camera main = GameObject.Find("Main Camera").GetComponent<Camera>();
+        Camera main = GameObject.Find("MainCamera").GetComponent<Camera>();
         main.fieldOfView = 40f;
         Seconds(3f);
         Assert.Equal(40f, ui.fieldOfView);
