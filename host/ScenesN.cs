@@ -7,8 +7,9 @@ using UnityStandardAssets.ImageEffects;
 
 public static partial class Scenes
 {
-    // The settings screen: SettingsHandler's icons, texts and buttons (Toggle 0..5), its Facebook popups, the
-    // back button (the back key sends BACK to "SettingsFSM"), and the small helpers over its cameras.
+    // The settings screen: SettingsHandler's icons, texts and buttons (Toggle 0..5), its Facebook popups, the back
+    // button (the back key sends BACK to "SettingsFSM"), a localized label, the logo kept to its sprite's aspect, the
+    // orbit camera with its focus and the UI camera following its view, and the spinning backdrop.
     static void BuildSettingsHandler()
     {
         Common();
