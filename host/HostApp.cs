@@ -186,7 +186,7 @@ public static class HostApp
         return "ran " + type + (action.Finished ? " (finished)" : "");
     }
 
-    // "$NAME" binds a string or int field to the global variable NAME, so a test reads what the action stored;
+    // "$NAME" binds a string field to the global variable NAME, so a test reads what the action stored;
     // arrays are comma-separated, a Vector3 is "x,y,z", an owner default names its object.
     static object FsmValue(Type t, string s)
     {
@@ -199,7 +199,6 @@ public static class HostApp
             return a;
         }
         if (s.StartsWith("$") && t == typeof(FsmString)) return PlayMakerGlobals.Instance.Variables.GetFsmString(s.Substring(1));
-        if (s.StartsWith("$") && t == typeof(FsmInt)) return PlayMakerGlobals.Instance.Variables.GetFsmInt(s.Substring(1));
         if (t == typeof(FsmVector3))
         {
             float[] v = s.Split(',').Select(x => float.Parse(x, inv)).ToArray();

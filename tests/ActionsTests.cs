@@ -25,7 +25,7 @@ public class ActionsTests : HostTest, IDisposable
 
     static List<string> Events() { return GameObject.Find("FSM").GetComponent<PlayMakerFSM>().receivedEvents.ToList(); }
 
-    static int Sources(string sound) { return GameObject.Find(sound).transform.Cast<Transform>().Count(); }
+    static int Sources(string sound) { return GameObject.Find(sound).transform.childCount; }
 
     static int Now() { return (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds; }
 

@@ -22,9 +22,9 @@ public class SettingsTests : HostTest
         Frames(1);
     }
 
-    static int Playing(string sound)
+    static int Sources(string sound)
     {
-        return GameObject.Find(sound).transform.Cast<Transform>().Count(t => t.GetComponent<AudioSource>().isPlaying);
+        return GameObject.Find(sound).transform.childCount;
     }
 
     [Fact]
@@ -40,9 +40,9 @@ public class SettingsTests : HostTest
         Click("soundImage");
         Assert.False(AudioSystem.soundsEnabled);
         Assert.Equal("soundDisabled", s.soundImage.sprite.name);
-        int taps = Playing("buttonTapPositive");
+        int taps = Sources("buttonTapPositive");
         Click("notificationImage");
-        Assert.Equal(taps, Playing("buttonTapPositive"));
+        Assert.Equal(taps, Sources("buttonTapPositive"));
         Assert.Equal("settingsNotifications = False", Command("save settingsNotifications"));
 
         s = Open();
