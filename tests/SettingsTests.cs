@@ -45,10 +45,12 @@ public class SettingsTests : HostTest
         Assert.Equal(taps, Sources("buttonTapPositive"));
         Assert.Equal("settingsNotifications = False", Command("save settingsNotifications"));
 
+        AudioSystem.soundsEnabled = true;
+        HostApp.Start(new[] { "--save", saveFolder });
+        Assert.False(AudioSystem.soundsEnabled);
         s = Open();
         Assert.Equal("soundDisabled", s.soundImage.sprite.name);
         Assert.Equal("notificationDisabled", s.notificationImage.sprite.name);
-        Assert.Equal("settingsSound = False", Command("save settingsSound"));
     }
 
     [Fact]
