@@ -39,9 +39,7 @@ public static partial class Scenes
         proxy.fsmEventSetup.customEventName = "BACK";
         back.AddComponent<AndroidBackButtonHandler>();
 
-        PopupHandler popups = Popups(canvas);
-        popups.cardPurchasePopup.keySprites = new[] { Blank("bronzeKeys"), Blank("silverKeys"), Blank("goldKeys") };
-        popups.seasonInfoHandler.playerCountTexts = Enumerable.Range(0, 5).Select(i => Ui<Text>("playerCount" + i, popups.seasonInfoHandler.popupContainerTransform)).ToArray();
+        Popups(canvas);
         h.popupFBLogin = (PopupFBLogin)Popup("popupFBLogin", typeof(PopupFBLogin), canvas);
         h.popupFBLogout = (PopupFBLogout)Popup("popupFBLogout", typeof(PopupFBLogout), canvas);
         h.popupFBLogout.buttons = new[] { Ui<Button>("Exit", h.popupFBLogout.transform), Ui<Button>("Logout", h.popupFBLogout.transform) };
