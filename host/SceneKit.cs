@@ -86,7 +86,8 @@ public static partial class Scenes
         CarUpgrades upgrades = data.AddComponent<CarUpgrades>();
         CarVisuals visuals = data.AddComponent<CarVisuals>();
         Colors colors = data.AddComponent<Colors>();
-        foreach (Type t in new[] { typeof(BoosterCardStats), typeof(CardsDailyGift), typeof(DailyRaceRewards), typeof(ExperienceSettings),
+        CardsDailyGift gifts = data.AddComponent<CardsDailyGift>();
+        foreach (Type t in new[] { typeof(BoosterCardStats), typeof(DailyRaceRewards), typeof(ExperienceSettings),
             typeof(FinishTimes), typeof(GameModeSettings), typeof(InAppPurchases), typeof(LoadingTips), typeof(ResultScreenRewards),
             typeof(Strings), typeof(WeaponCardStats), typeof(WeaponUpgrades), typeof(WildcardCardStats) })
             data.AddComponent(t);
@@ -95,7 +96,7 @@ public static partial class Scenes
         SpriteTable(data, "tournamentAvatars", avatars.Concat(avatars.Select(a => a + "Large")));
         SpriteTable(data, "carTierImages", Enumerable.Range(1, 5).Select(i => "tier" + i));
         SpriteTable(data, "carGarageSprites", vehicles.rowNames);
-        SpriteTable(data, "cardImages", cards.rowNames);
+        SpriteTable(data, "cardImages", cards.rowNames.Concat(gifts.rowNames.Select(id => "daily" + gifts.GetRow(id)._Class)));
         SpriteTable(data, "carRimSprites", vehicles.rowNames.Select(v => "wheel" + v.Substring("vehicle".Length)));
         SpriteTable(data, "colorSprites", colors.rowNames);
         SpriteTable(data, "carUpgradeButtonSprite", upgrades.rowNames);

@@ -10,10 +10,6 @@ public static partial class Scenes
     {
         Common();
         RectTransform canvas = Canvas("DailyGiftCanvas");
-        CardsDailyGift gifts = Data.GetComponent<CardsDailyGift>();
-        PlayMakerHashTableProxy images = Data.GetComponents<PlayMakerHashTableProxy>().First(p => p.referenceName == "cardImages");
-        images.preFillKeyList.AddRange(gifts.rowNames.Select(id => "daily" + gifts.GetRow(id)._Class).Distinct());
-        images.preFillSpriteList.AddRange(images.preFillKeyList.Skip(images.preFillSpriteList.Count).Select(Blank));
         DailyGiftCard card = Ui<DailyGiftCard>("DailyGiftCard", canvas);
         card.gameObject.SetActive(false);
         card.canvasGroup = card.gameObject.AddComponent<CanvasGroup>();
