@@ -1,0 +1,189 @@
+using System.Linq;
+using Google2u;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Issue E: the car dealer, the Garage's upgrade and visuals panels, car stats and the car on show.
+public class CarDealerTests : HostTest
+{
+    static T Find<T>(string name) where T : Component { return GameObject.Find(name).GetComponent<T>(); }
+
+    static string[] Events(string fsm) { return Find<PlayMakerFSM>(fsm).receivedEvents.ToArray(); }
+
+    static string Centred(EndlessSlider s)
+    {
+        RectTransform c = s.slideContainerRectTransform;
+        return c.Cast<RectTransform>().Single(t => Mathf.Abs(t.anchoredPosition.x + c.anchoredPosition.x - c.sizeDelta.x / 2) < 1f).name;
+    }
+
+    static void Dealer(int ftueState, params string[] puts)
+    {
+        Command("put ftue_state " + ftueState);
+        foreach (string p in puts)
+            Command("put " + p);
+        Command("scene CarDealer");
+        Frames(3);
+    }
+
+    static string PopupTitle()
+    {
+        Popup p = PopupHandler.singleton.generalPopup;
+        return p.gameObject.activeSelf ? p.titleText.text : null;
+    }
+
+    [Fact]
+    public void CarSliderIsDraggedToAnotherCarAndSendsCarSelected()
+    {
+        Dealer(999);
+        CarDealerCarSlider cars = Find<CarDealerCarSlider>("CarSlider");
+        string first = cars.CurrentlySelectedObject;
+
+        Command("drag CarSlider -600 0");
+        Seconds(2);
+
+        Assert.NotEqual(first, cars.CurrentlySelectedObject);
+        Assert.Equal(cars.CurrentlySelectedObject, Centred(cars));
+        Assert.Equal(new[] { "CARSELECTED", "CARSELECTED" }, Events("CarDealerFSM").Where(e => e == "CARSELECTED"));
+    }
+
+    [Theory]
+    [InlineData(1, "", "vehicleAudiS3")]
+    [InlineData(3, "", "vehicleFordShelbyGT500")]
+    [InlineData(1, "vehicleBMWM3", "vehicleBMWM3")]
+    public void CarSliderStartsOnTheDailyCarOrTheFirstCarOfTheUnlockedTier(int tier, string dailyCar, string expected)
+    {
+        Dealer(999, "playerUnlockedTier " + tier, "dailyUnlockCar " + (dailyCar.Length > 0), "dailyUnlockCarID " + dailyCar);
+
+        CarDealerCarSlider cars = Find<CarDealerCarSlider>("CarSlider");
+        Assert.Equal(expected, cars.CurrentlySelectedObject);
+        Assert.Equal(expected, Centred(cars));
+        Assert.Contains("CARSELECTED", Events("CarDealerFSM"));
+    }
+
+    [Theory]
+    [InlineData(0)]
+    [InlineData(2)]
+    public void CarSliderShowsTheCarsBySheetOrderLeavingOutSeasonsNotReached(int season)
+    {
+        Frames(5);
+        FirebaseHandler.ThisSeasonInfo = season == 0 ? null : new FirebaseHandler.SeasonInfo { seasonNumber = season };
+        Dealer(999);
+
+        Vehicles db = Scenes.Data.GetComponent<Vehicles>();
+        string[] expected = db.rowNames.Select(db.GetRow).Zip(db.rowNames, (r, id) => new { r, id })
+            .Where(x => x.r._SeasonUnlock < 0 || (season > 0 && x.r._SeasonUnlock <= season)).OrderBy(x => x.r._Order).Select(x => x.id).ToArray();
+        string[] strip = Find<CarDealerCarSlider>("CarSlider").slideContainerRectTransform.Cast<Transform>().Select(t => t.name).ToArray();
+        int start = System.Array.IndexOf(strip, expected[0]);
+        Assert.Equal(0, strip.Length % expected.Length);
+        Assert.Equal(expected, Enumerable.Range(0, expected.Length).Select(i => strip[(start + i) % strip.Length]));
+    }
+
+    [Fact]
+    public void ColorSliderIsDraggedToAColourAndSendsColorSelected()
+    {
+        Dealer(999);
+        CarDealerColorSlider colors = Find<CarDealerColorSlider>("ColorSlider");
+        string first = colors.CurrentlySelectedObject;
+
+        Command("drag ColorSlider -300 0");
+        Seconds(2);
+
+        Assert.NotEqual(first, colors.CurrentlySelectedObject);
+        Assert.Contains(colors.CurrentlySelectedObject, Scenes.Data.GetComponent<Colors>().rowNames);
+        Assert.Equal(colors.CurrentlySelectedObject, Centred(colors));
+        Assert.Equal(2, Events("CarDealerFSM").Count(e => e == "COLORSELECTED"));
+    }
+
+    [Fact]
+    public void DealerIntroducesItselfBeforeTheFirstCar()
+    {
+        Dealer(3);
+        Seconds(1);
+        Assert.Equal(Localization.GetString("ftueCarDealerIntroTitle"), PopupTitle());
+    }
+
+    [Fact]
+    public void DailyFreeCarIsTheOnlyChoiceUntilItIsTaken()
+    {
+        Dealer(999, "dailyUnlockCar true", "dailyUnlockCarID vehicleBMWM3");
+        FTUEHandler ftue = Find<FTUEHandler>("FTUEHandler");
+        Assert.True(ftue.carDealerFreeButton.activeSelf && ftue.carDealerFreeArrow.activeSelf);
+        Assert.Equal(0f, ftue.carDealerPurchaseButtons.alpha);
+
+        Command("call FTUEHandler FTUEHandler CarDealerPurchasedCar");
+
+        Assert.False(ftue.carDealerFreeButton.activeSelf || ftue.carDealerFreeArrow.activeSelf || ftue.dimBackground.gameObject.activeSelf);
+        Assert.Equal(1f, ftue.carDealerPurchaseButtons.alpha);
+        Assert.Equal("dailyUnlockCar = False", Command("save dailyUnlockCar"));
+    }
+
+    [Fact]
+    public void BuyingTheFirstTierOneCarEndsTheBuyCarStep()
+    {
+        Dealer(3, "playerSelectedCarName vehicleVWGolfGTI");
+        Seconds(1);
+        Command("call generalPopup Popup Button1Press");
+
+        Command("call FTUEHandler FTUEHandler CarDealerPurchasedCar");
+        Seconds(1);
+
+        Assert.Equal("ftue_state = 4", Command("save ftue_state"));
+        Assert.Equal(Localization.GetString("ftueCarDealerCongratsTitle"), PopupTitle());
+        Command("call generalPopup Popup Button1Press");
+        Assert.True(Find<FTUEHandler>("FTUEHandler").carExitButton.gameObject.activeSelf);
+    }
+
+    [Theory]
+    [InlineData(9, 0f)]
+    [InlineData(10, 100f)]
+    public void TenOwnedCarsUnlockCarCollectorI(int owned, float progress)
+    {
+        Vehicles db = Scenes.Data.GetComponent<Vehicles>();
+        Dealer(999, db.rowNames.Take(owned).Select(id => id + "Owned true").Concat(new[] { db.rowNames[owned] + "Owned false" }).ToArray());
+
+        Command("call FTUEHandler FTUEHandler CarDealerPurchasedCar");
+
+        Assert.Equal(progress, GameCenterManager.GetAchievementProgress("CarCollectorI"));
+    }
+
+    [Theory]
+    [InlineData(3, "", "CANCELEXIT")]
+    [InlineData(999, "", "CANCELEXIT")]
+    [InlineData(999, "vehicleAudiS3", "PROCEED")]
+    public void LeavingTheDealerNeedsTheFirstCarBoughtAndSelected(int ftueState, string car, string expected)
+    {
+        Dealer(ftueState, "playerSelectedCarName " + car);
+        Seconds(1);
+        Command("call generalPopup Popup Button1Press");
+
+        Command("call FTUEHandler FTUEHandler CarDealerExit");
+        Seconds(1);
+
+        Assert.Equal(expected, Events("CarDealerFSM").Last());
+        Assert.Equal(expected == "PROCEED" ? null : Localization.GetString("ftueCarDealerExitTitle"), PopupTitle());
+    }
+
+    [Theory]
+    [InlineData("vehicleMiniCooperS", 3, "PROCEED")]
+    [InlineData("vehicleAudiTT", 999, "PROCEED")]
+    [InlineData("vehicleAudiTT", 3, null)]
+    public void ATutorialCarMustBeOfTierOne(string car, int ftueState, string expected)
+    {
+        Dealer(ftueState);
+        Seconds(1);
+        Command("call generalPopup Popup Button1Press");
+        Find<PlayMakerFSM>("CarDealerFSM").FsmVariables.GetFsmString("carToLoad").Value = car;
+        int before = Events("CarDealerFSM").Length;
+
+        Command("call FTUEHandler FTUEHandler CarDealerCheckTier");
+        Seconds(1);
+
+        Assert.Equal(expected, Events("CarDealerFSM").Skip(before).LastOrDefault());
+        if (expected != null)
+            return;
+        Assert.Contains("Tier 2 car", PopupHandler.singleton.generalPopup.contentText.text);
+        Command("call generalPopup Popup Button1Press");
+        Assert.Equal("PROCEED", Events("CarDealerFSM").Last());
+    }
+}
