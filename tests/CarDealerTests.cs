@@ -186,4 +186,66 @@ public class CarDealerTests : HostTest
         Command("call generalPopup Popup Button1Press");
         Assert.Equal("PROCEED", Events("CarDealerFSM").Last());
     }
+
+    [Fact]
+    public void CarStatsAddEachBoughtUpgradeTierToTheSheetValues()
+    {
+        Dealer(999, "vehicleAudiS3EngineTierOwned 2", "vehicleAudiS3TiresTierOwned 5");
+
+        CarInformation saved = new CarInformation("defaultFile.txt", "", Scenes.Data, "vehicleAudiS3");
+        CarInformation given = new CarInformation("vehicleAudiS3", 0, 2, 5, 0, 0);
+
+        // Audi S3 120/115/125, Engine 12/2/0 twice, Tires 0/3/12 five times
+        foreach (CarInformation c in new[] { saved, given })
+            Assert.Equal(new[] { 144, 134, 185, 463, 2, 5 }, new[] { c.power, c.gearbox, c.grip, c.totalScore, c.EngineUpgrade, c.TireUpgrade });
+    }
+
+    [Theory]
+    [InlineData("Engine", 156, 136, 185)]
+    [InlineData("Turbo", 154, 134, 187)]
+    [InlineData("Tires", 144, 134, 185)]
+    public void CarStatsPreviewOneMoreTierUpToTheFifth(string upgrade, int power, int gearbox, int grip)
+    {
+        Dealer(999, "vehicleAudiS3EngineTierOwned 2", "vehicleAudiS3TiresTierOwned 5");
+
+        CarInformation c = new CarInformation("defaultFile.txt", "", Scenes.Data, "vehicleAudiS3", upgrade);
+
+        Assert.Equal(new[] { power, gearbox, grip }, new[] { c.power, c.gearbox, c.grip });
+    }
+
+    [Fact]
+    public void CarOnShowStandsOnTheGroundAndFadesItsFlaresAwayFromTheCamera()
+    {
+        Dealer(999);
+        GameObject car = GameObject.Find("Car");
+        Transform copy = car.GetComponent<VehicleInformation>().bodyMeshRenderer.transform;
+        LensFlare[] flares = car.GetComponentsInChildren<LensFlare>();
+
+        // a wheel radius of 0.34 plus a fifth of the 0.2 suspension travel above the ground
+        Assert.Equal(0.38f, car.transform.position.y, 3);
+        Assert.Equal(0.005f, car.transform.Find("groundAlignedPlane").position.y, 3);
+        Assert.Equal("Body", copy.parent.name);
+        Assert.Equal(new[] { "vehicleLicensePlate", "Headlight", "Headlight" }, copy.Cast<Transform>().Select(t => t.name));
+        Assert.All(flares, f => Assert.Equal(1f, f.brightness));
+
+        car.transform.rotation = Quaternion.Euler(0, 90, 0);
+        Frames(1);
+
+        Assert.All(flares, f => Assert.False(f.gameObject.activeSelf || f.brightness > 0));
+    }
+
+    [Fact]
+    public void WheelCaliperStaysStillAndBlurFollowsTheSpeed()
+    {
+        Dealer(999);
+        GameObject car = GameObject.Find("Car");
+        Transform model = car.transform.Find("WheelFL/Model");
+
+        model.localRotation = Quaternion.Euler(30, 0, 0);
+        car.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 7.5f);
+        Frames(1);
+
+        Assert.True((car.transform.up - model.Find("Hub/Caliper").up).magnitude < 0.001f);
+        Assert.Equal(0.5f, model.Find("Blur").GetComponent<MeshRenderer>().material.color.a, 3);
+    }
 }
