@@ -9,35 +9,41 @@ public static partial class Scenes
         Common();
         PlayMakerFSM fsm = Fsm("CarDealerFSM");
         RectTransform canvas = Canvas("CarDealerCanvas");
-        CarDealerCarSlider cars = Strip<CarDealerCarSlider>("CarSlider", canvas, fsm, Item(256, false));
+        CarDealerCarSlider cars = Strip<CarDealerCarSlider>("CarSlider", canvas, fsm.gameObject, Item(256, false));
         Ui("Badge", cars.prefabGameObject.transform);
-        Strip<CarDealerColorSlider>("ColorSlider", canvas, fsm, Item(96, false));
-        FTUEHandler ftue = Ui<FTUEHandler>("FTUEHandler", canvas);
-        ftue.carDealerFSM = fsm;
-        ftue.dimBackground = Hidden<CanvasGroup>("dimBackground", canvas);
-        ftue.carDealerPurchaseButtons = Ui<CanvasGroup>("PurchaseButtons", canvas);
-        ftue.carDealerFreeButton = Hidden<Button>("FreeButton", canvas).gameObject;
-        ftue.carDealerFreeArrow = Hidden<Image>("FreeArrow", canvas).gameObject;
-        ftue.carExitButton = Hidden<CanvasGroup>("ExitButton", canvas);
-        ftue.ftueBlocker = Ui<CanvasGroup>("ftueBlocker", canvas);
-        ftue.ftueBlocker.blocksRaycasts = false;
+        Strip<CarDealerColorSlider>("ColorSlider", canvas, fsm.gameObject, Item(96, false));
+        Ftue(canvas).carDealerFSM = fsm;
         Popups(canvas);
         ShowCar();
     }
 
-    static T Hidden<T>(string name, Transform parent) where T : Component
+    // The upgrade and visuals panels, shown by the Garage's state machine; their strips and the plate report to it.
+    static partial void GarageOfE(Transform canvas)
     {
-        T c = Ui<T>(name, parent);
-        c.gameObject.SetActive(false);
-        return c;
+        GameObject fsm = GameObject.Find("GarageFSM");
+        RectTransform upgrades = Panel("UpgradePanel", canvas);
+        Strip<CarUpgradesSlider>("UpgradeSlider", upgrades, fsm, Item(100, true));
+        upgrades.gameObject.SetActive(false);
+        RectTransform visuals = Panel("VisualsPanel", canvas);
+        Strip<CarVisualsSlider>("VisualSlider", visuals, fsm, Item(100, true));
+        Strip<CarVisualsRimSlider>("RimSlider", visuals, fsm, Item(128, false));
+        CarVisualsHandler plate = fsm.AddComponent<CarVisualsHandler>();
+        Ui<InputField>("PlateInput", visuals).onValueChanged.AddListener(s => plate.PlateValueChange());
+        visuals.gameObject.SetActive(false);
+    }
+
+    static RectTransform Panel(string name, Transform parent)
+    {
+        RectTransform panel = Ui(name, parent);
+        panel.anchorMin = Vector2.zero;
+        panel.anchorMax = Vector2.one;
+        return panel;
     }
 
     // An endless strip over the canvas width; its item template waits inactive under it.
-    static T Strip<T>(string name, Transform parent, PlayMakerFSM target, GameObject item) where T : EndlessSlider
+    static T Strip<T>(string name, Transform parent, GameObject target, GameObject item) where T : EndlessSlider
     {
-        RectTransform slider = Ui(name, parent);
-        slider.anchorMin = Vector2.zero;
-        slider.anchorMax = Vector2.one;
+        RectTransform slider = Panel(name, parent);
         T s = slider.gameObject.AddComponent<T>();
         s.sliderRectTransform = slider;
         s.slideContainerRectTransform = Ui("Container", slider);
@@ -45,7 +51,7 @@ public static partial class Scenes
         s.slideContainerRectTransform.gameObject.AddComponent<ContentSizeFitter>().horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
         item.transform.SetParent(slider, false);
         s.prefabGameObject = item;
-        s.eventTargetObject = target.gameObject;
+        s.eventTargetObject = target;
         s.fireInitialEvent = true;
         return s;
     }

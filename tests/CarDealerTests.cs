@@ -248,4 +248,72 @@ public class CarDealerTests : HostTest
         Assert.True((car.transform.up - model.Find("Hub/Caliper").up).magnitude < 0.001f);
         Assert.Equal(0.5f, model.Find("Blur").GetComponent<MeshRenderer>().material.color.a, 3);
     }
+
+    static void GaragePanel(string panel, int ftueState = 999)
+    {
+        Command("put ftue_state " + ftueState);
+        Command("scene Garage");
+        Frames(2);
+        EngineLoop.AllObjects().Single(g => g.name == panel).SetActive(true);
+        Frames(2);
+    }
+
+    [Fact]
+    public void UpgradeSliderLabelsTheUpgradesAndSendsUpgradeSelected()
+    {
+        GaragePanel("UpgradePanel");
+        CarUpgradesSlider upgrades = Find<CarUpgradesSlider>("UpgradeSlider");
+        string first = upgrades.CurrentlySelectedObject;
+
+        Command("drag UpgradeSlider -300 0");
+        Seconds(2);
+
+        Assert.NotEqual(first, upgrades.CurrentlySelectedObject);
+        Assert.Contains(upgrades.CurrentlySelectedObject, Scenes.Data.GetComponent<CarUpgrades>().rowNames);
+        Assert.Equal(upgrades.CurrentlySelectedObject, Centred(upgrades));
+        Assert.Equal(upgrades.CurrentlySelectedObject.ToUpper(), GameObject.Find(Centred(upgrades)).GetComponent<EndlessButtonElement>().text.text);
+        Assert.Equal(2, Events("GarageFSM").Count(e => e == "UPGRADESELECTED"));
+    }
+
+    [Fact]
+    public void MechanicIntroducesUpgradesAndTheFreeUpgradeEndsTheStep()
+    {
+        GaragePanel("UpgradePanel", 6);
+        Command("call generalPopup Popup Button1Press");
+        FTUEHandler ftue = Find<FTUEHandler>("FTUEHandler");
+
+        Command("call FTUEHandler FTUEHandler UpgradesShowIntroPopup");
+        Seconds(1);
+        Assert.Equal(Localization.GetString("ftueUpgradeIntroTitle"), PopupTitle());
+        Command("call generalPopup Popup Button1Press");
+        Assert.True(ftue.freeUpgradeButton.gameObject.activeSelf);
+
+        Command("call FTUEHandler FTUEHandler UpgradesHandleFreePurchase");
+
+        Assert.Equal("ftue_state = 7", Command("save ftue_state"));
+        Assert.False(ftue.freeUpgradeButton.gameObject.activeSelf);
+        Assert.True(ftue.upgradeBackButton.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void VisualsPickAPartARimAndAPlate()
+    {
+        GaragePanel("VisualsPanel");
+        CarVisuals db = Scenes.Data.GetComponent<CarVisuals>();
+        CarVisualsSlider parts = Find<CarVisualsSlider>("VisualSlider");
+        CarVisualsRimSlider rims = Find<CarVisualsRimSlider>("RimSlider");
+        string part = parts.CurrentlySelectedObject, rim = rims.CurrentlySelectedObject;
+
+        Command("drag VisualSlider -300 0");
+        Command("drag RimSlider -300 0");
+        Seconds(2);
+        GameObject.Find("PlateInput").GetComponent<InputField>().text = "AB-123";
+
+        Assert.NotEqual(part, parts.CurrentlySelectedObject);
+        Assert.Equal(db.GetRow(parts.CurrentlySelectedObject)._Title.ToUpper(), parts.slideContainerRectTransform.Find(Centred(parts)).GetComponent<EndlessButtonElement>().text.text);
+        Assert.NotEqual(rim, rims.CurrentlySelectedObject);
+        Assert.StartsWith("wheel", rims.CurrentlySelectedObject);
+        string[] events = Events("GarageFSM");
+        Assert.Equal(new[] { 2, 2, 1 }, new[] { "VISUALSELECTED", "RIMSELECTED", "PLATECHANGED" }.Select(e => events.Count(x => x == e)));
+    }
 }
