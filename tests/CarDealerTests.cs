@@ -253,7 +253,7 @@ public class CarDealerTests : HostTest
     {
         Command("put ftue_state " + ftueState);
         Command("scene Garage");
-        Frames(2);
+        Seconds(1);
         EngineLoop.AllObjects().Single(g => g.name == panel).SetActive(true);
         Frames(2);
     }
