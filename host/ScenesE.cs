@@ -9,30 +9,30 @@ public static partial class Scenes
         Common();
         PlayMakerFSM fsm = Fsm("CarDealerFSM");
         RectTransform canvas = Canvas("CarDealerCanvas");
-        CarDealerCarSlider cars = Strip<CarDealerCarSlider>("CarSlider", canvas, fsm.gameObject, Item(256, false));
+        CarDealerCarSlider cars = EndlessStrip<CarDealerCarSlider>("CarSlider", canvas, fsm.gameObject, StripItem(256, false));
         Ui("Badge", cars.prefabGameObject.transform);
-        Strip<CarDealerColorSlider>("ColorSlider", canvas, fsm.gameObject, Item(96, false));
+        EndlessStrip<CarDealerColorSlider>("ColorSlider", canvas, fsm.gameObject, StripItem(96, false));
         Ftue(canvas).carDealerFSM = fsm;
         Popups(canvas);
-        ShowCar();
+        CarOnShow();
     }
 
     // The upgrade and visuals panels, shown by the Garage's state machine; their strips and the plate report to it.
     static partial void GarageOfE(Transform canvas)
     {
         GameObject fsm = GameObject.Find("GarageFSM");
-        RectTransform upgrades = Panel("UpgradePanel", canvas);
-        Strip<CarUpgradesSlider>("UpgradeSlider", upgrades, fsm, Item(100, true));
+        RectTransform upgrades = FullPanel("UpgradePanel", canvas);
+        EndlessStrip<CarUpgradesSlider>("UpgradeSlider", upgrades, fsm, StripItem(100, true));
         upgrades.gameObject.SetActive(false);
-        RectTransform visuals = Panel("VisualsPanel", canvas);
-        Strip<CarVisualsSlider>("VisualSlider", visuals, fsm, Item(100, true));
-        Strip<CarVisualsRimSlider>("RimSlider", visuals, fsm, Item(128, false));
+        RectTransform visuals = FullPanel("VisualsPanel", canvas);
+        EndlessStrip<CarVisualsSlider>("VisualSlider", visuals, fsm, StripItem(100, true));
+        EndlessStrip<CarVisualsRimSlider>("RimSlider", visuals, fsm, StripItem(128, false));
         CarVisualsHandler plate = fsm.AddComponent<CarVisualsHandler>();
         Ui<InputField>("PlateInput", visuals).onValueChanged.AddListener(s => plate.PlateValueChange());
         visuals.gameObject.SetActive(false);
     }
 
-    static RectTransform Panel(string name, Transform parent)
+    static RectTransform FullPanel(string name, Transform parent)
     {
         RectTransform panel = Ui(name, parent);
         panel.anchorMin = Vector2.zero;
@@ -41,9 +41,9 @@ public static partial class Scenes
     }
 
     // An endless strip over the canvas width; its item template waits inactive under it.
-    static T Strip<T>(string name, Transform parent, GameObject target, GameObject item) where T : EndlessSlider
+    static T EndlessStrip<T>(string name, Transform parent, GameObject target, GameObject item) where T : EndlessSlider
     {
-        RectTransform slider = Panel(name, parent);
+        RectTransform slider = FullPanel(name, parent);
         T s = slider.gameObject.AddComponent<T>();
         s.sliderRectTransform = slider;
         s.slideContainerRectTransform = Ui("Container", slider);
@@ -56,15 +56,14 @@ public static partial class Scenes
         return s;
     }
 
-    static GameObject Item(int width, bool button)
+    static GameObject StripItem(int width, bool button)
     {
         RectTransform item = Ui("Item", null);
         item.gameObject.SetActive(false);
         item.gameObject.AddComponent<LayoutElement>().preferredWidth = width;
-        Sprite art = Sprite.Create(new Texture2D(width, width), new Rect(0, 0, width, width), new Vector2(0.5f, 0.5f));
         if (!button)
         {
-            item.gameObject.AddComponent<Image>().sprite = art;
+            item.gameObject.AddComponent<Image>().sprite = Sprite.Create(new Texture2D(width, width), new Rect(0, 0, width, width), new Vector2(0.5f, 0.5f));
             return item.gameObject;
         }
         EndlessButtonElement e = item.gameObject.AddComponent<EndlessButtonElement>();
@@ -75,7 +74,7 @@ public static partial class Scenes
 
     // The car on its stand: body (with collider, off the ground layer), plate, headlight flares, a shadow projector,
     // the ground-aligned plane, four wheels each with a spinning model carrying a caliper and a blur disc.
-    static VehicleInformation ShowCar()
+    static void CarOnShow()
     {
         BoxCollider ground = Go("Ground").AddComponent<BoxCollider>();
         ground.center = new Vector3(0, -0.5f, 0);
@@ -88,7 +87,7 @@ public static partial class Scenes
         car.transform.position = new Vector3(0, 1, 0);
         car.AddComponent<Rigidbody>();
         Axles axles = car.AddComponent<Axles>();
-        MeshRenderer body = Renderer("Body", car.transform);
+        MeshRenderer body = Painted("Body", car.transform);
         body.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(new Vector3(0, 0.6f, 0), new Vector3(1.8f, 0.8f, 4.2f)) };
         body.gameObject.AddComponent<MeshCollider>();
         body.gameObject.layer = 8;
@@ -97,26 +96,24 @@ public static partial class Scenes
             Go("Headlight", car.transform).AddComponent<LensFlare>().transform.localPosition = new Vector3(0.7f * i, 0.6f, 2.1f);
         Go("Shadow", car.transform).AddComponent<Projector>();
         Go("groundAlignedPlane", car.transform);
-        axles.frontAxle.leftWheel = Wheel("WheelFL", car.transform, -0.8f, 1.3f);
-        axles.frontAxle.rightWheel = Wheel("WheelFR", car.transform, 0.8f, 1.3f);
-        axles.rearAxle.leftWheel = Wheel("WheelRL", car.transform, -0.8f, -1.3f);
-        axles.rearAxle.rightWheel = Wheel("WheelRR", car.transform, 0.8f, -1.3f);
-        VehicleInformation info = car.AddComponent<VehicleInformation>();
-        info.bodyMeshRenderer = body;
-        return info;
+        axles.frontAxle.leftWheel = ShowWheel("WheelFL", car.transform, -0.8f, 1.3f);
+        axles.frontAxle.rightWheel = ShowWheel("WheelFR", car.transform, 0.8f, 1.3f);
+        axles.rearAxle.leftWheel = ShowWheel("WheelRL", car.transform, -0.8f, -1.3f);
+        axles.rearAxle.rightWheel = ShowWheel("WheelRR", car.transform, 0.8f, -1.3f);
+        car.AddComponent<VehicleInformation>().bodyMeshRenderer = body;
     }
 
-    static global::Wheel Wheel(string name, Transform car, float x, float z)
+    static global::Wheel ShowWheel(string name, Transform car, float x, float z)
     {
         global::Wheel w = Go(name, car).AddComponent<global::Wheel>();
         w.transform.localPosition = new Vector3(x, 0, z);
         Transform model = Go("Model", w.transform).transform;
         Go("Caliper", Go("Hub", model).transform).AddComponent<CaliperBehavior>();
-        Renderer("Blur", model).gameObject.AddComponent<WheelBlur>();
+        Painted("Blur", model).gameObject.AddComponent<WheelBlur>();
         return w;
     }
 
-    static MeshRenderer Renderer(string name, Transform parent)
+    static MeshRenderer Painted(string name, Transform parent)
     {
         MeshRenderer r = Go(name, parent).AddComponent<MeshRenderer>();
         r.sharedMaterial = new Material(Shader.Find("Standard"));
