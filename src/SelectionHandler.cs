@@ -59,7 +59,7 @@ public class SelectionHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, 
   private int[] selectedBetPerTier = new int[5];
   private int[] selectedPaycheckPerTier = new int[5];
 
-  private bool disableZoom = true;
+  private bool disableZoom = false;
 
   private const int IDPAYCHECK = 0;
   private const int IDRANKINGRACE = 1;

@@ -117,7 +117,7 @@ namespace HutongGames.PlayMaker.Actions
                 for (int i = 0; i < opponentsData.rowNames.Count; i++)
                 {
                     OpponentsRow opponent = opponentsData.GetRow(opponentsData.rowNames[i]);
-                    if (opponent._Tier == tier.Value && opponent._Position <= 22)
+                    if (opponent._Tier == tier.Value)
                     {
                         possibleOpponentNames.Add(opponentsData.rowNames[i]);
                     }
@@ -128,8 +128,6 @@ namespace HutongGames.PlayMaker.Actions
                 }
                 else
                 {
-                    // If no row of the tier has position 22 or lower, the first row of the table
-                    // is used, whatever its tier.
                     selectedName.Value = opponentsData.rowNames[0];
                 }
             }
