@@ -30,13 +30,13 @@ public static partial class Scenes
         string[] tierPins = { "S", "RR", "GR", "Boss" };
         for (int i = 1; i <= 5; i++)
             for (int j = 0; j < 4; j++)
-                Go("Tier" + i + tierPins[j], pins).transform.localPosition = new Vector3(-2.4f + 1.6f * j, 0, 3.2f - 1.5f * i + 0.1f * j);
-        Go("MultiplayerSeasonInfo", pins).transform.localPosition = new Vector3(3.2f, 0, 3.2f);
-        Go("MultiplayerLeaderboards", pins).transform.localPosition = new Vector3(3.2f, 0, 2.4f);
+                Go("Tier" + i + tierPins[j], pins).transform.localPosition = new Vector3(-2.4f + 1.6f * j, 0, 3.4f - 1.2f * i + 0.1f * j);
+        Go("MultiplayerSeasonInfo", pins).transform.localPosition = new Vector3(3, 0, 2.4f);
+        Go("MultiplayerLeaderboards", pins).transform.localPosition = new Vector3(3, 0, 1.6f);
         for (int i = 1; i <= 5; i++)
-            Go("MultiplayerRaceTier" + i, pins).transform.localPosition = new Vector3(3.2f, 0, 2.2f - 1.2f * i);
+            Go("MultiplayerRaceTier" + i, pins).transform.localPosition = new Vector3(3, 0, 1.7f - 0.9f * i);
         Transform dailyAnchor = Go("DailyRace", pins).transform;
-        dailyAnchor.localPosition = new Vector3(0, 0, -4f);
+        dailyAnchor.localPosition = new Vector3(0, 0, -3.6f);
 
         Camera screenshot = Go("ScreenshotCamera_2").AddComponent<Camera>();
         screenshot.targetTexture = new RenderTexture(256, 256, 24);

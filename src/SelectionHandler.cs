@@ -563,7 +563,7 @@ public class SelectionHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, 
       
         // The branches below select which pins and which tutorial target each ftue_state shows: up
         // to 4 shows paycheck only, 5..8 ranking, 10 multiplayer tier 1, 11..16 two types with no
-        // target, 17 gambling, 19 daily. Any state not matched keeps the saved tier count and
+        // target, 17 gambling, 19 tournament. Any state not matched keeps the saved tier count and
         // shows all types.
         if (FTUEHandler.Load<int>("ftue_state", 1) <= 4)
         {
@@ -654,7 +654,7 @@ public class SelectionHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, 
 
           unlockedTiers = 1;
           limitedDisplay = 4;
-          ftueMoveToNum = IDDAILY;
+          ftueMoveToNum = IDTOURNEY;
 
           FTUEHandler.singleton.dimBackground.gameObject.SetActive(true);
           FTUEHandler.singleton.dimBackground.alpha = 1.0f;

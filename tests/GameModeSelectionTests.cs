@@ -48,12 +48,15 @@ public class GameModeSelectionTests : HostTest
     [Fact]
     public void TheMapShowsAPinPerUnlockedTierWithItsPrizeOnItsAnchor()
     {
-        Open("playerUnlockedTier 2", "playerTier2CurrentRank 30");
+        int now = (int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+        Open("playerUnlockedTier 2", "playerTier2CurrentRank 30", "gamblingTier1RaceCooldown " + (now + 90));
 
         Assert.Equal(2 * 4 + 1 + 7, Pins.childCount);
         Assert.Null(GameObject.Find("PaycheckPin3"));
         Assert.Equal("1,500", Text("PaycheckPin2/prizeText"));
         Assert.Equal("2,000", Text("GamblingPin1/prizeText"));
+        Assert.Equal("2 MIN", Text("GamblingPin1/cooldownText"));
+        Assert.Null(GameObject.Find("GamblingPin1/availableContainer"));
         Assert.Equal("24 / 24", Text("RankingPin2/progressText"));
         Assert.Equal("30,000", Text("TournamentPin2/prizeText"));
         Assert.Equal("5,250", Text("MultiplayerPin3/entryFeeText"));
@@ -243,11 +246,12 @@ public class GameModeSelectionTests : HostTest
     }
 
     [Theory]
-    [InlineData(3, "PaycheckPin1")]
-    [InlineData(6, "RankingPin1")]
-    [InlineData(10, "MultiplayerPin1")]
-    [InlineData(17, "GamblingPin1")]
-    public void ATutorialStepPointsAtItsPin(int state, string pin)
+    [InlineData(3, "PaycheckPin1", 3)]
+    [InlineData(6, "RankingPin1", 6)]
+    [InlineData(10, "MultiplayerPin1", 10)]
+    [InlineData(17, "GamblingPin1", 18)]
+    [InlineData(19, "TournamentPin1", 20)]
+    public void ATutorialStepPointsAtItsPin(int state, string pin, int next)
     {
         Frames(30);
         Command("put ftue_state " + state);
@@ -257,6 +261,10 @@ public class GameModeSelectionTests : HostTest
         Assert.Equal(4 + 1 + 7, GameObject.Find("FTUEHandler").transform.GetComponentsInChildren<SelectionPinObject>().Length + Pins.childCount);
         Assert.Equal("FTUEHandler", GameObject.Find(pin).transform.parent.name);
         Assert.NotNull(GameObject.Find(pin + "/ftueArrow"));
+        Assert.Equal(GameObject.Find(pin).GetComponent<SelectionPinObject>().attachedMapPinTransform.position.x, GameObject.Find("CameraContainer").transform.position.x, 3);
+
+        Call("Select", pin);
+        Assert.Equal("ftue_state = " + next, Command("save ftue_state"));
     }
 
     [Fact]
