@@ -36,6 +36,8 @@ public static class HostApp
         UnityEngine.Random.InitState(int.Parse(Stubs.HostSettings.Get("seed", "1")));
         EngineLoop.sceneBuilder = Scenes.Build;
         GameSparks.Core.GS.HostReset();
+        Firebase.Database.FirebaseDatabase.HostReset();
+        GameSparksManager.IsAuthenticated = false;
         EngineLoop.LoadSceneNow(FirstScene);
         GameSparks.Core.GS.HostStart();
         EngineLoop.Step();

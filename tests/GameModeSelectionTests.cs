@@ -14,14 +14,6 @@ public class GameModeSelectionTests : HostTest
 {
     // The host starts again for each test in this one process: the server state the last start left in these
     // statics is dropped, and the boot scene's sign-in and season look-up run again, as in a new process.
-    public GameModeSelectionTests()
-    {
-        FirebaseDatabase.HostReset();
-        typeof(FirebaseHandler).GetMethod("Start", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GameObject.Find("FirebaseHandler").GetComponent<FirebaseHandler>(), null);
-        GameSparksManager.IsAuthenticated = false;
-        GameSparksManager.Authenticate(delegate { });
-    }
-
     static PlayMakerFSM Fsm { get { return GameObject.Find("GameModeSelectionFSM").GetComponent<PlayMakerFSM>(); } }
 
     static int FsmInt(string name) { return Fsm.FsmVariables.FindFsmInt(name).Value; }
