@@ -12,8 +12,6 @@ using Xunit;
 
 public class GameModeSelectionTests : HostTest
 {
-    // The host starts again for each test in this one process: the server state the last start left in these
-    // statics is dropped, and the boot scene's sign-in and season look-up run again, as in a new process.
     static PlayMakerFSM Fsm { get { return GameObject.Find("GameModeSelectionFSM").GetComponent<PlayMakerFSM>(); } }
 
     static int FsmInt(string name) { return Fsm.FsmVariables.FindFsmInt(name).Value; }
