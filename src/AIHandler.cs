@@ -436,7 +436,7 @@ public class AIHandler : BaseCarHandler {
 			}
 			Vector4 elemyd = elem.Value.Value;
 			elemyd = new Vector3(elemyd.x, elemyd.y, elemyd.z) + update;
-			elemyd.z = elem.Value.Value.z + posdif.x;
+			elemyd.w = elem.Value.Value.w + posdif.x;
 			elem.Value = new KeyValuePair<float, Vector4>(elem.Value.Key, elemyd);
 		}
 	}

@@ -104,7 +104,7 @@ public class GameSparksManager : MonoBehaviour {
         if (PopupHandler.singleton.challengePopup != null) {
             if (PopupHandler.singleton.challengePopup.gameObject.activeSelf) {
                 // don't accept challenge
-                DeclineChallenge(message.RequestId, false);
+                DeclineChallenge(message.Challenge.ChallengeId, false);
                 return;
             }
 			if (message.Message == null) {

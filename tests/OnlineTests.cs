@@ -1,0 +1,237 @@
+using System;
+using System.Reflection;
+using Firebase.Database;
+using GameSparks.Api.Messages;
+using GameSparks.Api.Requests;
+using GameSparks.Core;
+using HutongGames.PlayMaker;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Issue M: the online jobs against the stand-in server, Facebook, Firebase, Game Center and iCloud.
+public class OnlineTests : HostTest
+{
+    public OnlineTests() : base(Fresh()) { }
+
+    // A new app: the online classes' statics and the stand-ins' listeners as a fresh process has them.
+    static string[] Fresh()
+    {
+        foreach (Type t in new[] { typeof(GameSparksManager), typeof(SocialHandler), typeof(FirebaseHandler) })
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                if (!f.IsLiteral && !f.IsInitOnly)
+                    f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            t.TypeInitializer?.Invoke(null, null);
+        }
+        ScriptMessage.Listener = null;
+        ChallengeIssuedMessage.Listener = null;
+        ChallengeWithdrawnMessage.Listener = null;
+        ChallengeDeclinedMessage.Listener = null;
+        UploadCompleteMessage.Listener = null;
+        FirebaseDatabase.HostReset();
+        return new string[0];
+    }
+
+    static T Load<T>(string tag, T def) { return FTUEHandler.Load<T>(tag, def); }
+
+    static string Text(string path) { return GameObject.Find(path).GetComponent<Text>().text; }
+
+    static GSData Ask(LogEventRequest request)
+    {
+        GSData data = null;
+        request.Send(r => data = r.BaseData);
+        Frames(2);
+        return data;
+    }
+
+    static void FacebookLogin()
+    {
+        GameSparksManager.FacebookConnect((ok, cloud, ticks, newId) => { });
+        Seconds(2);
+    }
+
+    [Fact]
+    public void DeviceLogsInRenamesAndUploadsTheAvatar()
+    {
+        Frames(5);
+        Assert.Equal(24, Load("playerGSID", "").Length);
+        Assert.Equal("US", Load("playerCountry", ""));
+        Command("put playerName Ace");
+        GameSparksManager.UpdateName();
+        string name = null;
+        new AccountDetailsRequest().Send(r => name = r.BaseData.GetString("displayName"));
+        Frames(3);
+        Assert.Equal("Ace", name);
+
+        FacebookLogin();
+        string upload = Load("FBAvatarUploadID", "");
+        Assert.NotEmpty(upload);
+        GSData player = Ask(new LogEventRequest().SetEventKey("PLAYER_GET").SetEventAttribute("SEASON", 1).SetEventAttribute("PLAYERID", Load("playerGSID", "")));
+        Assert.Equal(upload, player.GetGSData("scriptData").GetString("imageURL"));
+        Texture2D avatar = null;
+        GameSparksManager.GetImageFromID(upload, t => avatar = t);
+        Frames(4);
+        Assert.NotNull(avatar);
+        Assert.NotSame(Texture2D.whiteTexture, avatar);
+    }
+
+    [Fact]
+    public void CloudSaveKeepsEachTagsTypeBothWays()
+    {
+        Frames(5);
+        Command("put playerCashMoney 1500");
+        Command("put playerCondition 40");
+        Command("put playerLevelTime 2.5");
+        Command("put ftue_finished true");
+        Command("put playerName Ace");
+        FTUEHandler.Save<long>("lastRegenTimestamp", 12345678901L);
+        GameSparksManager.OverwriteCloudSave();
+        Frames(2);
+        string cloud = Ask(new LogEventRequest().SetEventKey("LOAD_CLOUD")).GetGSData("scriptData").GetGSData("cloudData").GetString("save");
+        foreach (string tag in new[] { "playerCashMoney;int;1500", "playerCondition;int;100", "playerLevelTime;float;2.5", "ftue_finished;bool;True",
+            "playerName;string;Ace", "lastRegenTimestamp;long;12345678901" })
+            Assert.Contains(tag, cloud.Split(','));
+        Assert.DoesNotContain("mulitplayerCurrentSeason", cloud);
+
+        Command("put playerCashMoney 9");
+        bool? loaded = null;
+        GameSparksManager.LoadCloudSave(ok => loaded = ok);
+        Frames(3);
+        Assert.True(loaded);
+        Assert.Equal(1500, Load("playerCashMoney", 0));
+        Assert.Equal(100, Load("playerCondition", 0));
+        Assert.Equal(2.5f, Load("playerLevelTime", 0f));
+        Assert.True(Load("ftue_finished", false));
+        Assert.Equal(12345678901L, Load("lastRegenTimestamp", 0L));
+        Assert.False(ES2.Exists("defaultFile.txt?tag=mulitplayerCurrentSeason"));
+    }
+
+    [Fact]
+    public void GameCenterSignsInAndICloudProgressLoads()
+    {
+        Frames(5);
+        Assert.Equal("Player", SocialHandler.playerName);
+        Assert.True(ES2.Exists("playerPhoto.png"));
+        Assert.True(SocialHandler.syncCloud);
+
+        Command("action ReportScore achievedTime=14.5");
+        Command("action ReportAchievementProgress achievementID=VeteranI progress=30");
+        Command("action ReportAchievementProgress achievementID=VeteranI progress=30");
+        Assert.Equal(100f, GameCenterManager.GetAchievementProgress("DragKingII"));
+        Assert.Equal(0f, GameCenterManager.GetAchievementProgress("DragKingIII"));
+        Assert.Equal(60f, GameCenterManager.GetAchievementProgress("VeteranI"));
+        Assert.Equal("ran ShowLeaderboards (finished)", Command("action ShowLeaderboards"));
+        Assert.Equal("ran ShowAchievements (finished)", Command("action ShowAchievements"));
+
+        SA.Common.Pattern.Singleton<iCloudManager>.Instance.setString("PlayerSave", "playerCashMoney;int;500,playerName;string;Ace,ftue_finished;bool;True,x");
+        SocialHandler.LoadProgress();
+        Assert.False(SocialHandler.CloudProgressFound);
+        Frames(2);
+        Assert.True(SocialHandler.CloudProgressFound);
+        SocialHandler.LoadAllCloudValues(delegate { });
+        Assert.Equal(500, Load("playerCashMoney", 0));
+        Assert.Equal("Ace", Load("playerName", ""));
+        Assert.True(Load("syncCloud", false));
+        Assert.False(ES2.Exists("defaultFile.txt?tag=playerGSID"));
+    }
+
+    static string challengeAnswer;
+
+    static void Challenge(int tier)
+    {
+        GameSparksManager.FindMatch(tier, (ok, info) => { }, () => { }, true, Load("playerGSID", ""), (wrongTier, theirTier, image) => challengeAnswer = wrongTier + "," + theirTier + "," + image);
+        Frames(4);
+    }
+
+    [Fact]
+    public void FacebookLoginPaysOnceSavesToTheCloudAndLogsOut()
+    {
+        Frames(5);
+        Transform canvas = GameObject.Find("SplashCanvas").transform;
+        PopupFBLogin login = (PopupFBLogin)Scenes.Popup("popupFBLogin", typeof(PopupFBLogin), canvas);
+        string answer = null;
+        login.Display((ok, cloud, newId) => answer = ok + "," + cloud);
+        Command("call popupFBLogin PopupFBLogin Login");
+        Seconds(2);
+        Assert.Equal("True,False", answer);
+        Assert.True(GameSparksManager.SocialUser);
+        Assert.Equal(20, Load("playerGoldMoney", 0));
+        Assert.True(ES2.Exists("FBProfilePic.png"));
+        Assert.True(Load("cloudSaveLastTimestamp", 0L) > 0);
+
+        Command("put playerGoldMoney 5");
+        Seconds(61);
+        Command("put playerGoldMoney 7");
+        PopupFBCloudFound found = PopupHandler.singleton.popupFBCloudFound;
+        found.buttons = new Button[0];
+        found.Display(false, kept => { });
+        Command("call popupFBCloudFound PopupFBCloudFound LoadProgress");
+        Seconds(1);
+        Assert.Equal("Garage", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal(5, Load("playerGoldMoney", 0));
+
+        login = (PopupFBLogin)Scenes.Popup("popupFBLogin", typeof(PopupFBLogin), null);
+        PopupFBLogout logout = (PopupFBLogout)Scenes.Popup("popupFBLogout", typeof(PopupFBLogout), null);
+        logout.buttons = new Button[0];
+        logout.Display(loggedOut => answer = loggedOut.ToString());
+        Command("call popupFBLogout PopupFBLogout Logout");
+        Frames(3);
+        Assert.Equal("True", answer);
+        Assert.False(GameSparksManager.SocialUser);
+        Assert.False(ES2.Exists("FBProfilePic.png"));
+        login.Display((ok, cloud, newId) => answer = ok + "," + cloud);
+        login.Login();
+        Seconds(2);
+        Assert.Equal("True,True", answer);
+        Assert.Equal(5, Load("playerGoldMoney", 0));
+    }
+
+    [Fact]
+    public void FriendChallengeCarriesThePlayerAndIsAnswered()
+    {
+        Command("put playerSelectedCarName vehicleAudiS3");
+        Frames(5);
+        Challenge(1);
+        Assert.True(PopupHandler.singleton.challengePopup.gameObject.activeSelf);
+        Assert.Equal("PLAYER", Text("challengerNameText"));
+        Assert.Equal("UNITED STATES", Text("countryText"));
+        Assert.Equal("TIER1", Text("tierText"));
+        Command("call challengePopup PopupChallenge Button2Press");
+        Frames(3);
+        Assert.Equal("False,0,", challengeAnswer);
+
+        Challenge(1);
+        Command("call challengePopup PopupChallenge Button1Press");
+        Assert.Equal(1, Load("multiplayerChallengeFindMatchTier", 0));
+        Assert.Equal(Load("playerGSID", ""), Load("multiplayerChallengeFindMatchID", ""));
+        Assert.Equal("GameModeSelection", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void ChallengeIsDeclinedWhenTiersDifferOrAPopupIsOpenAndClosedWhenWithdrawn()
+    {
+        Command("put playerSelectedCarName vehicleAudiTT");
+        Command("put FBAvatarUploadID img7");
+        Frames(5);
+        Challenge(1);
+        Assert.True(PopupHandler.singleton.tierMismatchPopup.gameObject.activeSelf);
+        Assert.Equal("TIER2", Text("myTierText"));
+        Assert.Equal("TIER1", Text("theirTierText"));
+        Frames(2);
+        Assert.Equal("True,2,img7", challengeAnswer);
+
+        Challenge(2);
+        Assert.True(PopupHandler.singleton.challengePopup.gameObject.activeSelf);
+        GameSparksManager.WithdrawChallenge();
+        Seconds(1);
+        Assert.False(PopupHandler.singleton.challengePopup.gameObject.activeSelf);
+
+        Challenge(2);
+        challengeAnswer = null;
+        Challenge(2);
+        Frames(2);
+        Assert.Equal("False,0,", challengeAnswer);
+        Assert.True(PopupHandler.singleton.challengePopup.gameObject.activeSelf);
+    }
+}
