@@ -144,11 +144,18 @@ public class OnlineTests : HostTest
         Frames(4);
     }
 
+    static void Garage()
+    {
+        Command("put ftue_state 999");
+        Frames(5);
+        Command("scene Garage");
+    }
+
     [Fact]
     public void FacebookLoginPaysOnceSavesToTheCloudAndLogsOut()
     {
-        Frames(5);
-        Transform canvas = GameObject.Find("SplashCanvas").transform;
+        Garage();
+        Transform canvas = GameObject.Find("GarageCanvas").transform;
         PopupFBLogin login = (PopupFBLogin)Scenes.Popup("popupFBLogin", typeof(PopupFBLogin), canvas);
         string answer = null;
         login.Display((ok, cloud, newId) => answer = ok + "," + cloud);
@@ -157,7 +164,8 @@ public class OnlineTests : HostTest
         Assert.Equal("True,False", answer);
         Assert.True(GameSparksManager.SocialUser);
         Assert.Equal(20, Load("playerGoldMoney", 0));
-        Assert.True(ES2.Exists("FBProfilePic.png"));
+        Assert.Equal("20", Text("GarageCanvas/TopBar/Money/CashText"));
+        Assert.True(GameObject.Find("TopBar/customImageObject") != null);
         Assert.True(Load("cloudSaveLastTimestamp", 0L) > 0);
 
         Command("put playerGoldMoney 5");
@@ -168,11 +176,10 @@ public class OnlineTests : HostTest
         found.Display(false, kept => { });
         Command("call popupFBCloudFound PopupFBCloudFound LoadProgress");
         Seconds(1);
-        Assert.Equal("Garage", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.Equal(5, Load("playerGoldMoney", 0));
+        Assert.Equal("Garage", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 
-        login = (PopupFBLogin)Scenes.Popup("popupFBLogin", typeof(PopupFBLogin), null);
-        PopupFBLogout logout = (PopupFBLogout)Scenes.Popup("popupFBLogout", typeof(PopupFBLogout), null);
+        PopupFBLogout logout = (PopupFBLogout)Scenes.Popup("popupFBLogout", typeof(PopupFBLogout), GameObject.Find("GarageCanvas").transform);
         logout.buttons = new Button[0];
         logout.Display(loggedOut => answer = loggedOut.ToString());
         Command("call popupFBLogout PopupFBLogout Logout");
@@ -180,11 +187,78 @@ public class OnlineTests : HostTest
         Assert.Equal("True", answer);
         Assert.False(GameSparksManager.SocialUser);
         Assert.False(ES2.Exists("FBProfilePic.png"));
-        login.Display((ok, cloud, newId) => answer = ok + "," + cloud);
-        login.Login();
+        Assert.True(GameObject.Find("TopBar/defaultImageObject") != null);
+        GameSparksManager.FacebookConnect((ok, cloud, ticks, newId) => answer = ok + "," + cloud);
         Seconds(2);
         Assert.Equal("True,True", answer);
         Assert.Equal(5, Load("playerGoldMoney", 0));
+    }
+
+    [Fact]
+    public void ChatSendsShowsMessagesAndExpands()
+    {
+        Garage();
+        Command("put playerName Ace");
+        Frames(2);
+        InputField input = GameObject.Find("ChatPanel/inputField").GetComponent<InputField>();
+        input.text = "hello all\n";
+        Assert.Equal("", input.text);
+        input.text = "   ";
+        Command("call ChatPanel ChatHandler SendMessage");
+        Frames(3);
+        ChatMessageObject[] lines = GameObject.Find("Messages/Content").GetComponentsInChildren<ChatMessageObject>();
+        Assert.Single(lines);
+        Assert.Equal("hello all", lines[0].content.text);
+        Assert.Equal("Ace:", lines[0].username.text);
+        Assert.Equal("[" + DateTime.Now.ToString("HH:mm") + "]", lines[0].time.text);
+
+        Command("call ChatPanel ChatHandler BackgroundClick");
+        Seconds(1);
+        RectTransform panel = (RectTransform)GameObject.Find("ChatPanel").transform;
+        Assert.True(panel.offsetMax.y > 231);
+        Assert.Equal(180f, GameObject.Find("ChatPanel/arrowTransform").transform.localEulerAngles.z, 1);
+        Command("call ChatPanel ChatHandler BackgroundClick");
+        Seconds(1);
+        Assert.Equal(230f, panel.offsetMax.y, 1);
+    }
+
+    [Fact]
+    public void ChatStaysClosedDuringTheTutorial()
+    {
+        Command("put ftue_state 5");
+        Frames(5);
+        Command("scene Garage");
+        Frames(2);
+        Assert.Null(GameObject.Find("ChatPanel").GetComponent<ChatHandler>());
+        FirebaseHandler.AddPublicMessage("hi", 0, "Bo");
+        Frames(3);
+        Assert.Empty(GameObject.Find("Messages/Content").GetComponentsInChildren<ChatMessageObject>());
+    }
+
+    [Fact]
+    public void SeasonRpGoesToTheServerAndTheTopBar()
+    {
+        Garage();
+        Assert.Equal(1, FirebaseHandler.ThisSeasonInfo.seasonNumber);
+        Assert.Equal(1, Load("mulitplayerCurrentSeason", 0));
+        Command("put playerSeason1RP 120");
+        Command("put playerTotalRP 300");
+        Command("put playerLevel 4");
+        GameSparksManager.SendRPUpdate(true);
+        GameSparksManager.SendRPUpdate(false);
+        Seconds(61);
+        Assert.Equal("<b>+</b>120", Text("TopBar/RP/rpText"));
+        Assert.Equal("TOP 100%", Text("TopBar/RP/percentileText"));
+        Assert.True(Load("submittedToSEASON_LEADERBOARD.SEASON.1", false));
+        GSData player = Ask(new LogEventRequest().SetEventKey("PLAYER_GET").SetEventAttribute("SEASON", 1).SetEventAttribute("PLAYERID", Load("playerGSID", ""))).GetGSData("scriptData");
+        Assert.Equal(120, player.GetGSData("seasonData").GetInt("RP"));
+        Assert.Equal(300, player.GetGSData("leaderboardData").GetInt("TOTALRP"));
+        Assert.Equal(1, player.GetGSData("raceData").GetInt("season1racesWon"));
+        Assert.Equal(2, player.GetGSData("raceData").GetInt("racesTotal"));
+
+        Command("action ShowSeasonInfo");
+        Assert.True(PopupHandler.singleton.seasonInfoHandler.gameObject.activeSelf);
+        Assert.Equal("120", Text("seasonInfoHandler/rpText"));
     }
 
     [Fact]
