@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using Firebase.Database;
 using GameSparks.Api.Messages;
@@ -34,6 +35,8 @@ public class OnlineTests : HostTest
     }
 
     static T Load<T>(string tag, T def) { return FTUEHandler.Load<T>(tag, def); }
+
+    static string Global(string name) { return PlayMakerGlobals.Instance.Variables.GetFsmString(name).Value; }
 
     static string Text(string path) { return GameObject.Find(path).GetComponent<Text>().text; }
 
@@ -152,46 +155,38 @@ public class OnlineTests : HostTest
     }
 
     [Fact]
-    public void FacebookLoginPaysOnceSavesToTheCloudAndLogsOut()
+    public void FacebookLoginPaysOnceSavesToTheCloudAndLoadsItBack()
     {
         Garage();
-        Transform canvas = GameObject.Find("GarageCanvas").transform;
-        PopupFBLogin login = (PopupFBLogin)Scenes.Popup("popupFBLogin", typeof(PopupFBLogin), canvas);
-        string answer = null;
-        login.Display((ok, cloud, newId) => answer = ok + "," + cloud);
+        Command("scene SettingsHandler");
+        Command("call Settings SettingsHandler Toggle 5");
         Command("call popupFBLogin PopupFBLogin Login");
         Seconds(2);
-        Assert.Equal("True,False", answer);
         Assert.True(GameSparksManager.SocialUser);
         Assert.Equal(20, Load("playerGoldMoney", 0));
-        Assert.Equal("20", Text("GarageCanvas/TopBar/Money/CashText"));
-        Assert.True(GameObject.Find("TopBar/customImageObject") != null);
         Assert.True(Load("cloudSaveLastTimestamp", 0L) > 0);
-
+        Command("scene Garage");
+        Assert.NotNull(GameObject.Find("TopBar/customImageObject"));
         Command("put playerGoldMoney 5");
         Seconds(61);
+
         Command("put playerGoldMoney 7");
-        PopupFBCloudFound found = PopupHandler.singleton.popupFBCloudFound;
-        found.buttons = new Button[0];
-        found.Display(false, kept => { });
+        Command("scene SettingsHandler");
+        Command("call Settings SettingsHandler Toggle 5");
+        Command("call popupFBLogout PopupFBLogout Logout");
+        Frames(3);
+        Assert.False(GameSparksManager.SocialUser);
+        Assert.False(ES2.Exists("FBProfilePic.png"));
+        Command("call Settings SettingsHandler Toggle 5");
+        Command("call popupFBLogin PopupFBLogin Login");
+        Seconds(2);
+        Assert.Equal(7, Load("playerGoldMoney", 0));
+        // the kit's popups leave PopupFBCloudFound.buttons unset
+        PopupHandler.singleton.popupFBCloudFound.buttons = new Button[0];
         Command("call popupFBCloudFound PopupFBCloudFound LoadProgress");
         Seconds(1);
         Assert.Equal(5, Load("playerGoldMoney", 0));
         Assert.Equal("Garage", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-
-        PopupFBLogout logout = (PopupFBLogout)Scenes.Popup("popupFBLogout", typeof(PopupFBLogout), GameObject.Find("GarageCanvas").transform);
-        logout.buttons = new Button[0];
-        logout.Display(loggedOut => answer = loggedOut.ToString());
-        Command("call popupFBLogout PopupFBLogout Logout");
-        Frames(3);
-        Assert.Equal("True", answer);
-        Assert.False(GameSparksManager.SocialUser);
-        Assert.False(ES2.Exists("FBProfilePic.png"));
-        Assert.True(GameObject.Find("TopBar/defaultImageObject") != null);
-        GameSparksManager.FacebookConnect((ok, cloud, ticks, newId) => answer = ok + "," + cloud);
-        Seconds(2);
-        Assert.Equal("True,True", answer);
-        Assert.Equal(5, Load("playerGoldMoney", 0));
     }
 
     [Fact]
@@ -262,27 +257,6 @@ public class OnlineTests : HostTest
     }
 
     [Fact]
-    public void FriendChallengeCarriesThePlayerAndIsAnswered()
-    {
-        Command("put playerSelectedCarName vehicleAudiS3");
-        Frames(5);
-        Challenge(1);
-        Assert.True(PopupHandler.singleton.challengePopup.gameObject.activeSelf);
-        Assert.Equal("PLAYER", Text("challengerNameText"));
-        Assert.Equal("UNITED STATES", Text("countryText"));
-        Assert.Equal("TIER1", Text("tierText"));
-        Command("call challengePopup PopupChallenge Button2Press");
-        Frames(3);
-        Assert.Equal("False,0,", challengeAnswer);
-
-        Challenge(1);
-        Command("call challengePopup PopupChallenge Button1Press");
-        Assert.Equal(1, Load("multiplayerChallengeFindMatchTier", 0));
-        Assert.Equal(Load("playerGSID", ""), Load("multiplayerChallengeFindMatchID", ""));
-        Assert.Equal("GameModeSelection", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-    }
-
-    [Fact]
     public void ChallengeIsDeclinedWhenTiersDifferOrAPopupIsOpenAndClosedWhenWithdrawn()
     {
         Command("put playerSelectedCarName vehicleAudiTT");
@@ -307,5 +281,149 @@ public class OnlineTests : HostTest
         Frames(2);
         Assert.Equal("False,0,", challengeAnswer);
         Assert.True(PopupHandler.singleton.challengePopup.gameObject.activeSelf);
+    }
+
+    static void Map()
+    {
+        Command("put ftue_state 999");
+        Command("put playerCashMoney 5000");
+        Command("global PlayerVehicleName vehicleAudiS3");
+        Frames(5);
+        Command("scene GameModeSelection");
+        Frames(5);
+    }
+
+    static void OnlineRace()
+    {
+        Map();
+        Command("call SelectionHandler SelectionHandler Select MultiplayerPin1");
+        Command("call SelectionHandler SelectionHandler DoMultiplayerSearch");
+        Seconds(5);
+        Assert.Equal("SHOWRACE", GameObject.Find("GameModeSelectionFSM").GetComponent<PlayMakerFSM>().receivedEvents.Last());
+        Command("scene levelTier1");
+        Frames(3);
+    }
+
+    static Transform Car(string spawn) { return GameObject.Find(spawn).transform.GetChild(0); }
+
+    [Fact]
+    public void OnlineRaceExchangesCarsInputAndFinishTimes()
+    {
+        Frames(5);
+        FacebookLogin();
+        OnlineRace();
+        Assert.Equal("vehicleAudiS3", Global("RaceOpponentCar"));
+        Assert.Equal("PEER", Global("RaceOpponentDisplayName"));
+        Assert.True(ES2.Exists("OpponentProfilePic.png"));
+        Assert.Equal(3750, Load("playerCashMoney", 0));
+        InGameInput input = GameObject.Find("InGameInput").GetComponent<InGameInput>();
+        Assert.True(GameSparksManager.StartTime > DateTime.UtcNow);
+
+        Command("call InGameInput InGameInput AccelButton true");
+        Frames(3);
+        Assert.Equal(1f, Car("OpponentSpawn").GetComponent<UnityCarController>().accel);
+        Assert.Equal(1f, Car("PlayerSpawn").GetComponent<UnityCarController>().accel);
+
+        GameSparksManager.SendFinishTime(12.5f);
+        Frames(3);
+        Assert.Equal(input.realRaceStartTime + 12.5f, input.opponentRaceEndTime, 3);
+        Assert.True(input.multiplayerRaceOpponentFinished);
+        Assert.False(GameSparksManager.GameActive);
+    }
+
+    [Theory]
+    [InlineData("Disconnect", "noInternetPopup")]
+    [InlineData("HostPeerLeaves", "opponentDisconnectPopup")]
+    public void ALostRaceOpensItsPopupThatRefundsAndGoesToTheGarage(string cut, string popup)
+    {
+        OnlineRace();
+        Seconds(2);
+        Command("call GameSparksManager GameSparksRTUnity " + cut);
+        Seconds(3);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.NotNull(GameObject.Find("Popups/" + popup));
+        Command("call " + popup + " PopupNoInternet Button1Press");
+        Assert.Equal(5000, Load("playerCashMoney", 0));
+        Assert.Equal("Garage", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void FriendChallengeCarriesThePlayerAndStartsTheMatchOnTheMap()
+    {
+        Command("put playerSelectedCarName vehicleAudiS3");
+        Command("global PlayerVehicleName vehicleAudiS3");
+        Garage();
+        Challenge(1);
+        Assert.Equal("PLAYER", Text("challengerNameText"));
+        Assert.Equal("UNITED STATES", Text("countryText"));
+        Assert.Equal("TIER1", Text("tierText"));
+        Command("call challengePopup PopupChallenge Button2Press");
+        Seconds(1);
+        Assert.Equal("False,0,", challengeAnswer);
+
+        Challenge(1);
+        Command("call challengePopup PopupChallenge Button1Press");
+        Assert.Equal("GameModeSelection", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Seconds(3);
+        Assert.Contains("SHOWRACE", GameObject.Find("GameModeSelectionFSM").GetComponent<PlayMakerFSM>().receivedEvents);
+        Assert.Equal("PEER", Global("RaceOpponentDisplayName"));
+        Seconds(6);
+        Assert.Equal("Garage", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void LeaderboardRowsOpenThePlayersDetailsAndRenameThePlayer()
+    {
+        Frames(5);
+        Command("put playerSeason1RP 120");
+        Command("put playerTotalRP 300");
+        GameSparksManager.SendRPUpdate(true);
+        Map();
+        Command("call SelectionHandler SelectionHandler Select LeaderboardsPin");
+        Frames(3);
+        Assert.Equal("1", Text("Entry1/positionText"));
+        Assert.Equal("PLAYER", Text("Entry1/nameText"));
+        Assert.Equal("120", Text("Entry1/rpText"));
+        Assert.Null(GameObject.Find("Entry2"));
+
+        GameObject.Find("Entry1").GetComponent<Button>().onClick.Invoke();
+        Frames(3);
+        Assert.Equal("UNITED STATES", Text("LeaderboardsDetails/countryText"));
+        foreach (string[] shown in new[] { new[] { "seasonRank", "1" }, new[] { "seasonRP", "120" }, new[] { "seasonWins", "1" }, new[] { "seasonWinPercentage", "100%" },
+            new[] { "seasonWinstreak", "1" }, new[] { "totalRank", "1" }, new[] { "totalRP", "300" }, new[] { "totalWinPercentage", "100%" } })
+            Assert.Equal(shown[1], Text("LeaderboardsDetails/" + shown[0]));
+        Assert.Equal("trendSame", GameObject.Find("LeaderboardsDetails/seasonRankTrend").GetComponent<Image>().sprite.name);
+
+        InputField name = GameObject.Find("LeaderboardsDetails/nameInputField").GetComponent<InputField>();
+        Assert.Equal("PLAYER", name.text);
+        name.text = " Ace ";
+        Frames(1);
+        name.onEndEdit.Invoke(name.text);
+        Frames(3);
+        Assert.Equal("Ace", Load("playerName", ""));
+        Command("call LeaderboardsHandler LeaderboardsHandler Display");
+        Frames(3);
+        Assert.Equal("Ace", Text("Entry1/nameText"));
+    }
+
+    [Fact]
+    public void SyncedPositionCorrectsTheOpponentsHistoryOnce()
+    {
+        OnlineRace();
+        InGameInput input = GameObject.Find("InGameInput").GetComponent<InGameInput>();
+        while (Time.time < input.realRaceStartTime + 2f)
+            Frames(1);
+        AIHandler ai = GameObject.Find("AIHandler").GetComponent<AIHandler>();
+        var history = (System.Collections.Generic.LinkedList<System.Collections.Generic.KeyValuePair<float, Vector4>>)typeof(AIHandler)
+            .GetField("multiplayerVelocityPosition", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ai);
+        var entry = history.Last.Previous.Value;
+        Vector3 velocity = entry.Value;
+        Rigidbody body = Car("OpponentSpawn").GetComponent<Rigidbody>();
+        ai.UpdateSync(entry.Key, velocity, entry.Value.w + 3f);
+        Vector3 corrected = body.velocity;
+        ai.UpdateSync(entry.Key, velocity, entry.Value.w + 3f);
+        Assert.Equal(corrected, body.velocity);
+        Assert.Equal(entry.Value.w + 3f, history.Last.Previous.Value.Value.w, 3);
+        Assert.Equal(entry.Value.z, history.Last.Previous.Value.Value.z, 3);
     }
 }

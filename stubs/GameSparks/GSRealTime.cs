@@ -2,7 +2,8 @@
 // the player and one stand-in peer: every packet the player sends to the others comes back as the peer's, and the
 // server part answers from its clock (Time.realtimeSinceStartup): all players connected (100), clock sync (101),
 // start time (201) once loading finished (200), input echoes (302/303 for 300/301), both finish times (400) and a
-// tick (600) every second. The stand-in peer never leaves; Disconnect ends the session quietly.
+// tick (600) every second. The stand-in peer leaves only when HostPeerLeaves() (stand-in only) makes it stop
+// answering; Disconnect ends the session quietly.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -58,7 +59,7 @@ public class GameSparksRTUnity : MonoBehaviour
     Action<bool> onReady;
     Action<RTPacket> onPacket;
     int self, peer;
-    bool connected;
+    bool connected, peerGone;
     float nextTick;
     long clockBase;
 
@@ -98,11 +99,13 @@ public class GameSparksRTUnity : MonoBehaviour
         connected = false;
     }
 
+    public void HostPeerLeaves() { peerGone = true; }
+
     public void SendData(int opCode, GameSparksRT.DeliveryIntent intent, RTData data, params int[] targetPlayers)
     {
         if (!connected) return;
         RTData copy = data.Copy();
-        if (targetPlayers.Length == 0 || targetPlayers.Contains(peer)) Deliver(opCode, peer, copy);
+        if (!peerGone && (targetPlayers.Length == 0 || targetPlayers.Contains(peer))) Deliver(opCode, peer, copy);
         RTData reply = new RTData();
         if (opCode == 101) Deliver(101, 0, reply.SetLong(1, copy.GetLong(1).Value).SetLong(2, ServerNow));
         else if (opCode == 200) Deliver(201, 0, reply.SetLong(1, ServerNow + StartDelayMs));
