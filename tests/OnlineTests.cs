@@ -54,6 +54,54 @@ public class OnlineTests : HostTest
         Seconds(2);
     }
 
+    static void Garage()
+    {
+        Command("put ftue_state 999");
+        Frames(5);
+        Command("scene Garage");
+    }
+
+    static void Map()
+    {
+        Command("put ftue_state 999");
+        Command("put playerCashMoney 5000");
+        Command("global PlayerVehicleName vehicleAudiS3");
+        Frames(5);
+        Command("scene GameModeSelection");
+        Frames(5);
+    }
+
+    static void OnlineRace()
+    {
+        Map();
+        Command("call SelectionHandler SelectionHandler Select MultiplayerPin1");
+        Command("call SelectionHandler SelectionHandler DoMultiplayerSearch");
+        Seconds(5);
+        Assert.Equal("SHOWRACE", GameObject.Find("GameModeSelectionFSM").GetComponent<PlayMakerFSM>().receivedEvents.Last());
+        Command("scene levelTier1");
+        Frames(3);
+    }
+
+    static Transform Car(string spawn) { return GameObject.Find(spawn).transform.GetChild(0); }
+
+    static string challengeAnswer;
+
+    // Another player on the stand-in server with this season's RP; the device logs back in after.
+    static void Rival(string name, int rp)
+    {
+        new RegistrationRequest().SetDisplayName(name).SetUserName(name).SetPassword(name).Send(r => { });
+        Frames(2);
+        Ask(new LogEventRequest().SetEventKey("RP_SET").SetEventAttribute("SEASON", 1).SetEventAttribute("RP", rp).SetEventAttribute("TOTALRP", rp).SetEventAttribute("COUNTRY", "DE"));
+        new AuthenticationRequest().SetUserName(SystemInfo.deviceUniqueIdentifier).SetPassword(SystemInfo.deviceUniqueIdentifier).Send(r => { });
+        Frames(2);
+    }
+
+    static void Challenge(int tier)
+    {
+        GameSparksManager.FindMatch(tier, (ok, info) => { }, () => { }, true, Load("playerGSID", ""), (wrongTier, theirTier, image) => challengeAnswer = wrongTier + "," + theirTier + "," + image);
+        Frames(4);
+    }
+
     [Fact]
     public void DeviceLogsInRenamesAndUploadsTheAvatar()
     {
@@ -77,81 +125,6 @@ public class OnlineTests : HostTest
         Frames(4);
         Assert.NotNull(avatar);
         Assert.NotSame(Texture2D.whiteTexture, avatar);
-    }
-
-    [Fact]
-    public void CloudSaveKeepsEachTagsTypeBothWays()
-    {
-        Frames(5);
-        Command("put playerCashMoney 1500");
-        Command("put playerCondition 40");
-        Command("put playerLevelTime 2.5");
-        Command("put ftue_finished true");
-        Command("put playerName Ace");
-        FTUEHandler.Save<long>("lastRegenTimestamp", 12345678901L);
-        GameSparksManager.OverwriteCloudSave();
-        Frames(2);
-        string cloud = Ask(new LogEventRequest().SetEventKey("LOAD_CLOUD")).GetGSData("scriptData").GetGSData("cloudData").GetString("save");
-        foreach (string tag in new[] { "playerCashMoney;int;1500", "playerCondition;int;100", "playerLevelTime;float;2.5", "ftue_finished;bool;True",
-            "playerName;string;Ace", "lastRegenTimestamp;long;12345678901" })
-            Assert.Contains(tag, cloud.Split(','));
-        Assert.DoesNotContain("mulitplayerCurrentSeason", cloud);
-
-        Command("put playerCashMoney 9");
-        bool? loaded = null;
-        GameSparksManager.LoadCloudSave(ok => loaded = ok);
-        Frames(3);
-        Assert.True(loaded);
-        Assert.Equal(1500, Load("playerCashMoney", 0));
-        Assert.Equal(100, Load("playerCondition", 0));
-        Assert.Equal(2.5f, Load("playerLevelTime", 0f));
-        Assert.True(Load("ftue_finished", false));
-        Assert.Equal(12345678901L, Load("lastRegenTimestamp", 0L));
-        Assert.False(ES2.Exists("defaultFile.txt?tag=mulitplayerCurrentSeason"));
-    }
-
-    [Fact]
-    public void GameCenterSignsInAndICloudProgressLoads()
-    {
-        Frames(5);
-        Assert.Equal("Player", SocialHandler.playerName);
-        Assert.True(ES2.Exists("playerPhoto.png"));
-        Assert.True(SocialHandler.syncCloud);
-
-        Command("action ReportScore achievedTime=14.5");
-        Command("action ReportAchievementProgress achievementID=VeteranI progress=30");
-        Command("action ReportAchievementProgress achievementID=VeteranI progress=30");
-        Assert.Equal(100f, GameCenterManager.GetAchievementProgress("DragKingII"));
-        Assert.Equal(0f, GameCenterManager.GetAchievementProgress("DragKingIII"));
-        Assert.Equal(60f, GameCenterManager.GetAchievementProgress("VeteranI"));
-        Assert.Equal("ran ShowLeaderboards (finished)", Command("action ShowLeaderboards"));
-        Assert.Equal("ran ShowAchievements (finished)", Command("action ShowAchievements"));
-
-        SA.Common.Pattern.Singleton<iCloudManager>.Instance.setString("PlayerSave", "playerCashMoney;int;500,playerName;string;Ace,ftue_finished;bool;True,x");
-        SocialHandler.LoadProgress();
-        Assert.False(SocialHandler.CloudProgressFound);
-        Frames(2);
-        Assert.True(SocialHandler.CloudProgressFound);
-        SocialHandler.LoadAllCloudValues(delegate { });
-        Assert.Equal(500, Load("playerCashMoney", 0));
-        Assert.Equal("Ace", Load("playerName", ""));
-        Assert.True(Load("syncCloud", false));
-        Assert.False(ES2.Exists("defaultFile.txt?tag=playerGSID"));
-    }
-
-    static string challengeAnswer;
-
-    static void Challenge(int tier)
-    {
-        GameSparksManager.FindMatch(tier, (ok, info) => { }, () => { }, true, Load("playerGSID", ""), (wrongTier, theirTier, image) => challengeAnswer = wrongTier + "," + theirTier + "," + image);
-        Frames(4);
-    }
-
-    static void Garage()
-    {
-        Command("put ftue_state 999");
-        Frames(5);
-        Command("scene Garage");
     }
 
     [Fact]
@@ -190,6 +163,126 @@ public class OnlineTests : HostTest
     }
 
     [Fact]
+    public void OnlineRaceExchangesCarsInputAndFinishTimes()
+    {
+        Frames(5);
+        FacebookLogin();
+        OnlineRace();
+        Assert.Equal("vehicleAudiS3", Global("RaceOpponentCar"));
+        Assert.Equal("PEER", Global("RaceOpponentDisplayName"));
+        Assert.True(ES2.Exists("OpponentProfilePic.png"));
+        Assert.Equal(3750, Load("playerCashMoney", 0));
+        InGameInput input = GameObject.Find("InGameInput").GetComponent<InGameInput>();
+        Assert.True(GameSparksManager.StartTime > DateTime.UtcNow);
+
+        Command("call InGameInput InGameInput AccelButton true");
+        Frames(3);
+        Assert.Equal(1f, Car("OpponentSpawn").GetComponent<UnityCarController>().accel);
+        Assert.Equal(1f, Car("PlayerSpawn").GetComponent<UnityCarController>().accel);
+
+        GameSparksManager.SendFinishTime(12.5f);
+        Frames(3);
+        Assert.Equal(input.realRaceStartTime + 12.5f, input.opponentRaceEndTime, 3);
+        Assert.True(input.multiplayerRaceOpponentFinished);
+        Assert.False(GameSparksManager.GameActive);
+    }
+
+    [Fact]
+    public void FriendChallengeCarriesThePlayerAndStartsTheMatchOnTheMap()
+    {
+        Command("put playerSelectedCarName vehicleAudiS3");
+        Command("global PlayerVehicleName vehicleAudiS3");
+        Garage();
+        Challenge(1);
+        Assert.Equal("PLAYER", Text("challengerNameText"));
+        Assert.Equal("UNITED STATES", Text("countryText"));
+        Assert.Equal("TIER1", Text("tierText"));
+        Command("call challengePopup PopupChallenge Button2Press");
+        Seconds(1);
+        Assert.Equal("False,0,", challengeAnswer);
+
+        Challenge(1);
+        Command("call challengePopup PopupChallenge Button1Press");
+        Assert.Equal("GameModeSelection", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Seconds(3);
+        Assert.Contains("SHOWRACE", GameObject.Find("GameModeSelectionFSM").GetComponent<PlayMakerFSM>().receivedEvents);
+        Assert.Equal("PEER", Global("RaceOpponentDisplayName"));
+        Seconds(6);
+        Assert.Equal("Garage", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void SeasonRpGoesToTheServerAndTheTopBar()
+    {
+        Garage();
+        Rival("Bo", 50);
+        Assert.Equal(1, FirebaseHandler.ThisSeasonInfo.seasonNumber);
+        Assert.Equal(1, Load("mulitplayerCurrentSeason", 0));
+        Command("put playerSeason1RP 120");
+        Command("put playerTotalRP 300");
+        Command("put playerLevel 4");
+        GameSparksManager.SendRPUpdate(true);
+        GameSparksManager.SendRPUpdate(false);
+        Seconds(61);
+        Assert.Equal("<b>+</b>120", Text("TopBar/RP/rpText"));
+        Assert.Equal("TOP 50%", Text("TopBar/RP/percentileText"));
+        Assert.True(Load("submittedToSEASON_LEADERBOARD.SEASON.1", false));
+        GSData player = Ask(new LogEventRequest().SetEventKey("PLAYER_GET").SetEventAttribute("SEASON", 1).SetEventAttribute("PLAYERID", Load("playerGSID", ""))).GetGSData("scriptData");
+        Assert.Equal(120, player.GetGSData("seasonData").GetInt("RP"));
+        Assert.Equal(300, player.GetGSData("leaderboardData").GetInt("TOTALRP"));
+        Assert.Equal(1, player.GetGSData("raceData").GetInt("season1racesWon"));
+        Assert.Equal(2, player.GetGSData("raceData").GetInt("racesTotal"));
+
+        Command("action ShowSeasonInfo");
+        Assert.True(PopupHandler.singleton.seasonInfoHandler.gameObject.activeSelf);
+        Assert.Equal("120", Text("seasonInfoHandler/rpText"));
+    }
+
+    [Fact]
+    public void LeaderboardRowsOpenThePlayersDetailsAndRenameThePlayer()
+    {
+        Frames(5);
+        Rival("Bo", 500);
+        Command("put playerSeason1RP 120");
+        Command("put playerTotalRP 300");
+        GameSparksManager.SendRPUpdate(true);
+        Map();
+        Command("call SelectionHandler SelectionHandler Select LeaderboardsPin");
+        Frames(3);
+        Assert.Equal("Bo 500 PLAYER 120", Text("Entry1/nameText") + " " + Text("Entry1/rpText") + " " + Text("Entry2/nameText") + " " + Text("Entry2/rpText"));
+        Assert.Equal("playerBackground", GameObject.Find("Entry2/backgroundImage").GetComponent<Image>().sprite.name);
+        GameObject.Find("Entry1").GetComponent<Button>().onClick.Invoke();
+        Frames(3);
+        Assert.Equal("GERMANY", Text("LeaderboardsDetails/countryText"));
+        Assert.Null(GameObject.Find("LeaderboardsDetails/nameInputField"));
+
+        GameObject.Find("Entry2").GetComponent<Button>().onClick.Invoke();
+        Frames(3);
+        foreach (string[] shown in new[] { new[] { "seasonRank", "2" }, new[] { "seasonRP", "120" }, new[] { "seasonWins", "1" }, new[] { "seasonWinPercentage", "100%" },
+            new[] { "seasonWinstreak", "1" }, new[] { "totalRank", "2" }, new[] { "totalRP", "300" }, new[] { "totalWinPercentage", "100%" } })
+            Assert.Equal(shown[1], Text("LeaderboardsDetails/" + shown[0]));
+        Assert.Equal("trendSame", GameObject.Find("LeaderboardsDetails/seasonRankTrend").GetComponent<Image>().sprite.name);
+        InputField name = GameObject.Find("LeaderboardsDetails/nameInputField").GetComponent<InputField>();
+        name.text = " Ace ";
+        Frames(1);
+        name.onEndEdit.Invoke(name.text);
+        Frames(3);
+        Assert.Equal("Ace", Load("playerName", ""));
+
+        Command("put playerSeason1RP 900");
+        GameSparksManager.SendRPUpdate(false);
+        Frames(2);
+        Command("call LeaderboardsHandler LeaderboardsHandler Display");
+        Frames(3);
+        Assert.Equal("Ace", Text("Entry1/nameText"));
+        Assert.Equal("trendUp", GameObject.Find("Entry1/trendImage").GetComponent<Image>().sprite.name);
+        GameObject.Find("Entry1").GetComponent<Button>().onClick.Invoke();
+        Frames(3);
+        Assert.Equal("50%", Text("LeaderboardsDetails/seasonWinPercentage"));
+        Assert.Equal("trendUp", GameObject.Find("LeaderboardsDetails/seasonRankTrend").GetComponent<Image>().sprite.name);
+    }
+
+    [Fact]
     public void ChatSendsShowsMessagesAndExpands()
     {
         Garage();
@@ -218,42 +311,63 @@ public class OnlineTests : HostTest
     }
 
     [Fact]
-    public void ChatStaysClosedDuringTheTutorial()
+    public void GameCenterSignsInAndICloudProgressLoads()
     {
-        Command("put ftue_state 5");
         Frames(5);
-        Command("scene Garage");
+        Assert.Equal("Player", SocialHandler.playerName);
+        Assert.True(ES2.Exists("playerPhoto.png"));
+        Assert.True(SocialHandler.syncCloud);
+
+        Command("action ReportScore achievedTime=14.5");
+        Command("action ReportAchievementProgress achievementID=VeteranI progress=30");
+        Command("action ReportAchievementProgress achievementID=VeteranI progress=30");
+        Assert.Equal(100f, GameCenterManager.GetAchievementProgress("DragKingII"));
+        Assert.Equal(0f, GameCenterManager.GetAchievementProgress("DragKingIII"));
+        Assert.Equal(60f, GameCenterManager.GetAchievementProgress("VeteranI"));
+        Assert.Equal("ran ShowLeaderboards (finished)", Command("action ShowLeaderboards"));
+        Assert.Equal("ran ShowAchievements (finished)", Command("action ShowAchievements"));
+
+        SA.Common.Pattern.Singleton<iCloudManager>.Instance.setString("PlayerSave", "playerCashMoney;int;500,playerName;string;Ace,ftue_finished;bool;True,x");
+        SocialHandler.LoadProgress();
+        Assert.False(SocialHandler.CloudProgressFound);
         Frames(2);
-        Assert.Null(GameObject.Find("ChatPanel").GetComponent<ChatHandler>());
-        FirebaseHandler.AddPublicMessage("hi", 0, "Bo");
-        Frames(3);
-        Assert.Empty(GameObject.Find("Messages/Content").GetComponentsInChildren<ChatMessageObject>());
+        Assert.True(SocialHandler.CloudProgressFound);
+        SocialHandler.LoadAllCloudValues(delegate { });
+        Assert.Equal(500, Load("playerCashMoney", 0));
+        Assert.Equal("Ace", Load("playerName", ""));
+        Assert.True(Load("syncCloud", false));
+        Assert.False(ES2.Exists("defaultFile.txt?tag=playerGSID"));
     }
 
     [Fact]
-    public void SeasonRpGoesToTheServerAndTheTopBar()
+    public void CloudSaveKeepsEachTagsTypeBothWays()
     {
-        Garage();
-        Assert.Equal(1, FirebaseHandler.ThisSeasonInfo.seasonNumber);
-        Assert.Equal(1, Load("mulitplayerCurrentSeason", 0));
-        Command("put playerSeason1RP 120");
-        Command("put playerTotalRP 300");
-        Command("put playerLevel 4");
-        GameSparksManager.SendRPUpdate(true);
-        GameSparksManager.SendRPUpdate(false);
-        Seconds(61);
-        Assert.Equal("<b>+</b>120", Text("TopBar/RP/rpText"));
-        Assert.Equal("TOP 100%", Text("TopBar/RP/percentileText"));
-        Assert.True(Load("submittedToSEASON_LEADERBOARD.SEASON.1", false));
-        GSData player = Ask(new LogEventRequest().SetEventKey("PLAYER_GET").SetEventAttribute("SEASON", 1).SetEventAttribute("PLAYERID", Load("playerGSID", ""))).GetGSData("scriptData");
-        Assert.Equal(120, player.GetGSData("seasonData").GetInt("RP"));
-        Assert.Equal(300, player.GetGSData("leaderboardData").GetInt("TOTALRP"));
-        Assert.Equal(1, player.GetGSData("raceData").GetInt("season1racesWon"));
-        Assert.Equal(2, player.GetGSData("raceData").GetInt("racesTotal"));
+        Frames(5);
+        Command("put playerCashMoney 1500");
+        Command("put playerCondition 40");
+        Command("put playerLevelTime 2.5");
+        Command("put ftue_finished true");
+        Command("put playerName Ace");
+        FTUEHandler.Save<long>("lastRegenTimestamp", 12345678901L);
+        GameSparksManager.OverwriteCloudSave();
+        Frames(2);
+        string cloud = Ask(new LogEventRequest().SetEventKey("LOAD_CLOUD")).GetGSData("scriptData").GetGSData("cloudData").GetString("save");
+        foreach (string tag in new[] { "playerCashMoney;int;1500", "playerCondition;int;100", "playerLevelTime;float;2.5", "ftue_finished;bool;True",
+            "playerName;string;Ace", "lastRegenTimestamp;long;12345678901" })
+            Assert.Contains(tag, cloud.Split(','));
+        Assert.DoesNotContain("mulitplayerCurrentSeason", cloud);
 
-        Command("action ShowSeasonInfo");
-        Assert.True(PopupHandler.singleton.seasonInfoHandler.gameObject.activeSelf);
-        Assert.Equal("120", Text("seasonInfoHandler/rpText"));
+        Command("put playerCashMoney 9");
+        bool? loaded = null;
+        GameSparksManager.LoadCloudSave(ok => loaded = ok);
+        Frames(3);
+        Assert.True(loaded);
+        Assert.Equal(1500, Load("playerCashMoney", 0));
+        Assert.Equal(100, Load("playerCondition", 0));
+        Assert.Equal(2.5f, Load("playerLevelTime", 0f));
+        Assert.True(Load("ftue_finished", false));
+        Assert.Equal(12345678901L, Load("lastRegenTimestamp", 0L));
+        Assert.False(ES2.Exists("defaultFile.txt?tag=mulitplayerCurrentSeason"));
     }
 
     [Fact]
@@ -283,54 +397,6 @@ public class OnlineTests : HostTest
         Assert.True(PopupHandler.singleton.challengePopup.gameObject.activeSelf);
     }
 
-    static void Map()
-    {
-        Command("put ftue_state 999");
-        Command("put playerCashMoney 5000");
-        Command("global PlayerVehicleName vehicleAudiS3");
-        Frames(5);
-        Command("scene GameModeSelection");
-        Frames(5);
-    }
-
-    static void OnlineRace()
-    {
-        Map();
-        Command("call SelectionHandler SelectionHandler Select MultiplayerPin1");
-        Command("call SelectionHandler SelectionHandler DoMultiplayerSearch");
-        Seconds(5);
-        Assert.Equal("SHOWRACE", GameObject.Find("GameModeSelectionFSM").GetComponent<PlayMakerFSM>().receivedEvents.Last());
-        Command("scene levelTier1");
-        Frames(3);
-    }
-
-    static Transform Car(string spawn) { return GameObject.Find(spawn).transform.GetChild(0); }
-
-    [Fact]
-    public void OnlineRaceExchangesCarsInputAndFinishTimes()
-    {
-        Frames(5);
-        FacebookLogin();
-        OnlineRace();
-        Assert.Equal("vehicleAudiS3", Global("RaceOpponentCar"));
-        Assert.Equal("PEER", Global("RaceOpponentDisplayName"));
-        Assert.True(ES2.Exists("OpponentProfilePic.png"));
-        Assert.Equal(3750, Load("playerCashMoney", 0));
-        InGameInput input = GameObject.Find("InGameInput").GetComponent<InGameInput>();
-        Assert.True(GameSparksManager.StartTime > DateTime.UtcNow);
-
-        Command("call InGameInput InGameInput AccelButton true");
-        Frames(3);
-        Assert.Equal(1f, Car("OpponentSpawn").GetComponent<UnityCarController>().accel);
-        Assert.Equal(1f, Car("PlayerSpawn").GetComponent<UnityCarController>().accel);
-
-        GameSparksManager.SendFinishTime(12.5f);
-        Frames(3);
-        Assert.Equal(input.realRaceStartTime + 12.5f, input.opponentRaceEndTime, 3);
-        Assert.True(input.multiplayerRaceOpponentFinished);
-        Assert.False(GameSparksManager.GameActive);
-    }
-
     [Theory]
     [InlineData("Disconnect", "noInternetPopup")]
     [InlineData("HostPeerLeaves", "opponentDisconnectPopup")]
@@ -345,65 +411,6 @@ public class OnlineTests : HostTest
         Command("call " + popup + " PopupNoInternet Button1Press");
         Assert.Equal(5000, Load("playerCashMoney", 0));
         Assert.Equal("Garage", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-    }
-
-    [Fact]
-    public void FriendChallengeCarriesThePlayerAndStartsTheMatchOnTheMap()
-    {
-        Command("put playerSelectedCarName vehicleAudiS3");
-        Command("global PlayerVehicleName vehicleAudiS3");
-        Garage();
-        Challenge(1);
-        Assert.Equal("PLAYER", Text("challengerNameText"));
-        Assert.Equal("UNITED STATES", Text("countryText"));
-        Assert.Equal("TIER1", Text("tierText"));
-        Command("call challengePopup PopupChallenge Button2Press");
-        Seconds(1);
-        Assert.Equal("False,0,", challengeAnswer);
-
-        Challenge(1);
-        Command("call challengePopup PopupChallenge Button1Press");
-        Assert.Equal("GameModeSelection", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-        Seconds(3);
-        Assert.Contains("SHOWRACE", GameObject.Find("GameModeSelectionFSM").GetComponent<PlayMakerFSM>().receivedEvents);
-        Assert.Equal("PEER", Global("RaceOpponentDisplayName"));
-        Seconds(6);
-        Assert.Equal("Garage", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-    }
-
-    [Fact]
-    public void LeaderboardRowsOpenThePlayersDetailsAndRenameThePlayer()
-    {
-        Frames(5);
-        Command("put playerSeason1RP 120");
-        Command("put playerTotalRP 300");
-        GameSparksManager.SendRPUpdate(true);
-        Map();
-        Command("call SelectionHandler SelectionHandler Select LeaderboardsPin");
-        Frames(3);
-        Assert.Equal("1", Text("Entry1/positionText"));
-        Assert.Equal("PLAYER", Text("Entry1/nameText"));
-        Assert.Equal("120", Text("Entry1/rpText"));
-        Assert.Null(GameObject.Find("Entry2"));
-
-        GameObject.Find("Entry1").GetComponent<Button>().onClick.Invoke();
-        Frames(3);
-        Assert.Equal("UNITED STATES", Text("LeaderboardsDetails/countryText"));
-        foreach (string[] shown in new[] { new[] { "seasonRank", "1" }, new[] { "seasonRP", "120" }, new[] { "seasonWins", "1" }, new[] { "seasonWinPercentage", "100%" },
-            new[] { "seasonWinstreak", "1" }, new[] { "totalRank", "1" }, new[] { "totalRP", "300" }, new[] { "totalWinPercentage", "100%" } })
-            Assert.Equal(shown[1], Text("LeaderboardsDetails/" + shown[0]));
-        Assert.Equal("trendSame", GameObject.Find("LeaderboardsDetails/seasonRankTrend").GetComponent<Image>().sprite.name);
-
-        InputField name = GameObject.Find("LeaderboardsDetails/nameInputField").GetComponent<InputField>();
-        Assert.Equal("PLAYER", name.text);
-        name.text = " Ace ";
-        Frames(1);
-        name.onEndEdit.Invoke(name.text);
-        Frames(3);
-        Assert.Equal("Ace", Load("playerName", ""));
-        Command("call LeaderboardsHandler LeaderboardsHandler Display");
-        Frames(3);
-        Assert.Equal("Ace", Text("Entry1/nameText"));
     }
 
     [Fact]
@@ -425,5 +432,18 @@ public class OnlineTests : HostTest
         Assert.Equal(corrected, body.velocity);
         Assert.Equal(entry.Value.w + 3f, history.Last.Previous.Value.Value.w, 3);
         Assert.Equal(entry.Value.z, history.Last.Previous.Value.Value.z, 3);
+    }
+
+    [Fact]
+    public void ChatStaysClosedDuringTheTutorial()
+    {
+        Command("put ftue_state 5");
+        Frames(5);
+        Command("scene Garage");
+        Frames(2);
+        Assert.Null(GameObject.Find("ChatPanel").GetComponent<ChatHandler>());
+        FirebaseHandler.AddPublicMessage("hi", 0, "Bo");
+        Frames(3);
+        Assert.Empty(GameObject.Find("Messages/Content").GetComponentsInChildren<ChatMessageObject>());
     }
 }
