@@ -414,6 +414,19 @@ public class OnlineTests : HostTest
     }
 
     [Fact]
+    public void CancelledSearchFindsNoMatchAndKeepsTheFee()
+    {
+        Map();
+        Command("call SelectionHandler SelectionHandler Select MultiplayerPin1");
+        Command("call SelectionHandler SelectionHandler DoMultiplayerSearch");
+        Command("call multiplayerSearchPopup PopupMultiplayerSearch Button1Press");
+        Seconds(5);
+        Assert.Equal("SHOWPREVIOUS", GameObject.Find("GameModeSelectionFSM").GetComponent<PlayMakerFSM>().receivedEvents.Last());
+        Assert.False(GameSparksManager.GameActive);
+        Assert.Equal(5000, Load("playerCashMoney", 0));
+    }
+
+    [Fact]
     public void SyncedPositionCorrectsTheOpponentsHistoryOnce()
     {
         OnlineRace();
