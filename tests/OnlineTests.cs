@@ -11,11 +11,18 @@ using UnityEngine.UI;
 using Xunit;
 
 // Issue M: the online jobs against the stand-in server, Facebook, Firebase, Game Center and iCloud.
-public class OnlineTests : HostTest
+public class OnlineTests : HostTest, IDisposable
 {
     public OnlineTests() : base(Fresh()) { }
 
-    // A new app: the online classes' statics and the stand-ins' listeners as a fresh process has them.
+    void IDisposable.Dispose()
+    {
+        Dispose();
+        Fresh();
+    }
+
+    // A new app: the online classes' statics and the stand-ins' listeners as a fresh process has them (also after
+    // these tests, so no match or login of theirs runs on into another test).
     static string[] Fresh()
     {
         foreach (Type t in new[] { typeof(GameSparksManager), typeof(SocialHandler), typeof(FirebaseHandler) })
