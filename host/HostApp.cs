@@ -35,12 +35,36 @@ public static class HostApp
         Screen.SetResolution(int.Parse(Stubs.HostSettings.Get("width", "1280")), int.Parse(Stubs.HostSettings.Get("height", "720")), true);
         UnityEngine.Random.InitState(int.Parse(Stubs.HostSettings.Get("seed", "1")));
         EngineLoop.sceneBuilder = Scenes.Build;
+        FreshStatics();
         GameSparks.Core.GS.HostReset();
         Firebase.Database.FirebaseDatabase.HostReset();
-        GameSparksManager.IsAuthenticated = false;
         EngineLoop.LoadSceneNow(FirstScene);
         GameSparks.Core.GS.HostStart();
         EngineLoop.Step();
+    }
+
+    // A start is a new process: the game's statics and the server stand-in's listeners go back to the values the
+    // first start found.
+    static Dictionary<FieldInfo, object> firstStatics;
+
+    static void FreshStatics()
+    {
+        if (firstStatics == null)
+        {
+            firstStatics = new Dictionary<FieldInfo, object>();
+            foreach (Type t in typeof(PopupHandler).Assembly.GetTypes().Concat(typeof(GameSparks.Core.GS).Assembly.GetTypes()))
+            {
+                bool game = t.Assembly == typeof(PopupHandler).Assembly;
+                if (t.ContainsGenericParameters || (!game && (t.Namespace == null || !t.Namespace.StartsWith("GameSparks"))))
+                    continue;
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                    if (!f.IsLiteral && !f.IsInitOnly && (game || typeof(Delegate).IsAssignableFrom(f.FieldType)))
+                        firstStatics[f] = f.GetValue(null);
+            }
+        }
+        foreach (KeyValuePair<FieldInfo, object> f in firstStatics)
+            f.Key.SetValue(null, f.Value);
     }
 
     public static bool Execute(string line, TextWriter o)

@@ -155,6 +155,7 @@ public static partial class Scenes
         handler.cardInformationPopup.cardObject.ShowFront();
         handler.cardUpgradePopup.cardObject.ShowFront();
         handler.cardPurchasePopup.keySprites = new[] { "bronze", "silver", "gold" }.Select(Blank).ToArray();
+        handler.popupFBCloudFound.buttons = new[] { "Load", "Overwrite", "Exit" }.Select(n => Ui<Button>(n, handler.popupFBCloudFound.popupContainerTransform)).ToArray();
         handler.seasonInfoHandler.playerCountTexts = Enumerable.Range(0, 5).Select(i => Ui<Text>("playerCount" + i, handler.seasonInfoHandler.popupContainerTransform)).ToArray();
         return handler;
     }

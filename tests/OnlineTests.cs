@@ -11,36 +11,8 @@ using UnityEngine.UI;
 using Xunit;
 
 // Issue M: the online jobs against the stand-in server, Facebook, Firebase, Game Center and iCloud.
-public class OnlineTests : HostTest, IDisposable
+public class OnlineTests : HostTest
 {
-    public OnlineTests() : base(Fresh()) { }
-
-    void IDisposable.Dispose()
-    {
-        Dispose();
-        Fresh();
-    }
-
-    // A new app: the online classes' statics and the stand-ins' listeners as a fresh process has them (also after
-    // these tests, so no match or login of theirs runs on into another test).
-    static string[] Fresh()
-    {
-        foreach (Type t in new[] { typeof(GameSparksManager), typeof(SocialHandler), typeof(FirebaseHandler) })
-        {
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                if (!f.IsLiteral && !f.IsInitOnly)
-                    f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-            t.TypeInitializer?.Invoke(null, null);
-        }
-        ScriptMessage.Listener = null;
-        ChallengeIssuedMessage.Listener = null;
-        ChallengeWithdrawnMessage.Listener = null;
-        ChallengeDeclinedMessage.Listener = null;
-        UploadCompleteMessage.Listener = null;
-        FirebaseDatabase.HostReset();
-        return new string[0];
-    }
-
     static T Load<T>(string tag, T def) { return FTUEHandler.Load<T>(tag, def); }
 
     static string Global(string name) { return PlayMakerGlobals.Instance.Variables.GetFsmString(name).Value; }
@@ -161,8 +133,6 @@ public class OnlineTests : HostTest, IDisposable
         Command("call popupFBLogin PopupFBLogin Login");
         Seconds(2);
         Assert.Equal(7, Load("playerGoldMoney", 0));
-        // the kit's popups leave PopupFBCloudFound.buttons unset
-        PopupHandler.singleton.popupFBCloudFound.buttons = new Button[0];
         Command("call popupFBCloudFound PopupFBCloudFound LoadProgress");
         Seconds(1);
         Assert.Equal(5, Load("playerGoldMoney", 0));
