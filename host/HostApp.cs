@@ -35,10 +35,36 @@ public static class HostApp
         Screen.SetResolution(int.Parse(Stubs.HostSettings.Get("width", "1280")), int.Parse(Stubs.HostSettings.Get("height", "720")), true);
         UnityEngine.Random.InitState(int.Parse(Stubs.HostSettings.Get("seed", "1")));
         EngineLoop.sceneBuilder = Scenes.Build;
+        FreshStatics();
         GameSparks.Core.GS.HostReset();
+        Firebase.Database.FirebaseDatabase.HostReset();
         EngineLoop.LoadSceneNow(FirstScene);
         GameSparks.Core.GS.HostStart();
         EngineLoop.Step();
+    }
+
+    // A start is a new process: the game's statics and the server stand-in's listeners go back to the values the
+    // first start found.
+    static Dictionary<FieldInfo, object> firstStatics;
+
+    static void FreshStatics()
+    {
+        if (firstStatics == null)
+        {
+            firstStatics = new Dictionary<FieldInfo, object>();
+            foreach (Type t in typeof(PopupHandler).Assembly.GetTypes().Concat(typeof(GameSparks.Core.GS).Assembly.GetTypes()))
+            {
+                bool game = t.Assembly == typeof(PopupHandler).Assembly;
+                if (t.ContainsGenericParameters || (!game && (t.Namespace == null || !t.Namespace.StartsWith("GameSparks"))))
+                    continue;
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                    if (!f.IsLiteral && !f.IsInitOnly && (game || typeof(Delegate).IsAssignableFrom(f.FieldType)))
+                        firstStatics[f] = f.GetValue(null);
+            }
+        }
+        foreach (KeyValuePair<FieldInfo, object> f in firstStatics)
+            f.Key.SetValue(null, f.Value);
     }
 
     public static bool Execute(string line, TextWriter o)
@@ -186,8 +212,25 @@ public static class HostApp
         return "ran " + type + (action.Finished ? " (finished)" : "");
     }
 
+    // "$NAME" binds a string field to the global variable NAME, so a test reads what the action stored;
+    // arrays are comma-separated, a Vector3 is "x,y,z", an owner default names its object.
     static object FsmValue(Type t, string s)
     {
+        if (t.IsArray)
+        {
+            string[] items = s.Split(',');
+            Array a = Array.CreateInstance(t.GetElementType(), items.Length);
+            for (int i = 0; i < items.Length; i++)
+                a.SetValue(FsmValue(t.GetElementType(), items[i]), i);
+            return a;
+        }
+        if (s.StartsWith("$") && t == typeof(FsmString)) return PlayMakerGlobals.Instance.Variables.GetFsmString(s.Substring(1));
+        if (t == typeof(FsmVector3))
+        {
+            float[] v = s.Split(',').Select(x => float.Parse(x, inv)).ToArray();
+            return new FsmVector3 { Value = new Vector3(v[0], v[1], v[2]) };
+        }
+        if (t == typeof(FsmOwnerDefault)) return new FsmOwnerDefault { OwnerOption = OwnerDefaultOption.SpecifyGameObject, GameObject = new FsmGameObject { Value = Find(s) } };
         if (t == typeof(FsmString)) return new FsmString { Value = s };
         if (t == typeof(FsmInt)) return new FsmInt { Value = int.Parse(s, inv) };
         if (t == typeof(FsmFloat)) return new FsmFloat { Value = float.Parse(s, inv) };
