@@ -149,7 +149,11 @@ public static partial class Scenes
                 t = typeof(PopupMultiplayerSearch);
             f.SetValue(handler, Popup(f.Name, t, root));
         }
-        Wire(handler.specialOfferPopup.gameObject.AddComponent<IAPStoreBase>());
+        PopupShortOfFunds offer = handler.specialOfferPopup;
+        offer.titleKey = offer.contentKey = offer.buttonKey = null;
+        IAPStoreBase store = Wire(offer.gameObject.AddComponent<IAPStoreBase>());
+        store.keyTopBarNumberTexts = new Text[3];
+        store.fadeCanvasGroup.alpha = 0;
         handler.cardInformationPopup.cardObject = Card("cardObject", handler.cardInformationPopup.popupContainerTransform);
         handler.cardUpgradePopup.cardObject = Card("cardObject", handler.cardUpgradePopup.popupContainerTransform);
         handler.cardInformationPopup.cardObject.ShowFront();

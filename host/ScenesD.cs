@@ -19,8 +19,9 @@ public static partial class Scenes
         Ftue(canvas);
         Popups(canvas);
         Audio();
-        foreach (Type t in new[] { typeof(GameSparksManager), typeof(SocialHandler), typeof(FirebaseHandler), typeof(FuelRegeneration), typeof(IAPInit) })
+        foreach (Type t in new[] { typeof(GameSparksManager), typeof(SocialHandler), typeof(FirebaseHandler), typeof(FuelRegeneration) })
             Go(t.Name).AddComponent(t);
+        GameObject.Find("GameSparksManager").AddComponent<IAPInit>();
     }
 
     static void Audio()

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 // Issue L: the store pages, the weekend bundle in the Garage and the special offer popup. Issue K: the tournament.
 public static partial class Scenes
 {
-    static void BuildIAPStoreHandler()
+    static void BuildIAPShop()
     {
         Common();
         RectTransform canvas = Canvas("IAPStoreCanvas");
@@ -48,7 +48,6 @@ public static partial class Scenes
         offer.ownCanvasGroup = offer.gameObject.AddComponent<CanvasGroup>();
         offer.fadeCanvasGroup = Overlay(canvas);
         Wire(offer);
-        SpecialOffer(canvas.GetComponentInChildren<PopupHandler>(true));
     }
 
     static GameObject Hidden(string name, Transform parent)
@@ -56,17 +55,6 @@ public static partial class Scenes
         GameObject go = Ui<Image>(name, parent).gameObject;
         go.SetActive(false);
         return go;
-    }
-
-    // Popups() puts IAPStoreBase on the special offer; it also needs the key counters' slots, a hidden overlay and
-    // no short-of-funds texts.
-    static void SpecialOffer(PopupHandler popups)
-    {
-        PopupShortOfFunds popup = popups.specialOfferPopup;
-        popup.titleKey = popup.contentKey = popup.buttonKey = null;
-        IAPStoreBase offer = popup.GetComponent<IAPStoreBase>();
-        offer.keyTopBarNumberTexts = new Text[3];
-        offer.fadeCanvasGroup.alpha = 0;
     }
 
     static void BuildTournamentHandler()

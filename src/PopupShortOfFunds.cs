@@ -6,7 +6,7 @@ public class PopupShortOfFunds : Popup
 	public string titleKey = "shortOfFundsPopupHeader";
 	public string contentKey = "shortOfFundsPopupContent";
 	public string buttonKey = "shortOfFundsPopupButton";
-	public string storeSceneName = "IAPStoreHandler";
+	public string storeSceneName = "IAPShop";
 	public bool automaticallyGoToStoreScene;
 
 	public void Display(GameObject eventFSMObject)

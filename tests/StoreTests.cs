@@ -11,8 +11,6 @@ public class StoreTests : HostTest
 {
     public StoreTests()
     {
-        // IAPInit is meant to last from the boot scene on; the boot scene does not keep it yet.
-        UnityEngine.Object.DontDestroyOnLoad(IAPInit.singleton);
         Command("put ftue_state 999");
         Command("put finishedBaseFTUE true");
         Command("put playerCashMoney 1000");
@@ -25,7 +23,7 @@ public class StoreTests : HostTest
 
     void Store()
     {
-        Assert.Equal("scene IAPStoreHandler", Command("scene IAPStoreHandler"));
+        Assert.Equal("scene IAPShop", Command("scene IAPShop"));
         Frames(2);
     }
 
