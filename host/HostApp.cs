@@ -148,9 +148,12 @@ public static class HostApp
             EngineLoop.Step();
     }
 
+    // NAME#N is the Nth active object of that name, counting from 0 in `show` order.
     static GameObject Find(string name)
     {
-        GameObject go = GameObject.Find(name);
+        int hash = name.LastIndexOf('#');
+        GameObject go = hash < 0 ? GameObject.Find(name) : EngineLoop.AllObjects()
+            .Where(g => g.activeInHierarchy && g.name == name.Substring(0, hash)).ElementAtOrDefault(int.Parse(name.Substring(hash + 1)));
         if (go == null)
             throw new ArgumentException("no active object " + name);
         return go;
