@@ -123,6 +123,7 @@ public static partial class Scenes
         Wire(Ui<GarageSideDrawer>("SideDrawer", canvas));
         Ui<Cheats>("Cheats", canvas);
         Popups(canvas);
+        CarOnShow();
         GarageOfE(canvas);
         GarageOfI(canvas);
         GarageOfL(canvas);
