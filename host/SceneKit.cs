@@ -71,6 +71,18 @@ public static partial class Scenes
         return s;
     }
 
+    public static Sprite[] Blanks(string name, int n)
+    {
+        return Enumerable.Range(1, n).Select(i => Blank(name + i)).ToArray();
+    }
+
+    public static RectTransform Stretch(RectTransform t)
+    {
+        t.anchorMin = Vector2.zero;
+        t.anchorMax = Vector2.one;
+        return t;
+    }
+
     public static GameObject Data
     {
         get { return GameObject.Find("Data") ?? BuildData(); }
@@ -221,7 +233,7 @@ public static partial class Scenes
         c.rarityContainerObject = Ui("rarityContainerObject", card).gameObject;
         for (int i = 0; i < 3; i++)
             Ui("Rarity" + i, c.rarityContainerObject.transform);
-        c.typeSprites = Enumerable.Range(0, 4).Select(i => Blank("type" + i)).ToArray();
+        c.typeSprites = Blanks("type", 4);
         c.progressBar = Wire(Ui<AdvancedProgressBar>("progressBar", card));
         c.progressArrowObject = Ui<Image>("progressArrowObject", card).gameObject;
         c.maxLevelObject = Ui("maxLevelObject", card).gameObject;

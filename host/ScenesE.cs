@@ -21,10 +21,10 @@ public static partial class Scenes
     static partial void GarageOfE(Transform canvas)
     {
         GameObject fsm = GameObject.Find("GarageFSM");
-        RectTransform upgrades = FullPanel("UpgradePanel", canvas);
+        RectTransform upgrades = Stretch(Ui("UpgradePanel", canvas));
         EndlessStrip<CarUpgradesSlider>("UpgradeSlider", upgrades, fsm, StripItem(100, true));
         upgrades.gameObject.SetActive(false);
-        RectTransform visuals = FullPanel("VisualsPanel", canvas);
+        RectTransform visuals = Stretch(Ui("VisualsPanel", canvas));
         EndlessStrip<CarVisualsSlider>("VisualSlider", visuals, fsm, StripItem(100, true));
         EndlessStrip<CarVisualsRimSlider>("RimSlider", visuals, fsm, StripItem(128, false));
         CarVisualsHandler plate = fsm.AddComponent<CarVisualsHandler>();
@@ -32,18 +32,10 @@ public static partial class Scenes
         visuals.gameObject.SetActive(false);
     }
 
-    static RectTransform FullPanel(string name, Transform parent)
-    {
-        RectTransform panel = Ui(name, parent);
-        panel.anchorMin = Vector2.zero;
-        panel.anchorMax = Vector2.one;
-        return panel;
-    }
-
     // An endless strip over the canvas width; its item template waits inactive under it.
     static T EndlessStrip<T>(string name, Transform parent, GameObject target, GameObject item) where T : EndlessSlider
     {
-        RectTransform slider = FullPanel(name, parent);
+        RectTransform slider = Stretch(Ui(name, parent));
         T s = slider.gameObject.AddComponent<T>();
         s.sliderRectTransform = slider;
         s.slideContainerRectTransform = Ui("Container", slider);

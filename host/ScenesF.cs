@@ -89,19 +89,12 @@ public static partial class Scenes
 
         PopupHandler popups = Popups(canvas);
         sh.seasonInfoHandler = popups.seasonInfoHandler;
-        if (sh.seasonInfoHandler.playerCountTexts == null)
-            sh.seasonInfoHandler.playerCountTexts = Enumerable.Range(1, 5).Select(i => Ui<Text>("PlayerCount" + i, sh.seasonInfoHandler.transform)).ToArray();
         sh.popupMultiplayerSearch = (PopupMultiplayerSearch)popups.multiplayerSearchPopup;
         sh.seasonRewardPopup = (PopupSeasonReward)Popup("seasonRewardPopup", typeof(PopupSeasonReward), popups.transform);
         GameModeSelectionOfM(canvas);
     }
 
     static partial void GameModeSelectionOfM(Transform canvas);
-
-    static Sprite[] Blanks(string name, int n)
-    {
-        return Enumerable.Range(1, n).Select(i => Blank(name + i)).ToArray();
-    }
 
     static GameObject Pin(string name, Transform parent)
     {

@@ -91,10 +91,4 @@ public static partial class Scenes
         weapons.eventTargetObject = Fsm("HireABanger").gameObject;
         weapons.weaponDatabase = Data.GetComponent<Weapons>();
     }
-
-    static void Stretch(RectTransform t)
-    {
-        t.anchorMin = Vector2.zero;
-        t.anchorMax = Vector2.one;
-    }
 }

@@ -82,7 +82,7 @@ public static partial class Scenes
         t.expBarRectTransform = fill;
         t.loserParticles = Go("LoserParticles");
         t.loserParticles.SetActive(false);
-        t.flags = Enumerable.Range(1, 5).Select(i => Blank("flagTier" + i)).ToArray();
+        t.flags = Blanks("flagTier", 5);
         Wire(t);
         Popups(canvas);
     }

@@ -67,10 +67,8 @@ public class CarDealerTests : HostTest
     public void CarSliderShowsTheCarsBySheetOrderLeavingOutSeasonsNotReached(int season)
     {
         Frames(5);
-        FirebaseHandler.SeasonInfo running = FirebaseHandler.ThisSeasonInfo;
         FirebaseHandler.ThisSeasonInfo = season == 0 ? null : new FirebaseHandler.SeasonInfo { seasonNumber = season };
         Dealer(999);
-        FirebaseHandler.ThisSeasonInfo = running;
 
         Vehicles db = Scenes.Data.GetComponent<Vehicles>();
         string[] expected = db.rowNames.Select(db.GetRow).Zip(db.rowNames, (r, id) => new { r, id })
