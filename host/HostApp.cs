@@ -110,8 +110,27 @@ public static class HostApp
                     EngineLoop.Step();
                     break;
                 case "global":
-                    SetGlobal(w[1], string.Join(" ", w.Skip(2)));
-                    o.WriteLine("global " + w[1] + " = " + GlobalValue(w[1]));
+                    o.WriteLine("global " + Variable(PlayMakerGlobals.Instance.Variables, w.Skip(1).ToArray()));
+                    break;
+                case "fsm":
+                    o.WriteLine("fsm " + w[1] + " " + Variable(Find(w[1]).GetComponent<PlayMakerFSM>().FsmVariables, w.Skip(2).ToArray()));
+                    break;
+                case "active":
+                    GameObject target = EngineLoop.AllObjects().FirstOrDefault(g => g.name == w[1]);
+                    if (target == null)
+                        throw new ArgumentException("no object " + w[1]);
+                    target.SetActive(bool.Parse(w[2]));
+                    EngineLoop.Step();
+                    o.WriteLine(w[1] + (target.activeSelf ? " active" : " inactive"));
+                    break;
+                case "scroll":
+                    Input.SetScroll(new Vector2(0, float.Parse(w[1], inv)));
+                    EngineLoop.Step();
+                    o.WriteLine("scrolled " + w[1]);
+                    break;
+                case "pinch":
+                    Pinch(float.Parse(w[1], inv), 10);
+                    o.WriteLine("pinched " + w[1]);
                     break;
                 case "put":
                     Put(w[1], string.Join(" ", w.Skip(2)));
@@ -148,6 +167,19 @@ public static class HostApp
             EngineLoop.Step();
     }
 
+    // Two fingers either side of the screen's centre move apart by `spread` pixels in all, over `frames` frames.
+    static void Pinch(float spread, int frames)
+    {
+        Vector2 centre = new Vector2(Screen.width, Screen.height) / 2;
+        for (int i = 1; i <= frames; i++)
+        {
+            Vector2 half = new Vector2(100 + spread * i / frames / 2, 0), step = new Vector2(spread / frames / 2, 0);
+            Input.SetTouches(new Touch { fingerId = 0, position = centre - half, deltaPosition = -step, phase = TouchPhase.Moved },
+                new Touch { fingerId = 1, position = centre + half, deltaPosition = step, phase = TouchPhase.Moved });
+            EngineLoop.Step();
+        }
+    }
+
     // NAME#N is the Nth active object of that name, counting from 0 in `show` order.
     static GameObject Find(string name)
     {
@@ -164,8 +196,13 @@ public static class HostApp
         Component c = go.GetComponents<Component>().FirstOrDefault(x => x.GetType().Name == component);
         if (c == null)
             throw new ArgumentException(go.name + " has no " + component);
+        if (method == "PurchaseCallback" || method == "ProcessPurchase")
+            throw new ArgumentException("a purchase's outcome comes from the store alone");
         MethodInfo m = c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
             .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
+        MemberInfo field = (MemberInfo)c.GetType().GetField(method) ?? c.GetType().GetProperty(method);
+        if (m == null && args.Length == 0 && field != null)
+            return component + "." + method + " = " + (field is FieldInfo ? ((FieldInfo)field).GetValue(c) : ((PropertyInfo)field).GetValue(c));
         if (m == null)
             throw new ArgumentException(component + " has no public " + method + " taking " + args.Length + " arguments");
         ParameterInfo[] ps = m.GetParameters();
@@ -227,7 +264,11 @@ public static class HostApp
                 a.SetValue(FsmValue(t.GetElementType(), items[i]), i);
             return a;
         }
-        if (s.StartsWith("$") && t == typeof(FsmString)) return PlayMakerGlobals.Instance.Variables.GetFsmString(s.Substring(1));
+        FsmVariables globals = PlayMakerGlobals.Instance.Variables;
+        if (s.StartsWith("$") && t == typeof(FsmString)) return globals.GetFsmString(s.Substring(1));
+        if (s.StartsWith("$") && t == typeof(FsmInt)) return globals.GetFsmInt(s.Substring(1));
+        if (s.StartsWith("$") && t == typeof(FsmFloat)) return globals.GetFsmFloat(s.Substring(1));
+        if (s.StartsWith("$") && t == typeof(FsmBool)) return globals.GetFsmBool(s.Substring(1));
         if (t == typeof(FsmVector3))
         {
             float[] v = s.Split(',').Select(x => float.Parse(x, inv)).ToArray();
@@ -254,27 +295,29 @@ public static class HostApp
         return s;
     }
 
-    static void SetGlobal(string name, string s)
+    // NAME VALUE sets a variable of a state machine, or the globals; NAME alone prints it.
+    static string Variable(FsmVariables v, string[] w)
     {
-        FsmVariables v = PlayMakerGlobals.Instance.Variables;
+        string name = w[0], s = string.Join(" ", w.Skip(1));
         object value = Parse(s);
-        if (value is int) v.GetFsmInt(name).Value = (int)value;
-        else if (value is float) v.GetFsmFloat(name).Value = (float)value;
-        else if (value is bool) v.GetFsmBool(name).Value = (bool)value;
-        else v.GetFsmString(name).Value = s;
-    }
-
-    static object GlobalValue(string name)
-    {
-        NamedVariable n = PlayMakerGlobals.Instance.Variables.Find(name);
-        return n == null ? "(none)" : n.RawValue;
+        if (w.Length > 1)
+        {
+            if (value is int) v.GetFsmInt(name).Value = (int)value;
+            else if (value is float) v.GetFsmFloat(name).Value = (float)value;
+            else if (value is bool) v.GetFsmBool(name).Value = (bool)value;
+            else v.GetFsmString(name).Value = s;
+        }
+        NamedVariable n = v.Find(name);
+        return name + " = " + (n == null ? "(none)" : n.RawValue);
     }
 
     static void Put(string tag, string s)
     {
         string path = SaveFile + "?tag=" + tag;
         object value = Parse(s);
+        long ticks;
         if (value is int) ES2.Save<int>((int)value, path);
+        else if (long.TryParse(s, NumberStyles.Integer, inv, out ticks)) ES2.Save<long>(ticks, path);
         else if (value is float) ES2.Save<float>((float)value, path);
         else if (value is bool) ES2.Save<bool>((bool)value, path);
         else ES2.Save<string>(s, path);

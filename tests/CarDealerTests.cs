@@ -173,7 +173,7 @@ public class CarDealerTests : HostTest
         Dealer(ftueState);
         Seconds(1);
         Command("call generalPopup Popup Button1Press");
-        Find<PlayMakerFSM>("CarDealerFSM").FsmVariables.GetFsmString("carToLoad").Value = car;
+        Command("fsm CarDealerFSM carToLoad " + car);
         int before = Events("CarDealerFSM").Length;
 
         Command("call FTUEHandler FTUEHandler CarDealerCheckTier");
@@ -254,8 +254,8 @@ public class CarDealerTests : HostTest
         Command("put ftue_state " + ftueState);
         Command("scene Garage");
         Seconds(1);
-        EngineLoop.AllObjects().Single(g => g.name == panel).SetActive(true);
-        Frames(2);
+        Command("active " + panel + " true");
+        Frames(1);
     }
 
     [Fact]

@@ -82,11 +82,10 @@ public class GameModeSelectionTests : HostTest
         Assert.NotEqual(start.x, container.localPosition.x, 2);
         Assert.Equal(1, container.localPosition.y);
 
-        Input.SetScroll(new Vector2(0, 120));
+        Command("scroll 120");
         Frames(60);
         Assert.Equal(3f, camera.localPosition.magnitude, 2);
-        Input.SetTouches(new Touch { position = new Vector2(100, 100), deltaPosition = new Vector2(-10, 0) },
-            new Touch { position = new Vector2(200, 100), deltaPosition = new Vector2(10, 0) });
+        Command("pinch 20");
         Frames(60);
         Assert.Equal(3f - 20 * 0.035f, camera.localPosition.magnitude, 2);
     }
