@@ -35,11 +35,16 @@ public static partial class Scenes
         return Ui(name, parent).gameObject.AddComponent<T>();
     }
 
+    // A scene's canvas as its Canvas Scaler makes it: 2048 reference units wide, the screen's aspect high, scaled
+    // onto the screen (the root canvas, which the engine sizes to the screen).
     public static RectTransform Canvas(string name)
     {
-        RectTransform canvas = Ui(name, null);
+        RectTransform screen = Ui("Screen", null);
+        screen.gameObject.AddComponent<Canvas>();
+        RectTransform canvas = Ui(name, screen);
         canvas.gameObject.AddComponent<Canvas>();
-        canvas.sizeDelta = new Vector2(Screen.width, Screen.height);
+        canvas.sizeDelta = new Vector2(2048f, 2048f * Screen.height / Screen.width);
+        canvas.localScale = Vector3.one * (Screen.width / 2048f);
         return canvas;
     }
 

@@ -48,6 +48,7 @@ public static partial class Scenes
         Common();
         FTUECutScene scene = Go("Cutscene").AddComponent<FTUECutScene>();
         scene.fadeCanvasGroup = Ui<CanvasGroup>("Fade", canvas);
+        scene.fadeCanvasGroup.gameObject.AddComponent<CanvasAutoDisable>();
         scene.loadingScreenContainer = Ui("LoadingScreen", canvas).gameObject;
         scene.loadingScreenContainer.SetActive(false);
         scene.popup = (Popup)Popup("Popup", typeof(Popup), canvas);

@@ -22,9 +22,10 @@ public static partial class Scenes
 
         RectTransform canvas = Canvas("RaceCanvas");
         TopBar(canvas);
-        GameObject sparks = Go("ImpactSparks");
+        GameObject templates = Go("Templates");
+        templates.SetActive(false);
+        GameObject sparks = Go("ImpactSparks", templates.transform);
         sparks.AddComponent<ParticleSystem>();
-        sparks.SetActive(false);
         GameObject prefab = Card("OpponentCard", null).gameObject;
         prefab.SetActive(false);
 

@@ -120,7 +120,7 @@ using UnityEngine.EventSystems;
             _animationPositionDiff = (Mathf.RoundToInt((slideContainerRectTransform.anchoredPosition.x + (slideContainerRectTransform.childCount % 2 == 0 ? _objectSize / 2 : 0)) / _objectSize) * _objectSize) - _animationStartPosition;
             if (slideContainerRectTransform.childCount % 2 == 0)
             {
-                _animationPositionDiff += _objectSize / 2;
+                _animationPositionDiff -= _objectSize / 2;
             }
             _animationStartTime = Time.time;
             // 0.15 s per slot travelled, e.g. 2.5 slots takes 0.375 s.

@@ -80,18 +80,21 @@ public class CarDealerTests : HostTest
     }
 
     [Fact]
-    public void ColorSliderIsDraggedToAColourAndSendsColorSelected()
+    public void ColorSliderSnapsANudgeBackAndALongerDragToTheNeighbour()
     {
         Dealer(999);
         CarDealerColorSlider colors = Find<CarDealerColorSlider>("ColorSlider");
-        string first = colors.CurrentlySelectedObject;
+        Assert.Equal("grey", colors.CurrentlySelectedObject);
 
-        Command("drag ColorSlider -300 0");
+        Command("drag ColorSlider 12 0");
+        Seconds(2);
+        Assert.Equal("grey", Centred(colors));
+
+        Command("drag ColorSlider 40 0");
         Seconds(2);
 
-        Assert.NotEqual(first, colors.CurrentlySelectedObject);
-        Assert.Contains(colors.CurrentlySelectedObject, Scenes.Data.GetComponent<Colors>().rowNames);
-        Assert.Equal(colors.CurrentlySelectedObject, Centred(colors));
+        Assert.Equal("white", colors.CurrentlySelectedObject);
+        Assert.Equal("white", Centred(colors));
         Assert.Equal(2, Events("CarDealerFSM").Count(e => e == "COLORSELECTED"));
     }
 
