@@ -176,7 +176,7 @@ public class RaceTests : HostTest
         Command("call InGameInput InGameInput UseCard 0");
         Seconds(1f);
         Assert.True(GameObject.Find("AIHandler").GetComponent<AIHandler>().beingShot);
-        Assert.NotEmpty(Car("OpponentSpawn").GetComponentsInChildren<ParticleSystem>(true));
+        Assert.NotEmpty(Car("OpponentSpawn").GetComponentsInChildren<ParticleSystem>());
         Seconds(2f);
         Command("call InGameInput InGameInput UseCard 1");
         Assert.True(Car("PlayerSpawn").Drivetrain.powerMultiplier > 1f);
