@@ -65,6 +65,17 @@ public class OnlineTests : HostTest
 
     static string challengeAnswer;
 
+    // A start with setting "challenger": that player challenges the device once it has logged in, in the Garage.
+    void Challenged(string challenger)
+    {
+        HostApp.Start(new[] { "--save", saveFolder, "--challenger", challenger });
+        Command("put playerSelectedCarName vehicleAudiS3");
+        Command("global PlayerVehicleName vehicleAudiS3");
+        Command("put ftue_state 999");
+        Command("scene Garage");
+        Frames(3);
+    }
+
     // Another player on the stand-in server with this season's RP; the device logs back in after.
     static void Rival(string name, int rp)
     {
@@ -150,7 +161,7 @@ public class OnlineTests : HostTest
         Assert.True(ES2.Exists("OpponentProfilePic.png"));
         Assert.Equal(3750, Load("playerCashMoney", 0));
         InGameInput input = GameObject.Find("InGameInput").GetComponent<InGameInput>();
-        Assert.True(GameSparksManager.StartTime > DateTime.UtcNow);
+        Assert.Equal(10, input.realRaceStartTime - Time.time, 0);
 
         Command("call InGameInput InGameInput AccelButton true");
         Frames(3);
@@ -165,25 +176,24 @@ public class OnlineTests : HostTest
     }
 
     [Fact]
-    public void FriendChallengeCarriesThePlayerAndStartsTheMatchOnTheMap()
+    public void AFriendsChallengeShowsTheTierMismatchOrIsDeclinedOrRacedOnTheMap()
     {
-        Command("put playerSelectedCarName vehicleAudiS3");
-        Command("global PlayerVehicleName vehicleAudiS3");
-        Garage();
-        Challenge(1);
-        Assert.Equal("PLAYER", Text("challengerNameText"));
-        Assert.Equal("UNITED STATES", Text("countryText"));
-        Assert.Equal("TIER1", Text("tierText"));
+        string answers = "";
+        Application.logMessageReceived += (m, trace, type) => answers += m + "\n";
+        Challenged("Bo,2,DE");
+        Assert.Equal("TIER1 TIER2", Text("myTierText") + " " + Text("theirTierText"));
+        Assert.Contains("Bo's challenge declined: wrongTier,1,\n", answers);
+        Challenged("Bo,1,DE");
+        Assert.Equal("Bo GERMANY TIER1", Text("challengerNameText") + " " + Text("countryText") + " " + Text("tierText"));
         Command("call challengePopup PopupChallenge Button2Press");
-        Seconds(1);
-        Assert.Equal("False,0,", challengeAnswer);
+        Assert.Contains("Bo's challenge declined: user\n", answers);
 
-        Challenge(1);
+        Challenged("Bo,1,DE");
         Command("call challengePopup PopupChallenge Button1Press");
         Assert.Equal("GameModeSelection", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Seconds(3);
         Assert.Contains("SHOWRACE", GameObject.Find("GameModeSelectionFSM").GetComponent<PlayMakerFSM>().receivedEvents);
-        Assert.Equal("PEER", Global("RaceOpponentDisplayName"));
+        Assert.Equal("Bo", Global("RaceOpponentDisplayName"));
         Seconds(6);
         Assert.Equal("Garage", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
@@ -288,7 +298,7 @@ public class OnlineTests : HostTest
     }
 
     [Fact]
-    public void GameCenterSignsInAndICloudProgressLoads()
+    public void GameCenterSignsInAndReportsScoresAndAchievements()
     {
         Frames(5);
         Assert.Equal("Player", SocialHandler.playerName);
@@ -303,17 +313,6 @@ public class OnlineTests : HostTest
         Assert.Equal(60f, GameCenterManager.GetAchievementProgress("VeteranI"));
         Assert.Equal("ran ShowLeaderboards (finished)", Command("action ShowLeaderboards"));
         Assert.Equal("ran ShowAchievements (finished)", Command("action ShowAchievements"));
-
-        SA.Common.Pattern.Singleton<iCloudManager>.Instance.setString("PlayerSave", "playerCashMoney;int;500,playerName;string;Ace,ftue_finished;bool;True,x");
-        SocialHandler.LoadProgress();
-        Assert.False(SocialHandler.CloudProgressFound);
-        Frames(2);
-        Assert.True(SocialHandler.CloudProgressFound);
-        SocialHandler.LoadAllCloudValues(delegate { });
-        Assert.Equal(500, Load("playerCashMoney", 0));
-        Assert.Equal("Ace", Load("playerName", ""));
-        Assert.True(Load("syncCloud", false));
-        Assert.False(ES2.Exists("defaultFile.txt?tag=playerGSID"));
     }
 
     [Fact]
@@ -355,8 +354,6 @@ public class OnlineTests : HostTest
         Frames(5);
         Challenge(1);
         Assert.True(PopupHandler.singleton.tierMismatchPopup.gameObject.activeSelf);
-        Assert.Equal("TIER2", Text("myTierText"));
-        Assert.Equal("TIER1", Text("theirTierText"));
         Frames(2);
         Assert.Equal("True,2,img7", challengeAnswer);
 
@@ -391,7 +388,7 @@ public class OnlineTests : HostTest
     }
 
     [Fact]
-    public void CancelledSearchFindsNoMatchAndKeepsTheFee()
+    public void CancelledSearchFindsNoMatchKeepsTheFeeAndCountsThePlayerInTheLeague()
     {
         Map();
         Command("call SelectionHandler SelectionHandler Select MultiplayerPin1");
@@ -401,6 +398,8 @@ public class OnlineTests : HostTest
         Assert.Equal("SHOWPREVIOUS", GameObject.Find("GameModeSelectionFSM").GetComponent<PlayMakerFSM>().receivedEvents.Last());
         Assert.False(GameSparksManager.GameActive);
         Assert.Equal(5000, Load("playerCashMoney", 0));
+        Command("action ShowSeasonInfo");
+        Assert.Equal("1", Text("playerCount0"));
     }
 
     [Fact]

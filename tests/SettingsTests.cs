@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using SA.Common.Pattern;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandardAssets.ImageEffects;
@@ -76,9 +75,7 @@ public class SettingsTests : HostTest
     [Fact]
     public void LoadCloudProgressFadesAndOpensTheGarageWithTheCloudSave()
     {
-        Command("put syncCloud false");
-        HostApp.Start(new[] { "--save", saveFolder });
-        Singleton<iCloudManager>.Instance.setString("PlayerSave", "ftue_state;int;999,playerCashMoney;int;777");
+        HostApp.Start(new[] { "--save", saveFolder, "--icloud-save", "ftue_state;int;999,playerCashMoney;int;777,playerName;string;Ace,x" });
         Open();
         Assert.False(SocialHandler.syncCloud);
         Click("cloudDownloadButton");
@@ -89,6 +86,7 @@ public class SettingsTests : HostTest
         Seconds(0.3f);
         Assert.Equal("Garage", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.Equal("playerCashMoney = 777", Command("save playerCashMoney"));
+        Assert.Equal("playerName = Ace", Command("save playerName"));
         Assert.True(SocialHandler.syncCloud);
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for the Firebase Realtime Database client (Firebase.Database): an in-memory tree of dictionaries for this
 // run, nothing seeded. Writes apply at once; ValueChanged / ChildAdded listeners get their first answer and every
-// change on a later frame through the engine loop. Stand-in only: FirebaseDatabase.HostReset() empties the database.
+// change on a later frame through the engine loop. Stand-in only: FirebaseDatabase.HostReset() empties the database;
+// Value(path) lets the GameSparks stand-in read the current season, as a server would.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,6 +26,7 @@ namespace Firebase.Database
         public static void HostReset() { instance = null; }
 
         public DatabaseReference GetReference(string path) { return new DatabaseReference(this, Split(path)); }
+        internal object Value(string path) { return Copy(At(root, Split(path))); }
 
         internal static string[] Split(string path) { return (path ?? "").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries); }
 

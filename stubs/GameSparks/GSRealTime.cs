@@ -1,9 +1,9 @@
 // Stand-in for the GameSparks real-time SDK (GameSparks.RT and the GameSparksRTUnity component). The session holds
 // the player and one stand-in peer: every packet the player sends to the others comes back as the peer's, and the
-// server part answers from its clock (Time.realtimeSinceStartup): all players connected (100), clock sync (101),
-// start time (201) once loading finished (200), input echoes (302/303 for 300/301), both finish times (400) and a
-// tick (600) every second. The stand-in peer leaves only when HostPeerLeaves() (stand-in only) makes it stop
-// answering; Disconnect ends the session quietly.
+// server part answers: all players connected (100), clock sync (101) and start time (201, once loading finished:
+// 200) read from the wall clock, as a server's; input echoes (302/303 for 300/301), both finish times (400) and a
+// tick (600) every second of the player loop. The stand-in peer leaves only when HostPeerLeaves() (stand-in only)
+// makes it stop answering; Disconnect ends the session quietly.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -61,11 +61,10 @@ public class GameSparksRTUnity : MonoBehaviour
     int self, peer;
     bool connected, peerGone;
     float nextTick;
-    long clockBase;
 
     public int? PeerId { get; private set; }
 
-    long ServerNow { get { return clockBase + (long)(Time.realtimeSinceStartup * 1000f); } }
+    long ServerNow { get { return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(); } }
 
     public void Configure(MatchFoundMessage message, Action<int> onPlayerConnect, Action<int> onPlayerDisconnect, Action<bool> onReady, Action<RTPacket> onPacket)
     {
@@ -77,7 +76,6 @@ public class GameSparksRTUnity : MonoBehaviour
             if (GSServer.current != null && p.Id == GSServer.current.id) self = p.PeerId.Value;
             else peer = p.PeerId.Value;
         }
-        clockBase = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - (long)(Time.realtimeSinceStartup * 1000f);
     }
 
     public void Connect()

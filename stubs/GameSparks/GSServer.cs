@@ -1,6 +1,9 @@
 // Stand-in for the GameSparks backend: players, LogEvent data, leaderboards, challenges, matchmaking and uploads, kept in memory
 // from what this run sent. User ids are hashes of the user name; the country comes from host setting "country"
-// (default US); matchmaking pairs the player with one stand-in peer named by host setting "match-peer" (default PEER).
+// (default US); matchmaking pairs the player with one stand-in peer named by host setting "match-peer" (default PEER),
+// or with the player who waits in the match group. Host setting "challenger" (name,tier,country) registers a second
+// player who challenges the device once it has logged in; the answers the challenger gets are printed. Each distinct
+// player added to a league (LEAGUE_ADD "season_tier") is counted into the Firebase stand-in's current season.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,6 +12,7 @@ using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
 using GameSparks.Api.Messages;
+using Firebase.Database;
 using Stubs;
 using D = System.Collections.Generic.Dictionary<string, object>;
 
@@ -74,6 +78,7 @@ namespace GameSparks.Core
         static D Session(Player p, bool newPlayer)
         {
             current = p;
+            ChallengeFrom(HostSettings.Get("challenger", "").Split(','));
             D save = Events(p, "SAVE_CLOUD").LastOrDefault();
             return Ok("userId", p.id, "displayName", p.displayName, "newPlayer", newPlayer,
                 "scriptData", Ok("hasPreviousCloud", save != null, "cloudSaveTicks", save == null ? 0L : L(save, "TICKS")));
@@ -138,6 +143,17 @@ namespace GameSparks.Core
             return Ok();
         }
 
+        static void ChallengeFrom(string[] who)
+        {
+            if (who.Length != 3 || ByName(who[0]) != null) return;
+            Player from = new Player { id = Hash("user:" + who[0]), userName = who[0], displayName = who[0] };
+            players[from.id] = from;
+            Challenge c = new Challenge { id = Hash("challenge:" + (++counter)), challenger = from.id, challenged = new List<string> { current.id },
+                message = from.id + "," + who[1] + "," + who[2] + ",", end = DateTime.UtcNow.AddMinutes(10) };
+            challenges[c.id] = c;
+            Raise(() => ChallengeIssuedMessage.Listener, ChallengeData(c, c.message));
+        }
+
         internal static D ListGameFriends(D q) { return Ok("friends", new List<object>()); }
 
         internal static D Matchmaking(D q)
@@ -150,7 +166,7 @@ namespace GameSparks.Core
                 return Ok();
             }
             D mine = search = new D(q);
-            Player p = current;
+            Player p = current, waiting = ById(group) == p ? null : ById(group);
             LaterFrames.Add(() =>
             {
                 if (search != mine) return;
@@ -162,7 +178,7 @@ namespace GameSparks.Core
                 }
                 List<object> participants = new List<object> {
                     Ok("id", p.id, "displayName", p.displayName, "peerId", SelfPeer),
-                    Ok("id", Hash("peer:" + code), "displayName", HostSettings.Get("match-peer", "PEER"), "peerId", OtherPeer) };
+                    Ok("id", waiting == null ? Hash("peer:" + code) : waiting.id, "displayName", waiting == null ? HostSettings.Get("match-peer", "PEER") : waiting.displayName, "peerId", OtherPeer) };
                 Raise(() => MatchFoundMessage.Listener, Ok("matchId", Hash("match:" + (++counter)), "matchShortCode", code, "matchGroup", group, "participants", participants));
             }, MatchSeconds);
             return Ok();
@@ -192,6 +208,7 @@ namespace GameSparks.Core
             if (c == null || !c.Open || !c.challenged.Contains(current.id)) return Err("challengeInstanceId", "INVALID");
             c.state = "DECLINED";
             if (c.challenger == current.id) Raise(() => ChallengeDeclinedMessage.Listener, ChallengeData(c, S(q, "message")));
+            else Debug.Log("[GameSparks] " + ById(c.challenger).displayName + "'s challenge declined: " + S(q, "message"));
             return Ok();
         }
 
@@ -268,6 +285,15 @@ namespace GameSparks.Core
             into[prefix + "highestwinstreak"] = best;
         }
 
+        static void CountLeague(string name)
+        {
+            string[] league = (name ?? "").Split('_');
+            int tier;
+            FirebaseDatabase db = FirebaseDatabase.DefaultInstance;
+            if (league.Length != 2 || !int.TryParse(league[1], out tier) || tier < 1 || Convert.ToString(db.Value("seasons/current/number")) != league[0]) return;
+            db.GetReference("seasons/current/playerCounts/" + (tier - 1)).SetValueAsync(players.Values.Count(p => Events(p, "LEAGUE_ADD").Any(e => S(e, "NAME") == name)));
+        }
+
         internal static D LogEvent(D q)
         {
             D a = (D)q["attributes"];
@@ -277,6 +303,7 @@ namespace GameSparks.Core
                 case "SAVE_IMAGE": case "SAVE_CLOUD": case "RP_SET": case "LEAGUE_ADD":
                     if (!current.events.ContainsKey(key)) current.events[key] = new List<D>();
                     current.events[key].Add(new D(a));
+                    if (key == "LEAGUE_ADD") CountLeague(S(a, "NAME"));
                     return Ok();
                 case "SHOW_PLAYER":
                     current.hidden = false;

@@ -1,8 +1,8 @@
-// Stand-in for Stan's Assets iOS Native iCloud key-value store (iCloudManager, iCloudData): the keys are kept in
-// memory for this run; a request answers on a later frame through OnCloudDataReceivedAction (subscribers are kept
-// for this run too).
+// Stand-in for Stan's Assets iOS Native iCloud key-value store (iCloudManager, iCloudData): it holds the key
+// "PlayerSave" with the text of host setting "icloud-save" ("name;type;value,..."), as another device would have left
+// it, and no other key; a request answers on a later frame through OnCloudDataReceivedAction (subscribers are kept
+// for this run).
 using System;
-using System.Collections.Generic;
 using SA.Common.Pattern;
 
 public class iCloudData
@@ -17,15 +17,10 @@ public class iCloudManager : Singleton<iCloudManager>
 {
     Action<iCloudData> received;
     public static event Action<iCloudData> OnCloudDataReceivedAction { add { Instance.received += value; } remove { Instance.received -= value; } }
-    readonly Dictionary<string, string> store = new Dictionary<string, string>();
-
-    public void setString(string key, string val) { store[key] = val; }
 
     public void requestDataForKey(string key)
     {
-        string val;
-        store.TryGetValue(key, out val);
-        iCloudData data = new iCloudData(key, val);
+        iCloudData data = new iCloudData(key, key == "PlayerSave" ? Stubs.HostSettings.Get("icloud-save", null) : null);
         Stubs.LaterFrames.Add(() => { if (received != null) received(data); });
     }
 }
