@@ -1,9 +1,10 @@
 // Stand-in for the GameSparks backend: players, LogEvent data, leaderboards, challenges, matchmaking and uploads, kept in memory
 // from what this run sent. User ids are hashes of the user name; the country comes from host setting "country"
 // (default US); matchmaking pairs the player with one stand-in peer named by host setting "match-peer" (default PEER),
-// or with the player who waits in the match group. Host setting "challenger" (name,tier,country) registers a second
-// player who challenges the device once it has logged in; the answers the challenger gets are printed. Each distinct
-// player added to a league (LEAGUE_ADD "season_tier") is counted into the Firebase stand-in's current season.
+// or with the player who waits in the match group. Host setting "challenger" (name,tier,country[,seconds]) registers a
+// second player who challenges the device once it has logged in, or that many seconds later; the answers the challenger
+// gets are printed. Each distinct player added to a league (LEAGUE_ADD "season_tier") is counted into the Firebase
+// stand-in's current season.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -145,13 +146,13 @@ namespace GameSparks.Core
 
         static void ChallengeFrom(string[] who)
         {
-            if (who.Length != 3 || ByName(who[0]) != null) return;
+            if (who.Length < 3 || ByName(who[0]) != null) return;
             Player from = new Player { id = Hash("user:" + who[0]), userName = who[0], displayName = who[0] };
             players[from.id] = from;
             Challenge c = new Challenge { id = Hash("challenge:" + (++counter)), challenger = from.id, challenged = new List<string> { current.id },
                 message = from.id + "," + who[1] + "," + who[2] + ",", end = DateTime.UtcNow.AddMinutes(10) };
             challenges[c.id] = c;
-            Raise(() => ChallengeIssuedMessage.Listener, ChallengeData(c, c.message));
+            Raise(() => ChallengeIssuedMessage.Listener, ChallengeData(c, c.message), who.Length > 3 ? float.Parse(who[3], System.Globalization.CultureInfo.InvariantCulture) : 0f);
         }
 
         internal static D ListGameFriends(D q) { return Ok("friends", new List<object>()); }
