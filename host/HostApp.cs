@@ -170,10 +170,10 @@ public static class HostApp
     // Two fingers either side of the screen's centre move apart by `spread` pixels in all, over `frames` frames.
     static void Pinch(float spread, int frames)
     {
-        Vector2 centre = new Vector2(Screen.width, Screen.height) / 2;
+        Vector2 centre = new Vector2(Screen.width, Screen.height) / 2, step = new Vector2(spread / frames / 2, 0);
         for (int i = 1; i <= frames; i++)
         {
-            Vector2 half = new Vector2(100 + spread * i / frames / 2, 0), step = new Vector2(spread / frames / 2, 0);
+            Vector2 half = new Vector2(100, 0) + step * i;
             Input.SetTouches(new Touch { fingerId = 0, position = centre - half, deltaPosition = -step, phase = TouchPhase.Moved },
                 new Touch { fingerId = 1, position = centre + half, deltaPosition = step, phase = TouchPhase.Moved });
             EngineLoop.Step();
@@ -200,9 +200,10 @@ public static class HostApp
             throw new ArgumentException("a purchase's outcome comes from the store alone");
         MethodInfo m = c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
             .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
-        MemberInfo field = (MemberInfo)c.GetType().GetField(method) ?? c.GetType().GetProperty(method);
-        if (m == null && args.Length == 0 && field != null)
-            return component + "." + method + " = " + (field is FieldInfo ? ((FieldInfo)field).GetValue(c) : ((PropertyInfo)field).GetValue(c));
+        FieldInfo field = c.GetType().GetField(method);
+        PropertyInfo property = c.GetType().GetProperty(method);
+        if (m == null && args.Length == 0 && (field != null || property != null))
+            return component + "." + method + " = " + (field != null ? field.GetValue(c) : property.GetValue(c));
         if (m == null)
             throw new ArgumentException(component + " has no public " + method + " taking " + args.Length + " arguments");
         ParameterInfo[] ps = m.GetParameters();
