@@ -7,17 +7,12 @@ using UnityEngine;
 using Xunit;
 
 // The state machines' actions and the sounds, run in the settings scene: its "FSM" object receives the popups' events.
-public class ActionsTests : HostTest, IDisposable
+public class ActionsTests : HostTest
 {
-    readonly List<string> notes = new List<string>();
-
-    void Note(string m, string st, LogType type) { if (m.StartsWith("[Pushwoosh]")) notes.Add(m); }
-
-    void IDisposable.Dispose() { Application.logMessageReceived -= Note; Dispose(); }
+    List<string> notes { get { return log.Where(m => m.StartsWith("[Pushwoosh]")).ToList(); } }
 
     public ActionsTests()
     {
-        Application.logMessageReceived += Note;
         Command("put ftue_state 999");
         Command("scene SettingsHandler");
         Frames(3);

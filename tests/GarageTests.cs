@@ -71,9 +71,6 @@ public class GarageTests : HostTest
     [Fact]
     public void TheCardInfoHookLeadsFromTheUpgradeToThePowerUpsAndTheStepsAreReported()
     {
-        System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
-        Application.LogCallback keep = (m, s, t) => log.Add(m);
-        Application.logMessageReceived += keep;
         Command("put ftue_state 6");
         Command("scene Garage");
         Seconds(1f);
@@ -87,7 +84,6 @@ public class GarageTests : HostTest
         Assert.NotNull(Active("powerUpsButton"));
         FTUEHandler.AnalyticsStateUpdate(1, FTUEHandler.StateBuyCar);
         FTUEHandler.AnalyticsStateUpdate(FTUEHandler.StateCardUpgraded, FTUEHandler.StateIntroduceDaily);
-        Application.logMessageReceived -= keep;
         Assert.Equal(new[] { "ftue:StateBuyCar:started", "ftue:StateCardUpgraded:completed", "ftue:StateFTUEFinished:started" },
             log.Where(m => m.StartsWith("[GameAnalytics] design")).Select(m => m.Substring(23)));
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -9,9 +10,19 @@ using Xunit;
 public abstract class HostTest : IDisposable
 {
     protected readonly string saveFolder = Path.Combine(Path.GetTempPath(), "hosttest-" + Guid.NewGuid().ToString("N"));
+    // What the test's run logged, and of that what came as a warning, error or exception.
+    protected readonly List<string> log = new List<string>(), errors = new List<string>();
+
+    void Keep(string message, string trace, LogType type)
+    {
+        log.Add(message);
+        if (type != LogType.Log)
+            errors.Add(message);
+    }
 
     protected HostTest(params string[] settings)
     {
+        Application.logMessageReceived += Keep;
         string[] args = new string[settings.Length + 2];
         args[0] = "--save";
         args[1] = saveFolder;
@@ -21,6 +32,7 @@ public abstract class HostTest : IDisposable
 
     public void Dispose()
     {
+        Application.logMessageReceived -= Keep;
         EngineLoop.Reset();
         try { Directory.Delete(saveFolder, true); } catch (IOException) { }
     }

@@ -178,15 +178,13 @@ public class OnlineTests : HostTest
     [Fact]
     public void AFriendsChallengeShowsTheTierMismatchOrIsDeclinedOrRacedOnTheMap()
     {
-        string answers = "";
-        Application.logMessageReceived += (m, trace, type) => answers += m + "\n";
         Challenged("Bo,2,DE");
         Assert.Equal("TIER1 TIER2", Text("myTierText") + " " + Text("theirTierText"));
-        Assert.Contains("Bo's challenge declined: wrongTier,1,\n", answers);
+        Assert.Contains("[GameSparks] Bo's challenge declined: wrongTier,1,", log);
         Challenged("Bo,1,DE");
         Assert.Equal("Bo GERMANY TIER1", Text("challengerNameText") + " " + Text("countryText") + " " + Text("tierText"));
         Command("call challengePopup PopupChallenge Button2Press");
-        Assert.Contains("Bo's challenge declined: user\n", answers);
+        Assert.Contains("[GameSparks] Bo's challenge declined: user", log);
 
         Challenged("Bo,1,DE");
         Command("call challengePopup PopupChallenge Button1Press");

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -108,8 +107,7 @@ public class SettingsTests : HostTest
     [Fact]
     public void SettingsSceneHelpersRun()
     {
-        List<string> errors = new List<string>();
-        Application.logMessageReceived += (m, st, type) => { if (type != LogType.Log) errors.Add(m); };
+        errors.Clear();
         Command("scene SettingsHandler");
         Camera ui = GameObject.Find("UICamera").GetComponent<Camera>();
         Frames(1);

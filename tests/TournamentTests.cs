@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Google2u;
 using HutongGames.PlayMaker;
@@ -9,11 +8,8 @@ using Xunit;
 // Issue K: the tournament screen. The race (issue G) is stood in for by saving the stage result as it does.
 public class TournamentTests : HostTest
 {
-    readonly List<string> log = new List<string>();
-
     public TournamentTests()
     {
-        Application.logMessageReceived += (s, trace, type) => log.Add(s);
         Command("put ftue_state 999");
         Command("global PlayerName Racer");
     }
