@@ -22,6 +22,14 @@ public static partial class Scenes
         return go;
     }
 
+    // An inactive parent for a scene's prefabs: they stay hidden, and their copies are active.
+    static Transform Templates()
+    {
+        GameObject templates = Go("Templates");
+        templates.SetActive(false);
+        return templates.transform;
+    }
+
     public static RectTransform Ui(string name, Transform parent)
     {
         GameObject go = new GameObject(name, typeof(RectTransform));

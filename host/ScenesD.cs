@@ -75,9 +75,7 @@ public static partial class Scenes
         flipper.darkenCanvasGroup = Ui<CanvasGroup>("Darken", flipper.transform);
         flipper.newCardCanvasGroup = Ui<CanvasGroup>("NewCard", flipper.transform);
         flipper.cardOverlayGroup = Ui<CanvasGroup>("CardOverlay", flipper.transform);
-        GameObject templates = Go("Templates");
-        templates.SetActive(false);
-        flipper.cardPrefab = Card("Card", templates.transform).gameObject;
+        flipper.cardPrefab = Card("Card", Templates()).gameObject;
         flipper.gameObject.SetActive(false);
         scene.cardFlipper = flipper;
     }

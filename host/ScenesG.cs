@@ -22,9 +22,7 @@ public static partial class Scenes
 
         RectTransform canvas = Canvas("RaceCanvas");
         TopBar(canvas);
-        GameObject templates = Go("Templates");
-        templates.SetActive(false);
-        GameObject sparks = Go("ImpactSparks", templates.transform);
+        GameObject sparks = Go("ImpactSparks", Templates());
         sparks.AddComponent<ParticleSystem>();
         GameObject prefab = Card("OpponentCard", null).gameObject;
         prefab.SetActive(false);

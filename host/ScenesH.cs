@@ -10,8 +10,7 @@ public static partial class Scenes
         Common();
         RectTransform canvas = Canvas("CardsCanvas");
         TopBar(canvas);
-        Transform templates = Go("Templates").transform;
-        templates.gameObject.SetActive(false);
+        Transform templates = Templates();
 
         CardHandler h = Ui<CardHandler>("Cards", canvas);
         h.gameObject.AddComponent<PlayMakerFSM>();
@@ -49,8 +48,7 @@ public static partial class Scenes
         Common();
         RectTransform canvas = Canvas("GetCardsCanvas");
         TopBar(canvas);
-        Transform templates = Go("Templates").transform;
-        templates.gameObject.SetActive(false);
+        Transform templates = Templates();
 
         // Dealt cards go in at sibling 2, above the two overlays.
         CardDealer d = Ui<CardDealer>("CardDealer", canvas);

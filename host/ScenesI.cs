@@ -75,9 +75,7 @@ public static partial class Scenes
         Stretch(slider);
         RectTransform container = Ui("Container", slider);
         container.gameObject.AddComponent<ContentSizeFitter>().horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
-        GameObject templates = Go("Templates");
-        templates.SetActive(false);
-        EndlessButtonElement button = Ui<EndlessButtonElement>("WeaponButton", templates.transform);
+        EndlessButtonElement button = Ui<EndlessButtonElement>("WeaponButton", Templates());
         button.gameObject.AddComponent<LayoutElement>().preferredWidth = 200f;
         button.image = Ui<Image>("Icon", button.transform);
         Ui("Lock", button.image.transform);
