@@ -46,6 +46,7 @@ public class SocialHandler : MonoBehaviour
 
 		GameCenterManager.OnAuthFinished += OnGCAuthFinished;
 		iCloudManager.OnCloudDataReceivedAction += OnCloudDataReceivedAction;
+		iCloudManager.OnStoreDidChangeExternally += OnStoreDidChangeExternally;
 
 		if (GameCenterManager.IsInitialized) {
 			playerName = GameCenterManager.Player.Alias;

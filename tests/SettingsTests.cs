@@ -90,6 +90,24 @@ public class SettingsTests : HostTest
     }
 
     [Fact]
+    public void ASaveAnotherDeviceWritesReplacesTheLocalSaveOnlyWhenItComes()
+    {
+        string tags = "playerCashMoney;int;4321,playerName;string;Cloudy";
+        HostApp.Start(new[] { "--save", saveFolder, "--icloud-save", tags });
+        Command("put playerCashMoney 700");
+        Seconds(5f);
+        Assert.Equal("playerCashMoney = 700", Command("save playerCashMoney"));
+        HostApp.Start(new[] { "--save", saveFolder, "--icloud-save", tags, "--icloud-change", "3" });
+        Command("put playerCashMoney 700");
+        Seconds(2.5f);
+        Assert.Equal("playerCashMoney = 700", Command("save playerCashMoney"));
+        Seconds(1f);
+        Assert.Equal("playerCashMoney = 4321", Command("save playerCashMoney"));
+        Assert.Equal("playerName = Cloudy", Command("save playerName"));
+        Assert.Contains("External file load.", log);
+    }
+
+    [Fact]
     public void FacebookButtonLogsInAndOut()
     {
         SettingsHandler s = Open();
