@@ -139,11 +139,12 @@ public class ActionsTests : HostTest
         Assert.Equal("SEASON 1", PopupHandler.singleton.seasonInfoHandler.seasonText.text);
     }
 
-    // Slot 0 counts from ftue_state 10 on, slot 1 always; without a booster the race goes on at once.
+    // Either slot counts from ftue_state 10 on; without a booster the race goes on at once.
     [Theory]
     [InlineData("nitrousSmall", "pistolJ22", 999, true)]
     [InlineData("nitrousSmall", "pistolJ22", 5, false)]
-    [InlineData("pistolJ22", "afterburner", 5, true)]
+    [InlineData("pistolJ22", "afterburner", 999, true)]
+    [InlineData("pistolJ22", "nitrousSmall", 5, false)]
     [InlineData("pistolJ22", "smgMAC12", 999, false)]
     public void SuperNitrousOffersItselfForAnEquippedBooster(string slot0, string slot1, int ftueState, bool shown)
     {

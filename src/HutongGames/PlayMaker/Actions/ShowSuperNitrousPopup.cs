@@ -25,9 +25,9 @@ namespace HutongGames.PlayMaker.Actions
             // runs.
             FTUEHandler.Save("superNitrousTimeFactor", 1.0f);
             Cards cards = GameObject.Find("Data").GetComponent<Cards>();
-            // The ftue_state test applies only to the card1 check. A card2 of card type 1 shows
-            // the popup at any FTUE state. A missing ftue_state counts as 999.
-            if ((FTUEHandler.Load<int>("ftue_state", 999) >= 10 && card1 != null && cards.GetRow(card1)._CardType == 1) || (card2 != null && cards.GetRow(card2)._CardType == 1))
+            // From ftue_state 10 on, a card of card type 1 in either slot shows the popup. A missing
+            // ftue_state counts as 999.
+            if (FTUEHandler.Load<int>("ftue_state", 999) >= 10 && ((card1 != null && cards.GetRow(card1)._CardType == 1) || (card2 != null && cards.GetRow(card2)._CardType == 1)))
             {
                 PopupHandler.singleton.nitrousPopup.Display(eventObject.Value);
             }
