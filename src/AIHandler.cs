@@ -134,7 +134,7 @@ public class AIHandler : BaseCarHandler {
 
 	bool TryCard(bool nitrous) {
 		for(int i=0; i<2; ++i){
-			if(cards[i] != null){
+			if(cards[i] != null && (cardsDB.GetRow(cards[i])._CardType == Google2u.Cards.ColumnType._CardType.Nitrous) == nitrous){
 				StartCoroutine(EnqueueCard(i));
 				return true;
 			}
@@ -411,6 +411,9 @@ public class AIHandler : BaseCarHandler {
 	}
 
 	public void UpdateSync(float raceTime, Vector3 velocity, float position) {
+		if(multiplayerVelocityPosition.First == null || multiplayerVelocityPosition.First.Value.Key > raceTime) {
+			return;
+		}
 		KeyValuePair<float, Vector4> before = new KeyValuePair<float, Vector4>(0, Vector4.zero);
 		KeyValuePair<float, Vector4> after = new KeyValuePair<float, Vector4>(1, Vector4.zero);
 		for(LinkedListNode<KeyValuePair<float, Vector4>> elem = multiplayerVelocityPosition.First; elem != multiplayerVelocityPosition.Last.Next; elem = elem.Next) {

@@ -419,6 +419,9 @@ public class OnlineTests : HostTest
         Assert.Equal(corrected, body.velocity);
         Assert.Equal(entry.Value.w + 3f, history.Last.Previous.Value.Value.w, 3);
         Assert.Equal(entry.Value.z, history.Last.Previous.Value.Value.z, 3);
+        int samples = history.Count;
+        ai.UpdateSync(history.First.Value.Key - 0.1f, velocity, entry.Value.w);
+        Assert.Equal(samples, history.Count);
     }
 
     [Fact]
