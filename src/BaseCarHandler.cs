@@ -321,19 +321,19 @@ public class BaseCarHandler : MonoBehaviour {
 	private float _offsetingFriction = 0f;
 
 	/// <summary>
-	/// Both axles are restored to the front axle's old grip value, so any difference between the
-	/// front and rear grip is lost afterwards.
+	/// Both axles are restored to their own old grip values afterwards.
 	/// </summary>
 	protected IEnumerator FrictionOffset (UnityCarController controller, float frictionOffset, float length) {
 		_offsetingFriction = frictionOffset;
 		Axles axles = controller.GetComponent<Axles> ();
 		float oldFactor = axles.frontAxle.forwardGripFactor;
+		float oldRearFactor = axles.rearAxle.forwardGripFactor;
 		axles.frontAxle.forwardGripFactor += frictionOffset;
 		axles.rearAxle.forwardGripFactor += frictionOffset;
 		controller.GetComponent<CarDynamics> ().SetWheelsParams ();
 		yield return new WaitForSeconds (length);
 		axles.frontAxle.forwardGripFactor = oldFactor;
-		axles.rearAxle.forwardGripFactor = oldFactor;
+		axles.rearAxle.forwardGripFactor = oldRearFactor;
 		controller.GetComponent<CarDynamics> ().SetWheelsParams ();
 		_offsetingFriction = 0f;
 	}

@@ -135,12 +135,16 @@ public class RaceTests : HostTest
     public void StartIsJudgedByTheRpmAtTheGreenLight(float rpm, bool perfect, float gripOffset)
     {
         Race();
+        Axles axles = Car("PlayerSpawn").GetComponent<Axles>();
+        axles.frontAxle.forwardGripFactor = 1.2f;
         ToStart();
         Car("PlayerSpawn").Drivetrain.rpm = rpm;
         Frames(2);
         Assert.Equal(1, Car("PlayerSpawn").Gear);
         Assert.Equal(perfect, Input.perfectStart);
-        Assert.Equal(1f + gripOffset, Car("PlayerSpawn").GetComponent<Axles>().rearAxle.forwardGripFactor, 3);
+        Assert.Equal(1f + gripOffset, axles.rearAxle.forwardGripFactor, 3);
+        Seconds(2f);
+        Assert.Equal(new[] { 1.2f, 1f }, new[] { axles.frontAxle.forwardGripFactor, axles.rearAxle.forwardGripFactor });
     }
 
     [Theory]
