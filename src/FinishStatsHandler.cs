@@ -131,8 +131,8 @@ public class FinishStatsHandler : MonoBehaviour {
 		// Clamped so the player's time is never negative.
 		float playerTime		= Mathf.Max(inputHandler.playerRaceEndTime - inputHandler.realRaceStartTime, 0);
 		// A missing best time reads as 999 so that any real time counts as a new best.
-		float prevHighscore		= ES2.Exists("defaultFile.txt?tag=playerHighestTimeInTier"+tierNum)	? ES2.Load<float>("defaultFile.txt?tag=playerHighestTimeInTier"+tierNum) : 999f;
-		float prevHighscoreGlob	= ES2.Exists("defaultFile.txt?tag=playerHighestTime")				? ES2.Load<float>("defaultFile.txt?tag=playerHighestTime") : 999f;
+		float prevHighscore		= ES2.Exists("defaultFile.txt?tag=playerHighestTimeInTier"+tierNum)	? ES2.Load<float>("defaultFile.txt?tag=playerHighestTimeInTier"+tierNum, setting) : 999f;
+		float prevHighscoreGlob	= ES2.Exists("defaultFile.txt?tag=playerHighestTime")				? ES2.Load<float>("defaultFile.txt?tag=playerHighestTime", setting) : 999f;
 		float enemyTime			= inputHandler.opponentRaceEndTime - inputHandler.realRaceStartTime;
 		// A negative opponent time means there is no finish time. It is set one second slower than
 		// the player so the player counts as the winner.
@@ -540,7 +540,7 @@ public class FinishStatsHandler : MonoBehaviour {
 		ES2.Save(playerCashMoney +totalPrize/2, 	"defaultFile.txt?tag="+"playerCashMoney", setting);
 
 		// update how much player has earned
-		int playerCash							= (ES2.Exists("defaultFile.txt?tag=playerCashEarned") ? ES2.Load<int>("defaultFile.txt?tag=playerCashEarned") : 0) + totalPrize/2;
+		int playerCash							= (ES2.Exists("defaultFile.txt?tag=playerCashEarned") ? ES2.Load<int>("defaultFile.txt?tag=playerCashEarned", setting) : 0) + totalPrize/2;
 		ES2.Save(playerCash, "defaultFile.txt?tag=playerCashEarned", setting);
 		GameAnalyticsSDK.GameAnalytics.NewResourceEvent (GameAnalyticsSDK.GAResourceFlowType.Source, "Cash", totalPrize/2, "Reward", "RaceFinish");
 
