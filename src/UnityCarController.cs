@@ -90,7 +90,7 @@ public class UnityCarController : CarController
 		{
 			return false;
 		}
-		if (drivetrain.gear <= 0)
+		if (drivetrain.gear <= 1)
 		{
 			return false;
 		}

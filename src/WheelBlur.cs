@@ -38,8 +38,7 @@ public class WheelBlur : MonoBehaviour {
 		t = 0;
 		while (t < duration) {
 			t += Time.deltaTime;
-			// Uses a fixed 15 rather than blurFactor, so a changed blurFactor can jump at the end.
-			mat.color = new Color(1.0f,1.0f,1.0f,1.0f - t/duration + (Time.timeScale * rigidbody.velocity.magnitude / 15.0f) * (t / duration));
+			mat.color = new Color(1.0f,1.0f,1.0f,1.0f - t/duration + (Time.timeScale * rigidbody.velocity.magnitude / blurFactor) * (t / duration));
 			yield return null;
 		}
 
