@@ -38,9 +38,10 @@ public class ChatHandler : MonoBehaviour {
         }
 	}
 
-    private void OnDisable()
+    private void OnDestroy()
     {
-        // Clears the callback so messages are not delivered to a disabled panel.
+        // Clears the callback so messages are not delivered to a destroyed panel; a hidden panel
+        // keeps receiving them.
         FirebaseHandler.SetCallback(null);
     }
 
@@ -75,8 +76,9 @@ public class ChatHandler : MonoBehaviour {
 
         if (expanded && Input.GetMouseButtonUp(0))
         {
-            // A release above the panel's top edge, in screen pixels, collapses it.
-            if (Input.mousePosition.y > ((RectTransform)base.transform).offsetMax.y * ratio)
+            // A release above the panel's top edge, raised with its parent over the keyboard, in
+            // screen pixels, collapses it.
+            if (Input.mousePosition.y > (transform.anchoredPosition.y + ((RectTransform)base.transform).offsetMax.y) * ratio)
             {
                 BackgroundClick();
             }

@@ -39,6 +39,9 @@ public class GameSparksManager : MonoBehaviour {
     public static bool GameActive = false;
     public static bool SocialUser = false;
     static string activeChallengeID = null;
+    // The league and group of the last search, which a cancel must name.
+    static string matchShortCode = "1V1_LEAGUE";
+    static string matchGroup = null;
     static ChallengeDeclinedCallback challengeDeclinedCallback;
     static double cloudSyncNextUpdateTime;
     static double lastServerTick = 0;
@@ -271,8 +274,10 @@ public class GameSparksManager : MonoBehaviour {
         challengeDeclinedCallback = challengeCallback;
         receivedCallback = callback;
         debugCallback = result;
+        matchShortCode = (challengeType || challengeID != null) ? "CHALLENGE_LEAGUE":"1V1_LEAGUE";
+        matchGroup = challengeType ? FTUEHandler.Load("playerGSID", "0") : challengeID;
         var match = new MatchmakingRequest()
-            .SetMatchShortCode((challengeType || challengeID != null) ? "CHALLENGE_LEAGUE":"1V1_LEAGUE")
+            .SetMatchShortCode(matchShortCode)
             .SetSkill((tier) * 1000);
 
         if (challengeType) {
@@ -340,7 +345,7 @@ public class GameSparksManager : MonoBehaviour {
             instance.CancelRealtimeMatch();
         }
 
-        new MatchmakingRequest().SetAction("cancel").SetMatchShortCode("1V1_LEAGUE")
+        new MatchmakingRequest().SetAction("cancel").SetMatchShortCode(matchShortCode).SetMatchGroup(matchGroup)
         .Send((response) => {
             if (response.HasErrors) {
                 Debug.LogError(response.Errors.JSON);
@@ -384,7 +389,10 @@ public class GameSparksManager : MonoBehaviour {
             realtimeMatch.SendData(OP_CLOCKSYNC, GameSparksRT.DeliveryIntent.UNRELIABLE, data, new int[] { 0 });
         }
         yield return new WaitForSeconds(5.0f);
-        StartCoroutine(SendTimeStamp());
+        // The clock sync ends with the match.
+        if (GameActive) {
+            StartCoroutine(SendTimeStamp());
+        }
     }
 
     void OnRTPacket(RTPacket packet) {
@@ -854,7 +862,11 @@ public class GameSparksManager : MonoBehaviour {
             } else if (data.loadedData[tagKey] is bool) {
                 type = "bool";
             }
-            string value = tagKey == "playerCondition" ? "100" : data.loadedData[tagKey].ToString();
+            string value = tagKey == "playerCondition" ? "100" : System.Convert.ToString(data.loadedData[tagKey], System.Globalization.CultureInfo.InvariantCulture);
+            if (type == "string") {
+                // Commas part entries and semicolons part fields, so a text carries them (and %) escaped.
+                value = value.Replace("%", "%25").Replace(",", "%2C").Replace(";", "%3B");
+            }
             dataString += (tagKey + ";" + type + ";" + value + (i < tagsToSaveList.Count - 1 ? "," : string.Empty));
         }
 
@@ -941,13 +953,13 @@ public class GameSparksManager : MonoBehaviour {
 
                     if (v.Length > 1 && splitData.Length == 3) {
                         if (splitData[1] == "string") {
-                            FTUEHandler.Save(splitData[0], splitData[2]);
+                            FTUEHandler.Save(splitData[0], splitData[2].Replace("%3B", ";").Replace("%2C", ",").Replace("%25", "%"));
                         } else if (splitData[1] == "int") {
                             FTUEHandler.Save(splitData[0], int.Parse(splitData[2]));
                         } else if (splitData[1] == "long") {
                             FTUEHandler.Save(splitData[0], long.Parse(splitData[2]));
                         } else if (splitData[1] == "float") {
-                            FTUEHandler.Save(splitData[0], float.Parse(splitData[2]));
+                            FTUEHandler.Save(splitData[0], float.Parse(splitData[2], System.Globalization.CultureInfo.InvariantCulture));
                         } else if (splitData[1] == "bool") {
                             FTUEHandler.Save(splitData[0], bool.Parse(splitData[2]));
                         }

@@ -151,17 +151,17 @@ public class LeaderboardsDetailsHandler : MonoBehaviour
 					totalRP.text = "0";
 				}
 
-				// Unlike the season fields, these all-time keys are read without a presence check.
-				wins = raceData.GetInt ("racesWon").Value;
+				// As with the season fields, absent all-time keys count as zero.
+				wins = raceData.GetInt ("racesWon").GetValueOrDefault ();
 				totalWins.text = wins.ToString ();
-				total = raceData.GetInt ("racesTotal").Value;
+				total = raceData.GetInt ("racesTotal").GetValueOrDefault ();
 				if (total > 0) {
 					totalWinPercentage.text = Mathf.RoundToInt ((float)wins / (float)total * 100.0f).ToString () + "%";
 				} else {
 					totalWinPercentage.text = "0%";
 				}
 
-				totalWinstreak.text = raceData.GetInt ("highestwinstreak").Value.ToString ();
+				totalWinstreak.text = raceData.GetInt ("highestwinstreak").GetValueOrDefault ().ToString ();
 
 				// An empty image id shows a grey placeholder instead of loading an avatar.
 				if (response.ScriptData.GetString ("imageURL").Length > 0) {
@@ -199,8 +199,9 @@ public class LeaderboardsDetailsHandler : MonoBehaviour
 
 	protected void Update ()
 	{
-		// Trimmed every frame so leading or trailing spaces never stay in the field.
-		nameInputField.text = nameInputField.text.Trim ();
+		// Leading spaces are trimmed every frame; trailing ones wait for FinishInput, so a space
+		// between two words can be typed.
+		nameInputField.text = nameInputField.text.TrimStart ();
 	}
 
 	/// <summary>
@@ -209,6 +210,7 @@ public class LeaderboardsDetailsHandler : MonoBehaviour
 	/// </summary>
 	public void FinishInput ()
 	{
+		nameInputField.text = nameInputField.text.Trim ();
 		if (nameInputField.text.Trim ().Length > 0) {
 			FTUEHandler.Save<string> ("playerName", nameInputField.text);
 			GameSparksManager.UpdateName ();

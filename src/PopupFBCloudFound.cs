@@ -21,6 +21,8 @@ public class PopupFBCloudFound : MonoBehaviour
 
 	/// <summary>
 	/// When deleteOldAccount is true, either choice hides the old player record before acting.
+	/// Buttons are enabled again on every show because Exit, LoadProgress and Overwrite leave them
+	/// disabled.
 	/// </summary>
 	public void Display(bool deleteOldAccount, System.Action<bool> callback)
 	{
@@ -36,6 +38,11 @@ public class PopupFBCloudFound : MonoBehaviour
 		UIAnimation.AddAlphaAnimation(mainCanvasGroup, Time.time, 0.3f, 1f, EaseType.LinearEasing).MakeRealtime();
 		UIAnimation.AddAlphaAnimation(popupContainerCanvasGroup, Time.time, 0.5f, 1f, EaseType.LinearEasing).MakeRealtime();
 		UIAnimation.AddPosition(popupContainerTransform, 0.5f, Vector2.zero, EaseType.CubicOutEasing).MakeRealtime();
+
+        foreach (Button button in this.buttons)
+        {
+            button.enabled = true;
+        }
 	}
 
 	protected IEnumerator Hide()

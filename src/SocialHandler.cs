@@ -120,7 +120,7 @@ public class SocialHandler : MonoBehaviour
 				} else if (splitTags [1] == "int") {
 					FTUEHandler.Save<int> (splitTags [0], int.Parse (splitTags [2]));
 				} else if (splitTags [1] == "float") {
-					FTUEHandler.Save<float> (splitTags [0], float.Parse (splitTags [2]));
+					FTUEHandler.Save<float> (splitTags [0], float.Parse (splitTags [2], System.Globalization.CultureInfo.InvariantCulture));
 				} else if (splitTags [1] == "bool") {
 					FTUEHandler.Save<bool> (splitTags [0], bool.Parse (splitTags [2]));
 				}

@@ -143,6 +143,12 @@ public class OnlineTests : HostTest
         Command("call Settings SettingsHandler Toggle 5");
         Command("call popupFBLogin PopupFBLogin Login");
         Seconds(2);
+        Command("call popupFBCloudFound PopupFBCloudFound Exit");
+        Seconds(1);
+        Command("call Settings SettingsHandler Toggle 5");
+        Command("call popupFBLogin PopupFBLogin Login");
+        Seconds(2);
+        Assert.All(PopupHandler.singleton.popupFBCloudFound.buttons, b => Assert.True(b.enabled));
         Assert.Equal(7, Load("playerGoldMoney", 0));
         Command("call popupFBCloudFound PopupFBCloudFound LoadProgress");
         Seconds(1);
@@ -250,16 +256,18 @@ public class OnlineTests : HostTest
         InputField name = GameObject.Find("LeaderboardsDetails/nameInputField").GetComponent<InputField>();
         name.text = " Ace ";
         Frames(1);
+        name.text += "Bo ";
+        Frames(1);
         name.onEndEdit.Invoke(name.text);
         Frames(3);
-        Assert.Equal("Ace", Load("playerName", ""));
+        Assert.Equal("Ace Bo", Load("playerName", ""));
 
         Command("put playerSeason1RP 900");
         GameSparksManager.SendRPUpdate(false);
         Frames(2);
         Command("call LeaderboardsHandler LeaderboardsHandler Display");
         Frames(3);
-        Assert.Equal("Ace", Text("Entry1/nameText"));
+        Assert.Equal("Ace Bo", Text("Entry1/nameText"));
         Assert.Equal("trendUp", GameObject.Find("Entry1/trendImage").GetComponent<Image>().sprite.name);
         GameObject.Find("Entry1").GetComponent<Button>().onClick.Invoke();
         Frames(3);
@@ -270,6 +278,7 @@ public class OnlineTests : HostTest
     [Fact]
     public void ChatSendsShowsMessagesAndExpands()
     {
+        HostApp.Start(new[] { "--save", saveFolder, "--platform", "Android" });
         Garage();
         Command("put playerName Ace");
         Frames(2);
@@ -284,12 +293,26 @@ public class OnlineTests : HostTest
         Assert.Equal("hello all", lines[0].content.text);
         Assert.Equal("Ace:", lines[0].username.text);
         Assert.Equal("[" + DateTime.Now.ToString("HH:mm") + "]", lines[0].time.text);
+        Command("active ChatPanel false");
+        Command("active ChatPanel true");
+        FirebaseHandler.AddPublicMessage("hi", 0, "Bo");
+        Frames(3);
+        Assert.Equal(2, GameObject.Find("Messages/Content").GetComponentsInChildren<ChatMessageObject>().Length);
 
         Command("call ChatPanel ChatHandler BackgroundClick");
         Seconds(1);
         RectTransform panel = (RectTransform)GameObject.Find("ChatPanel").transform;
         Assert.True(panel.offsetMax.y > 231);
         Assert.Equal(180f, GameObject.Find("ChatPanel/arrowTransform").transform.localEulerAngles.z, 1);
+        // A tap inside the panel, raised over the keyboard, near its top keeps it open.
+        input.ActivateInputField();
+        Frames(1);
+        Vector3 tap = new Vector3(640, panel.offsetMax.y * Mathf.Min(Screen.width / 2048f, Screen.height / 1536f) + 100, 0);
+        Input.SetMouse(tap, true);
+        Frames(1);
+        Input.SetMouse(tap, false);
+        Seconds(1);
+        Assert.True(panel.offsetMax.y > 231);
         Command("call ChatPanel ChatHandler BackgroundClick");
         Seconds(1);
         Assert.Equal(230f, panel.offsetMax.y, 1);
@@ -321,13 +344,15 @@ public class OnlineTests : HostTest
         Command("put playerCondition 40");
         Command("put playerLevelTime 2.5");
         Command("put ftue_finished true");
-        Command("put playerName Ace");
+        FTUEHandler.Save<string>("playerName", "Ace, Jr; 5%2C");
         FTUEHandler.Save<long>("lastRegenTimestamp", 12345678901L);
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
         GameSparksManager.OverwriteCloudSave();
         Frames(2);
         string cloud = Ask(new LogEventRequest().SetEventKey("LOAD_CLOUD")).GetGSData("scriptData").GetGSData("cloudData").GetString("save");
         foreach (string tag in new[] { "playerCashMoney;int;1500", "playerCondition;int;100", "playerLevelTime;float;2.5", "ftue_finished;bool;True",
-            "playerName;string;Ace", "lastRegenTimestamp;long;12345678901" })
+            "playerName;string;Ace%2C Jr%3B 5%252C", "lastRegenTimestamp;long;12345678901" })
             Assert.Contains(tag, cloud.Split(','));
         Assert.DoesNotContain("mulitplayerCurrentSeason", cloud);
 
@@ -339,9 +364,11 @@ public class OnlineTests : HostTest
         Assert.Equal(1500, Load("playerCashMoney", 0));
         Assert.Equal(100, Load("playerCondition", 0));
         Assert.Equal(2.5f, Load("playerLevelTime", 0f));
+        Assert.Equal("Ace, Jr; 5%2C", Load("playerName", ""));
         Assert.True(Load("ftue_finished", false));
         Assert.Equal(12345678901L, Load("lastRegenTimestamp", 0L));
         Assert.False(ES2.Exists("defaultFile.txt?tag=mulitplayerCurrentSeason"));
+        System.Globalization.CultureInfo.CurrentCulture = culture;
     }
 
     [Fact]
@@ -367,6 +394,9 @@ public class OnlineTests : HostTest
         Frames(2);
         Assert.Equal("False,0,", challengeAnswer);
         Assert.True(PopupHandler.singleton.challengePopup.gameObject.activeSelf);
+        GameSparksManager.CancelMatchSearch();
+        Seconds(3);
+        Assert.False(GameSparksManager.GameActive);
     }
 
     [Theory]
