@@ -253,8 +253,8 @@ public class CardObject : MonoBehaviour
 
         rarityContainerObject.transform.GetChild(rarity).gameObject.SetActive(true);
 
-        // At max level the progress widgets are hidden, and nothing here shows them again if the
-        // card is reused at a lower level.
+        // At max level the progress widgets are hidden and the max-level badge shown; below it
+        // they are shown again, so a card reused at a lower level shows its own state.
         if (cardRow != null && level >= cardRow._MaxLevel)
         {
             if (progressText)
@@ -275,6 +275,28 @@ public class CardObject : MonoBehaviour
             if (maxLevelObject)
             {
                 maxLevelObject.SetActive(true);
+            }
+        }
+        else
+        {
+            if (progressText)
+            {
+                progressText.gameObject.SetActive(true);
+            }
+
+            if (progressBar)
+            {
+                progressBar.gameObject.SetActive(true);
+            }
+
+            if (progressArrowObject)
+            {
+                progressArrowObject.gameObject.SetActive(true);
+            }
+
+            if (maxLevelObject)
+            {
+                maxLevelObject.SetActive(false);
             }
         }
 
