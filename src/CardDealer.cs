@@ -332,8 +332,9 @@ public class CardDealer : MonoBehaviour
     void _DealCards(float delay)
     {
         // A new list is made here. WaitForAdvance destroys the earlier list's objects itself
-        // before it calls this method.
+        // before it calls this method, so none of them counts as hidden any more.
         activeCards = new List<GameObject>();
+        currentlyHiddenCards = 0;
 
         // At most ten cards are dealt per round, in two rows of five. The second row starts 1.25s
         // later, once five cards have been dealt at 0.25s each.
