@@ -389,7 +389,7 @@ public class CardHandler : MonoBehaviour{
 
 			string id = FTUEHandler.Load<string> ("playerCardSlot" + i, null);
 
-			if (id != null && FTUEHandler.Load<int>("card" + id + "CardCount", 0) >= CardRequirement(FTUEHandler.Load<int>("card" + id + "Level", 0))) {
+			if (id != null && FTUEHandler.Load<int>("card" + id + "CardCount", 0) >= CardRequirement(FTUEHandler.Load<int>("card" + id + "Level", 1))) {
 
 				target = i;
 
@@ -954,7 +954,7 @@ public class CardHandler : MonoBehaviour{
 			}
 
 			// Up to state 16 the upgrade button is taken back from the overlay, placed again under
-			// slot 1's panel, and the back button is shown to end the tutorial.
+			// the upgraded slot's panel, and the back button is shown to end the tutorial.
 			if (FTUEHandler.Load<int> ("ftue_state", 1) <= 16) {
 
 				fieldArrow.gameObject.SetActive (false);
@@ -963,7 +963,7 @@ public class CardHandler : MonoBehaviour{
 				// it there last.
 				Transform temp = FTUEHandler.singleton.transform.GetChild (FTUEHandler.singleton.transform.childCount - 1);
 
-				temp.SetParent (selectionCanvasGroups [1].transform, true);
+				temp.SetParent (selectionCanvasGroups [index].transform, true);
 
 				temp.SetSiblingIndex (1);
 
@@ -971,7 +971,7 @@ public class CardHandler : MonoBehaviour{
 
 				UIAnimation.AddAlphaAnimation (FTUEHandler.singleton.cardsBackButton, Time.time, 0.25f, 1f, EaseType.LinearEasing);
 
-				selectionCanvasGroups [1].alpha = 0f;
+				selectionCanvasGroups [index].alpha = 0f;
 
 				StartCoroutine (ShowCardUpgradeStats ());
 
