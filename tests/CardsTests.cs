@@ -191,6 +191,15 @@ public class CardsTests : HostTest
 
         Assert.Equal("DEALINGFINISHED", Events("CardDealer").Last());
         Assert.All(dealt.Take(3), c => Assert.Equal("True", Saved("card" + c.identifier + "Owned")));
+
+        Command("call CardDealer CardDealer DealCards 11 0 0 CardDealer");
+        Seconds(3f);
+        foreach (CardObject card in Dealt())
+            Turn(card);
+        Seconds(3f);
+        Turn(Dealt().Last());
+        Seconds(2f);
+        Assert.Equal(2, Events("CardDealer").Count(e => e == "DEALINGFINISHED"));
     }
 
     [Fact]
@@ -255,6 +264,8 @@ public class CardsTests : HostTest
         Own("pistolJ22", 3, 6);
         Command("put playerCardSlot0 pistolJ22");
         Command("put bronzeKeys 30");
+        Own("rewardMultiplier", 8, 0);
+        Command("put playerCardSlot1 rewardMultiplier");
         Load("Garage");
         CardObject[] strip = GameObject.Find("CardStrip").GetComponent<CardTopHandler>().cards;
         Assert.Equal("6/6", strip[0].progressText.text);
@@ -265,6 +276,7 @@ public class CardsTests : HostTest
 
         Assert.Equal(new[] { true, true, false }, strip.Select(c => c.transform.GetChild(1).gameObject.activeSelf));
         Assert.Equal("Small Nitrous", strip[1].nameText.text);
+        Assert.True(strip[1].progressText.gameObject.activeSelf && !strip[1].maxLevelObject.activeSelf);
     }
 
     [Fact]
@@ -286,24 +298,29 @@ public class CardsTests : HostTest
         Assert.Equal("Slots", GameObject.Find("Slot2").transform.parent.name);
     }
 
-    [Fact]
-    public void CardsTutorialLeadsToTheUpgradeOfAReadySlotCard()
+    // The other slot holds a card with no saved level or copies, which is not ready.
+    [Theory]
+    [InlineData(0)]
+    [InlineData(1)]
+    public void CardsTutorialLeadsToTheUpgradeOfAReadySlotCard(int slot)
     {
         Own("nitrousSmall", 1, 2);
-        Command("put playerCardSlot1 nitrousSmall");
+        Command("put playerCardSlot" + slot + " nitrousSmall");
+        Command("put cardpistolJ22Owned true");
+        Command("put playerCardSlot" + (1 - slot) + " pistolJ22");
         Command("put playerCashMoney 500");
         Load("Cards", 16);
-        Assert.Equal(Ftue.transform, GameObject.Find("Slot1").transform.parent);
+        Assert.Equal(Ftue.transform, GameObject.Find("Slot" + slot).transform.parent);
 
-        GameObject.Find("Field1").GetComponentInChildren<CardObject>().ClickFront();
+        GameObject.Find("Field" + slot).GetComponentInChildren<CardObject>().ClickFront();
         Seconds(0.5f);
         Transform upgrade = Ftue.transform.GetChild(Ftue.transform.childCount - 1);
         Assert.Equal("Upgrade", upgrade.name);
-        Command("call Cards CardHandler UpgradeCard 1");
+        Command("call Cards CardHandler UpgradeCard " + slot);
         Command("call Cards CardHandler SaveUpgrade");
 
         Assert.Equal(new[] { "2", "0" }, new[] { Saved("cardnitrousSmallLevel"), Saved("playerCashMoney") });
-        Assert.Equal("Selection1", upgrade.parent.name);
+        Assert.Equal("Selection" + slot, upgrade.parent.name);
         Assert.True(Ftue.cardsBackButton.gameObject.activeSelf);
     }
 
