@@ -136,13 +136,13 @@ public class CutsceneCardFlipper : MonoBehaviour
 			// First time drawing, default value
 			1;
 		int cardCount = ES2.Exists("defaultFile.txt?tag=card" + card.identifier + "CardCount") ?
-			// Card was previously discovered, retrieve card count
-			ES2.Load<int>("defaultFile.txt?tag=card" + card.identifier + "CardCount", es2settings) :
+			// Card was previously discovered, add this copy to its card count
+			ES2.Load<int>("defaultFile.txt?tag=card" + card.identifier + "CardCount", es2settings) + 1 :
 			// First time drawing, default value
 			1;
 
 		// Check for complete collection
-		int cardsOwned = 1;
+		int cardsOwned = 0;
 		int cardsInGame = 0;
 		foreach(var cardName in cardsDB.rowNames)
 		{
@@ -268,8 +268,11 @@ public class CutsceneCardFlipper : MonoBehaviour
 			yield return new WaitForSeconds(0.1f);
 		}
 
-		// Waits one frame before the list is cleared and a fresh hand is dealt.
+		// Waits one frame before the list is cleared and a fresh hand is dealt; the shown hand is
+		// destroyed once its last card has slid off.
 		yield return null;
+		foreach(var card in activeCards)
+			Destroy(card, 0.4f);
 		activeCards.Clear();
 
 		// The face-down hand always uses this fixed order, unlike the shuffled preview.
