@@ -21,6 +21,7 @@ public class DailyGiftDealer : MonoBehaviour
     private List<string> randomizedCards;
     private int currentlyHiddenCards;
     private List<GameObject> activeCards;
+    private bool cardTurned;
     public CanvasGroup overlayCG;
 
     private CardsDailyGift cardsDB;
@@ -97,7 +98,9 @@ public class DailyGiftDealer : MonoBehaviour
         AudioSystem.PlayRandom("cardFlipped");
         StartCoroutine(NewCardAnimation(card));
 
-        // Detaches every card's tap handler so only one card can be flipped per visit.
+        // Detaches every card's tap handler so only one card can be flipped per visit; the deal
+        // attaches none after this.
+        cardTurned = true;
         for (int i = 0; i < 10; i++)
         {
             DailyGiftCard cardObj = activeCards[i].GetComponent<DailyGiftCard>();
@@ -475,9 +478,10 @@ public class DailyGiftDealer : MonoBehaviour
                 rT.localEulerAngles = new Vector3(0f, 0f, Random.Range(-5, 5));
             }
             AudioSystem.PlayRandom("dealCards");
-            // Tap handlers are attached only after the deal animation, so no card can be flipped
-            // mid-deal.
-            cardObj.backClick = TurnAround;
+            // Each card's tap handler is attached once it is dealt face down, and none once a card
+            // has been flipped.
+            if (!cardTurned)
+                cardObj.backClick = TurnAround;
 
             yield return new WaitForSeconds(0.25f);
         }

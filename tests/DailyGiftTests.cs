@@ -27,13 +27,13 @@ public class DailyGiftTests : HostTest
         Command("put dailyGiftProgress " + progress);
     }
 
-    // Loads the deck, waits for the deal, and taps a card.
-    static void Flip()
+    // Loads the deck, waits for the deal (or some of it), and taps a card that is dealt.
+    static void Flip(float wait = 7f)
     {
         Command("put ftue_state 999");
         Command("scene DailyGiftDealer");
-        Seconds(7f);
-        Command("call DailyGiftCard(Clone) DailyGiftCard ClickBack");
+        Seconds(wait);
+        GameObject.Find("DailyGiftDealer").GetComponentsInChildren<DailyGiftCard>().First(c => c.backClick != null).ClickBack();
     }
 
     static DailyGiftObject Garage(params string[] puts)
@@ -164,15 +164,19 @@ public class DailyGiftTests : HostTest
         Assert.Equal("carMiniCooperS", Deck()[4]);
     }
 
-    [Fact]
-    public void FlippingACardRevealsTheNextOfTheDeckAndStagesItsReward()
+    // A card tapped while the later cards are still being dealt is the only one flipped.
+    [Theory]
+    [InlineData(7f)]
+    [InlineData(4f)]
+    public void FlippingACardRevealsTheNextOfTheDeckAndStagesItsReward(float wait)
     {
-        Flip();
+        Flip(wait);
 
         Assert.Equal(1, FTUEHandler.Load("dailyGiftProgress", 0));
         Assert.Equal(30, FTUEHandler.Load("dailyGiftAwardBronzeKeys", 0));
+        Seconds(2.5f);
         Assert.All(GameObject.Find("DailyGiftDealer").GetComponentsInChildren<DailyGiftCard>(), c => Assert.Null(c.backClick));
-        Seconds(4f);
+        Seconds(1.5f);
         Assert.Equal("Garage", SceneManager.GetActiveScene().name);
         Seconds(1f);
         Assert.Equal(30, FTUEHandler.Load("bronzeKeys", 0));
