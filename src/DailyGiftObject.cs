@@ -148,7 +148,7 @@ public class DailyGiftObject : MonoBehaviour
             System.TimeSpan timeDiff = System.TimeSpan.FromSeconds(Mathf.Max(FTUEHandler.Load("nextFreeGift", 0) - Timestamp(), FTUEHandler.Load("dailyGiftDelay", 0) - Timestamp()));
             if (timeDiff.TotalMinutes == 60)
             {
-                timeDiff.Add(new System.TimeSpan(0, 1, 0));
+                timeDiff = timeDiff.Add(new System.TimeSpan(0, 1, 0));
             }
             if (timeDiff.Hours > 0)
             {
@@ -172,7 +172,7 @@ public class DailyGiftObject : MonoBehaviour
             System.TimeSpan timeDiff = System.TimeSpan.FromSeconds(FTUEHandler.Load("nextFreeGift", 0) - Timestamp());
             if (timeDiff.TotalMinutes == 60)
             {
-                timeDiff.Add(new System.TimeSpan(0, 1, 0));
+                timeDiff = timeDiff.Add(new System.TimeSpan(0, 1, 0));
             }
             if (timeDiff.Hours > 0)
             {
