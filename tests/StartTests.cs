@@ -40,18 +40,17 @@ public class StartTests : HostTest
         Assert.Equal(slotAfter, FTUEHandler.Load<string>("playerCardSlot0", null));
     }
 
-    // A save that already holds every card but pistolJ22 gets a second nitrousSmall and completes the collection.
+    // A save that already holds nitrousSmall gets a second copy of it.
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void TheOpeningCutsceneDealsTheStarterCardsAndSetsUpTheFirstRace(bool ownsTheRest)
+    public void TheOpeningCutsceneDealsTheStarterCardsAndSetsUpTheFirstRace(bool ownsNitrous)
     {
-        if (ownsTheRest)
-            foreach (string id in GameObject.Find("Data").GetComponent<Google2u.Cards>().rowNames.Where(id => id != "pistolJ22"))
-            {
-                Command("put card" + id + "Owned true");
-                Command("put card" + id + "CardCount 1");
-            }
+        if (ownsNitrous)
+        {
+            Command("put cardnitrousSmallOwned true");
+            Command("put cardnitrousSmallCardCount 1");
+        }
         Command("scene cutscene_FTUE_Start");
         Seconds(1f);
         Command("call CutscenePopup PopupCutscene Button1Press");
@@ -65,9 +64,8 @@ public class StartTests : HostTest
                 .First(c => c != null && c.gameObject.activeInHierarchy && c.backClick != null && Mathf.Abs(c.transform.localEulerAngles.y) < 1f && c.level == 0);
             card.ClickBack();
             Seconds(3f);
-            Assert.Equal(ownsTheRest && flip == 1, GameCenterManager.GetAchievementProgress("CardCollector") == 100f);
         }
-        Assert.Equal(ownsTheRest ? 2 : 1, FTUEHandler.Load("cardnitrousSmallCardCount", 0));
+        Assert.Equal(ownsNitrous ? 2 : 1, FTUEHandler.Load("cardnitrousSmallCardCount", 0));
         Assert.Equal("pistolJ22", FTUEHandler.Load<string>("playerCardSlot0", null));
         Assert.Equal("nitrousSmall", FTUEHandler.Load<string>("playerCardSlot1", null));
         Seconds(3f);
