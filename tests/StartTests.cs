@@ -40,9 +40,17 @@ public class StartTests : HostTest
         Assert.Equal(slotAfter, FTUEHandler.Load<string>("playerCardSlot0", null));
     }
 
-    [Fact]
-    public void TheOpeningCutsceneDealsTheStarterCardsAndSetsUpTheFirstRace()
+    // A save that already holds nitrousSmall gets a second copy of it.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void TheOpeningCutsceneDealsTheStarterCardsAndSetsUpTheFirstRace(bool ownsNitrous)
     {
+        if (ownsNitrous)
+        {
+            Command("put cardnitrousSmallOwned true");
+            Command("put cardnitrousSmallCardCount 1");
+        }
         Command("scene cutscene_FTUE_Start");
         Seconds(1f);
         Command("call CutscenePopup PopupCutscene Button1Press");
@@ -57,6 +65,7 @@ public class StartTests : HostTest
             card.ClickBack();
             Seconds(3f);
         }
+        Assert.Equal(ownsNitrous ? 2 : 1, FTUEHandler.Load("cardnitrousSmallCardCount", 0));
         Assert.Equal("pistolJ22", FTUEHandler.Load<string>("playerCardSlot0", null));
         Assert.Equal("nitrousSmall", FTUEHandler.Load<string>("playerCardSlot1", null));
         Seconds(3f);
