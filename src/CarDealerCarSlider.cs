@@ -53,9 +53,8 @@ public class CarDealerCarSlider : EndlessSlider {
 		string dailyCarID = FTUEHandler.Load<string> ("dailyUnlockCarID", string.Empty);
 
 		// Whole copies of the id list are added until the content exceeds the slider width by more
-		// than one spacing, so the endless wrap never shows a gap; an empty id list would loop
-		// forever.
-		while (currentLength-layoutGroup.spacing < sliderRectTransform.rect.width) {
+		// than one spacing, so the endless wrap never shows a gap; an empty id list adds none.
+		while (currentLength-layoutGroup.spacing < sliderRectTransform.rect.width && ids.Length > 0) {
 			// The index restarts per copy, so the chosen position always refers into ids, not into
 			// the duplicated children.
 			currentIndex = 0;

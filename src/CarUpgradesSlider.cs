@@ -24,8 +24,8 @@ public class CarUpgradesSlider : EndlessButtonSlider {
 		Canvas.ForceUpdateCanvases ();
 		
 		// Repeats the upgrade list until the content is wider than the slider, giving the endless
-		// wrap enough items; an empty list would never end the loop.
-		while (currentLength-layoutGroup.spacing < sliderRectTransform.rect.width) {
+		// wrap enough items; an empty list adds none.
+		while (currentLength-layoutGroup.spacing < sliderRectTransform.rect.width && GetDatabaseStrings().Length > 0) {
 			foreach (string id in GetDatabaseStrings()) {
 				GameObject newObject = Object.Instantiate (prefabGameObject);
 				

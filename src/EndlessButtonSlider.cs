@@ -25,9 +25,9 @@ public class EndlessButtonSlider : EndlessSlider
         float currentWidthSum = 0f;
         // Layout is refreshed so the slider width is valid before it is measured.
         Canvas.ForceUpdateCanvases();
-        // Whole passes over the database strings are added until their width covers the slider. An
-        // empty list never ends this loop.
-        while (currentWidthSum - layoutGroup.spacing < sliderRectTransform.rect.width )
+        // Whole passes over the database strings are added until their width covers the slider; an
+        // empty list adds none.
+        while (currentWidthSum - layoutGroup.spacing < sliderRectTransform.rect.width && GetDatabaseStrings().Length > 0)
         {
             string[] stringsToUse = GetDatabaseStrings();
             foreach (string buttonString in stringsToUse)

@@ -20,7 +20,7 @@ public class EndlessImageSlider : EndlessSlider
         Canvas.ForceUpdateCanvases();
         // Spacing is dropped because the last item has none after it; whole database passes are
         // added, so the strip can overshoot the width.
-        while (totalSize - layoutGroup.spacing < sliderRectTransform.rect.width)
+        while (totalSize - layoutGroup.spacing < sliderRectTransform.rect.width && GetDatabaseStrings().Length > 0)
         {
             foreach (string sprite in GetDatabaseStrings())
             {

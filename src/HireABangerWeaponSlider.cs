@@ -35,7 +35,7 @@ public class HireABangerWeaponSlider : EndlessButtonSlider {
 
         Canvas.ForceUpdateCanvases();
 
-        while (totalWidth - layoutGroup.spacing < sliderRectTransform.rect.width) {
+        while (totalWidth - layoutGroup.spacing < sliderRectTransform.rect.width && GetDatabaseStrings().Length > 0) {
             foreach (string rowName in GetDatabaseStrings()) {
                 GameObject newObject = Instantiate(prefabGameObject);
                 newObject.name = rowName;

@@ -99,6 +99,18 @@ public class CarDealerTests : HostTest
     }
 
     [Fact]
+    public void ColorSliderWithNoColoursStaysEmptyAndTheDealerOpens()
+    {
+        Command("put ftue_state 999");
+        Command("scene CarDealer");
+        Scenes.Data.GetComponent<Colors>().rowNames = new string[0];
+        Frames(3);
+
+        Assert.Equal(0, Find<CarDealerColorSlider>("ColorSlider").slideContainerRectTransform.childCount);
+        Assert.Equal("vehicleAudiS3", Find<CarDealerCarSlider>("CarSlider").CurrentlySelectedObject);
+    }
+
+    [Fact]
     public void DealerIntroducesItselfBeforeTheFirstCar()
     {
         Dealer(3);
