@@ -150,6 +150,7 @@ public class SettingsHandler : MonoBehaviour
 		// The sound toggle drives both music and sound flags and sets track volume to match, so
 		// music follows the sound switch.
 		case 1:
+			settings [0] = settings [num];
 			AudioSystem.musicEnabled = settings [num];
 			AudioSystem.soundsEnabled = settings [num];
 
@@ -159,6 +160,7 @@ public class SettingsHandler : MonoBehaviour
 				AudioSystem.AdjustTrackVolume (0.0f);
 			}
 
+			ES2.Save<bool> (settings [num], "defaultFile.txt?tag=settingsMusic", es2Settings);
 			ES2.Save<bool> (settings [num], "defaultFile.txt?tag=settingsSound", es2Settings);
 			break;
 		case 2:

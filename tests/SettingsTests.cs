@@ -43,9 +43,10 @@ public class SettingsTests : HostTest
         Assert.Equal(taps, Sources("buttonTapPositive"));
         Assert.Equal("settingsNotifications = False", Command("save settingsNotifications"));
 
-        AudioSystem.soundsEnabled = true;
+        AudioSystem.soundsEnabled = AudioSystem.musicEnabled = true;
         HostApp.Start(new[] { "--save", saveFolder });
         Assert.False(AudioSystem.soundsEnabled);
+        Assert.False(AudioSystem.musicEnabled);
         s = Open();
         Assert.Equal("soundDisabled", s.soundImage.sprite.name);
         Assert.Equal("notificationDisabled", s.notificationImage.sprite.name);
