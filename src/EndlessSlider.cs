@@ -142,8 +142,7 @@ using UnityEngine.EventSystems;
             int closest = -1;
             for (int i = current - 2; i <= current + 2; i++)
             {
-                // Index 0 is skipped too, so the first child is never chosen here.
-                if (i <= 0 || i >= slideContainerRectTransform.childCount)
+                if (i < 0 || i >= slideContainerRectTransform.childCount)
                 {
                     continue;
                 }
@@ -161,7 +160,7 @@ using UnityEngine.EventSystems;
             }
 
             // With no candidate the position and selection stay as they were.
-            if (closest > 0)
+            if (closest >= 0)
             {
                 currentlySelectedObject = slideContainerRectTransform.GetChild(closest).name;
                 // Sets the position exactly rather than trusting the eased value, so rounding left
@@ -185,8 +184,10 @@ using UnityEngine.EventSystems;
             // Applies a selection queued before the children existed, without sending an event.
             if (_initialItem.Length > 0)
             {
-                SetToPosition((RectTransform)slideContainerRectTransform.FindChild(_initialItem), true);
+                RectTransform initialItem = (RectTransform)slideContainerRectTransform.FindChild(_initialItem);
+                // Cleared first, as SetToPosition may run Update again.
                 _initialItem = string.Empty;
+                SetToPosition(initialItem, true);
             }
 
             /* Event loop */

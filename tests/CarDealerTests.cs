@@ -99,6 +99,23 @@ public class CarDealerTests : HostTest
     }
 
     [Fact]
+    public void ColorSliderTakesANameQueuedWhileItsStripWasEmpty()
+    {
+        Dealer(999);
+        CarDealerColorSlider colors = Find<CarDealerColorSlider>("ColorSlider");
+        Transform[] items = colors.slideContainerRectTransform.Cast<Transform>().ToArray();
+        foreach (Transform t in items)
+            t.SetParent(null, false);
+        colors.SwitchToPosition((RectTransform)items.First(t => t.name == "white"));
+        foreach (Transform t in items)
+            t.SetParent(colors.slideContainerRectTransform, false);
+        Frames(3);
+
+        Assert.Equal("white", colors.CurrentlySelectedObject);
+        Assert.Equal("white", Centred(colors));
+    }
+
+    [Fact]
     public void ColorSliderWithNoColoursStaysEmptyAndTheDealerOpens()
     {
         Command("put ftue_state 999");
