@@ -122,6 +122,7 @@ public class WeaponStoreHandler : MonoBehaviour {
 		Weapons weapons = dataObject.GetComponent<Weapons>();
 
 		string selectedWeapon = ES2.Exists ("defaultFile.txt?tag=playerSelectedWeapon") ? ES2.Load<string>("defaultFile.txt?tag=playerSelectedWeapon") : null;
+		int playerTier = (ES2.Exists ("defaultFile.txt?tag=playerCurrentTier") ? ES2.Load<int>("defaultFile.txt?tag=playerCurrentTier") : 1);
 
 		foreach (WeaponCard card in weaponCardList) {
 			Google2u.WeaponsRow row = weapons.GetRow (card.gameObject.name);
@@ -132,7 +133,10 @@ public class WeaponStoreHandler : MonoBehaviour {
 			WeaponCard.State state = WeaponCard.State.ForPurchase;
 			bool isOwned = ES2.Exists ("defaultFile.txt?tag=" + card.gameObject.name + "Owned");
 			if (isOwned) {
-				if (card.gameObject.name == selectedWeapon) {
+				// As in Start, a weapon above the player's tier stays locked even when it is owned.
+				if (playerTier < row._Tier) {
+					state = WeaponCard.State.Locked;
+				} else if (card.gameObject.name == selectedWeapon) {
 					state = WeaponCard.State.Selected;
 				} else {
 					state = WeaponCard.State.Selectable;
