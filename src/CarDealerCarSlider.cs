@@ -45,7 +45,7 @@ public class CarDealerCarSlider : EndlessSlider {
 
 		int playerUnlockedTier = FTUEHandler.Load<int>("playerUnlockedTier", 1);
 
-		int finalTier = 0, finalIndex = 1, currentIndex = 0;
+		int finalTier = 0, finalIndex = 0, currentIndex = 0;
 
 		string[] ids = GetDatabaseStrings ();
 
