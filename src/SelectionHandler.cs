@@ -117,8 +117,9 @@ public class SelectionHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, 
 
   /// <summary>
   /// With either true, the result is rounded up to whole hours, or to whole minutes when there is
-  /// less than an hour. 5400 s gives "2 H" and 90 s gives "2 MIN". With either false, TotalHours is
-  /// used so hours above 24 do not wrap: 90000 s gives "25:00:00".
+  /// less than an hour. 5400 s gives "2 H" and 90 s gives "2 MIN"; exactly 3600 s gets a minute
+  /// added and gives "2 H". With either false, TotalHours is used so hours above 24 do not wrap:
+  /// 90000 s gives "25:00:00".
   /// </summary>
   private string FormatTimeString(int seconds, bool either)
   {
@@ -127,7 +128,7 @@ public class SelectionHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, 
     {
       if (time.TotalMinutes == 60)
       {
-        time.Add(new System.TimeSpan(0, 1, 0));
+        time = time.Add(new System.TimeSpan(0, 1, 0));
       }
       if (time.Hours > 0)
       {
